@@ -1,0 +1,7 @@
+using Xunit;
+
+public class TraceReaderTests
+{
+    [Fact]
+    public void Placeholder() { }
+}

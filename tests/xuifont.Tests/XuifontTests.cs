@@ -1,0 +1,7 @@
+using Xunit;
+
+public class XuifontTests
+{
+    [Fact]
+    public void Placeholder() { }
+}
