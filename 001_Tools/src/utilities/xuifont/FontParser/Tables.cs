@@ -283,6 +283,85 @@ namespace Microsoft.TV.Tools.FontParser
             fw.Write(this.padByte);
       }
 
+      internal void Update()
+      {
+         if (this.IsComposite) {
+            // Header, components and (if the last component says so) hints.
+            this.DataLength = 10;
+            GlyphComponent glyphComponent = null;
+            foreach (GlyphComponent gc in this.glyphComponents) {
+               glyphComponent = gc;
+               glyphComponent.Update();
+               this.DataLength += glyphComponent.DataLength;
+            }
+            if (glyphComponent.HasInstructions == true)
+               this.DataLength += 2 + this.hintLength;
+         } else if (this.NumberOfContours > 0) {
+            // Re-encode the point flags and coordinate deltas as Write emits them.
+            MemoryStream flagStream = new MemoryStream();
+            FontWriter pointWriter = new FontWriter(new MemoryStream());
+            for (int i = 0; i < this.pointCount; i++) {
+               byte flag = (byte) (this.flags[i] & ~(XSHORT | YSHORT | SHORT_X_IS_POS | SHORT_Y_IS_POS | REPEAT_FLAGS));
+               flag |= DeltaFlag(this.points[i].X - (i > 0 ? this.points[i - 1].X : 0), XSHORT, SHORT_X_IS_POS);
+               flag |= DeltaFlag(this.points[i].Y - (i > 0 ? this.points[i - 1].Y : 0), YSHORT, SHORT_Y_IS_POS);
+               this.flags[i] = flag;
+            }
+            for (int i = 0; i < this.pointCount; i++)
+               WriteDelta(pointWriter, this.points[i].X - (i > 0 ? this.points[i - 1].X : 0), this.flags[i], XSHORT, NEXT_X_IS_ZERO);
+            for (int i = 0; i < this.pointCount; i++)
+               WriteDelta(pointWriter, this.points[i].Y - (i > 0 ? this.points[i - 1].Y : 0), this.flags[i], YSHORT, NEXT_Y_IS_ZERO);
+
+            // Compress runs of equal flags with a repeat count.
+            for (int i = 0; i < this.pointCount; ) {
+               byte flag = this.flags[i++];
+               int repeatCount = 0;
+               while (i < this.pointCount && this.flags[i] == flag && repeatCount < 255) {
+                  repeatCount++;
+                  i++;
+               }
+               if (repeatCount > 1) {
+                  flagStream.WriteByte((byte) (flag | REPEAT_FLAGS));
+                  flagStream.WriteByte((byte) repeatCount);
+               } else {
+                  flagStream.WriteByte(flag);
+                  if (repeatCount == 1)
+                     flagStream.WriteByte(flag);
+               }
+            }
+            this.compressedFlagData = flagStream.ToArray();
+            this.compressedPointData = ((MemoryStream) pointWriter.BaseStream).ToArray();
+            this.DataLength = 10 + 2 * this.NumberOfContours + 2 + this.hintLength
+                              + this.compressedFlagData.Length + this.compressedPointData.Length;
+         } else {
+            // Write ignores empty glyphs.
+            this.DataLength = 0;
+            return;
+         }
+
+         if (this.unclaimedData != null)
+            this.DataLength += this.unclaimedData.Length;
+
+         // Write pads each glyph to an even length.
+         this.DataLength = (this.DataLength + 1) & ~1;
+      }
+
+      private static byte DeltaFlag(int delta, byte shortFlag, byte positiveFlag)
+      {
+         if (delta == 0)
+            return positiveFlag;     // same as the previous coordinate: no data.
+         if (delta > -256 && delta < 256)
+            return (byte) (delta > 0 ? shortFlag | positiveFlag : shortFlag);
+         return 0;
+      }
+
+      private static void WriteDelta(FontWriter fw, int delta, byte flag, byte shortFlag, byte zeroFlag)
+      {
+         if ((flag & shortFlag) != 0)
+            fw.Write((byte) Math.Abs(delta));
+         else if ((flag & zeroFlag) == 0)
+            fw.Write((short) delta);
+      }
+
       internal void Dump(TextWriter stream)
       {
          char[] ca = new char[this.referenceList.Count];
@@ -329,7 +408,7 @@ namespace Microsoft.TV.Tools.FontParser
       {
          // This removal can be deferred if there are no references remaining.
          this.referenceList.Remove(character);
-         if (this.IsComposite && this.referenceList.Count == 0) {
+         if (this.IsComposite) {
             foreach (GlyphComponent glyphComponent in this.glyphComponents)
                glyphComponent.RemoveReference(character);
          }
