@@ -77,6 +77,65 @@ namespace Pix
             _AnalysisConsole = null;
         }
 
+        /// <summary>
+        /// Connects to the default console unless connected: opens the PIX and standard connections and
+        /// subscribes the console's notifications. False when the console cannot be reached.
+        /// </summary>
+        public bool Connect()
+        {
+            if ( _IsConnected ) return true;
+            string name = string.Empty;
+            try
+            {
+                if ( _XboxManager == null ) _XboxManager = new XboxManagerClass();
+                name = _XboxManager.DefaultConsole;
+                _Parent.SetConnectionStatus( MainWindow.StatusMessage.Connecting, name );
+                lock( this )
+                {
+                    _XboxConsole = _XboxManager.OpenConsole( name );
+                    _PixConnection = _XboxConsole.OpenConnection( "PIX" );
+                    _StdConnection = _XboxConsole.OpenConnection( null );
+                    _TextNotifyHandler = new XboxEvents_OnTextNotifyEventHandler( xboxConsole_OnTextNotify );
+                    _StandardNotifyHandler = new XboxEvents_OnStdNotifyEventHandler( OnNotify );
+                    _XboxConsole.OnTextNotify += _TextNotifyHandler;
+                    _XboxConsole.OnStdNotify += _StandardNotifyHandler;
+                    _IsConnected = true;
+                }
+            }
+            catch ( Exception )
+            {
+                Disconnect();
+                _Parent.SetConnectionStatus( MainWindow.StatusMessage.CannotConnect, name );
+                return false;
+            }
+            _Parent.XboxTarget = name;
+            _Parent.SetConnectionStatus( MainWindow.StatusMessage.Connected, name );
+            return true;
+        }
+
+        /// <summary>
+        /// Picks the console Pixie runs on: the analysis target (-a) or else the connected console.
+        /// </summary>
+        public bool ConnectPixie()
+        {
+            lock( this )
+            {
+                try
+                {
+                    if ( _Parent.AnalysisTarget == string.Empty )
+                        _AnalysisConsole = _XboxConsole;
+                    else if ( _AnalysisConsole == null || _AnalysisConsole == _XboxConsole )
+                        _AnalysisConsole = _XboxManager.OpenConsole( _Parent.AnalysisTarget );
+                }
+                catch ( Exception )
+                {
+                    _AnalysisConsole = null;
+                    return false;
+                }
+            }
+            return _AnalysisConsole != null;
+        }
+
         public void DisconnectPixie()
         {
             if ( _AnalysisConsole == _XboxConsole ) return;
@@ -90,7 +149,7 @@ namespace Pix
                         _AnalysisConsole.CloseConnection( _PixieConnection );
                         _PixieConnection = 0;
                     }
-                    while ( Marshal.ReleaseComObject( _AnalysisConsole ) > 0 ) ;
+                    while ( Marshal.IsComObject( _AnalysisConsole ) && Marshal.ReleaseComObject( _AnalysisConsole ) > 0 ) ;
                     
                     _AnalysisConsole = null;
                 }
@@ -174,7 +233,7 @@ namespace Pix
                 if ( eventInfo.Info.ExecState == XboxExecutionState.RebootingTitle )
                     _IsRebooted = true;
             do {}
-            while ( 0 != Marshal.ReleaseComObject( eventInfo ) );
+            while ( Marshal.IsComObject( eventInfo ) && 0 != Marshal.ReleaseComObject( eventInfo ) );
         }
 
         public void SendTextCommand( string cmd, out string response )
@@ -348,7 +407,7 @@ namespace Pix
 
                         _XboxConsole.OnTextNotify -= _TextNotifyHandler;
                         _XboxConsole.OnStdNotify -= _StandardNotifyHandler;
-                        while ( Marshal.ReleaseComObject( _XboxConsole ) > 0 ) ;
+                        while ( Marshal.IsComObject( _XboxConsole ) && Marshal.ReleaseComObject( _XboxConsole ) > 0 ) ;
                         _XboxConsole = null;
                     }
 

@@ -200,7 +200,7 @@ namespace Pix
             _ImagePanel.Picture.ImageContext.MenuItems.Add(_DDSMenuItem);
 
             _FramebufferDetails = new ListView();
-            _FramebufferDetails.View = View.Details;
+            _FramebufferDetails.View = System.Windows.Forms.View.Details;
             _FramebufferDetails.Dock = DockStyle.Bottom;
             _FramebufferDetails.Height = 70;
             _FramebufferDetails.FullRowSelect = true;

@@ -339,6 +339,37 @@ namespace Pix
 		{
 		}
 		#endregion 	// PixCpp callbacks
+		// Writes each frame's fatal warnings and, per warning, its total and its most in one frame.
+		public void WriteErrorLog(string fileName)
+		{
+			Hashtable stats = new Hashtable();
+			ArrayList order = new ArrayList();
+			StreamWriter log = new StreamWriter(fileName);
+			if (ViewList.Count != 0)
+			{
+				foreach (FrameListItem item in ((BatchView) ViewList[0]).Frames.Items)
+				{
+					BatchCaptureData.WarningInfo info = item.data.GetInfo();
+					if (info.NumFatal == null)
+						continue;
+					log.WriteLine(FrameListItem.GetTimeString(item.data.timestamp));
+					for (int i = 0; i < info.NumFatal.Length; i++)
+					{
+						log.WriteLine("\t{0}\t{1}", info.NumFatal[i], info.FatalStr[i]);
+						if (!stats.Contains(info.FatalStr[i]))
+						{
+							stats[info.FatalStr[i]] = new ErrorStats();
+							order.Add(info.FatalStr[i]);
+						}
+						((ErrorStats) stats[info.FatalStr[i]]).Add(info.NumFatal[i]);
+					}
+				}
+			}
+			log.WriteLine();
+			foreach (string text in order)
+				log.WriteLine("{0}\ttotal {1}\tmax {2}", text, ((ErrorStats) stats[text]).total, ((ErrorStats) stats[text]).max);
+			log.Close();
+		}
 		public void Close()
 		{
 			while (ViewList.Count != 0)

@@ -301,7 +301,7 @@ namespace Pix
                     }
                     syACM_stream.Close();
                 }
-                pictureBox_Image.Image = BitmapUtilities.CreateScaledBitmap(data, image.width, image.height, PixelFormat.Format32bppArgb, 1.0f, 0xffffffff, 0xff000000);
+                pictureBox_Image.Image = BitmapUtilities.CreateScaledBitmap(data, image.width, image.height, PixelFormat.Format32bppArgb, 1, 0xffffffff, 0xff000000);
 				textBox1.Text = FrameListItem.GetTimeString(image.time);
                 _iImageIndex = index;
 

@@ -174,7 +174,7 @@ namespace Pix
             _ControlPanel.Controls.Add(_ThumbnailSizeLabel);
 
             _TextureDetails = new ListView();
-            _TextureDetails.View = View.Details;
+            _TextureDetails.View = System.Windows.Forms.View.Details;
             _TextureDetails.Dock = DockStyle.Bottom;
             _TextureDetails.Height = 150;
             _TextureDetails.FullRowSelect = true;

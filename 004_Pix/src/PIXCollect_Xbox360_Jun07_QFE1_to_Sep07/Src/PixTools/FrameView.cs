@@ -44,11 +44,11 @@ namespace Pix
 
 			TreeGridPanel.ParentDoc = doc;
 			// Setup the TreeGridPanel
-			_TreeGridPanel.AddColumn(0, Loc.Get("Event "  ), TreeGridColumnType.Tree, TreeGridColumn.VisibilityType.Always, ContentAlignment.MiddleCenter);
-			_TreeGridPanel.AddColumn(1, Loc.Get("CPUBegin"), TreeGridColumnType.Units, TreeGridColumn.VisibilityType.Always, ContentAlignment.MiddleCenter);
-			_TreeGridPanel.AddColumn(2, Loc.Get("CPUEnd"  ), TreeGridColumnType.Units, TreeGridColumn.VisibilityType.Always, ContentAlignment.MiddleCenter);
-			_TreeGridPanel.AddColumn(3, Loc.Get("CPUDuration"), TreeGridColumnType.Units, TreeGridColumn.VisibilityType.Always, ContentAlignment.MiddleCenter);
-			_TreeGridPanel.AddColumn(4, Loc.Get("Item"    ), TreeGridColumnType.Float0, TreeGridColumn.VisibilityType.Always, ContentAlignment.MiddleCenter);
+			_TreeGridPanel.AddColumn(0, Loc.Get("Event "  ), TreeGridColumnType.Tree, TreeGridColumn.VisibilityType.Always, ContentAlignment.MiddleCenter, null);
+			_TreeGridPanel.AddColumn(1, Loc.Get("CPUBegin"), TreeGridColumnType.Units, TreeGridColumn.VisibilityType.Always, ContentAlignment.MiddleCenter, null);
+			_TreeGridPanel.AddColumn(2, Loc.Get("CPUEnd"  ), TreeGridColumnType.Units, TreeGridColumn.VisibilityType.Always, ContentAlignment.MiddleCenter, null);
+			_TreeGridPanel.AddColumn(3, Loc.Get("CPUDuration"), TreeGridColumnType.Units, TreeGridColumn.VisibilityType.Always, ContentAlignment.MiddleCenter, null);
+			_TreeGridPanel.AddColumn(4, Loc.Get("Item"    ), TreeGridColumnType.Float0, TreeGridColumn.VisibilityType.Always, ContentAlignment.MiddleCenter, null);
 			_TreeGridPanel.AddColumn(5, Loc.Get("GPUBegin"), TreeGridColumnType.Units, TreeGridColumn.VisibilityType.Always, ContentAlignment.MiddleCenter, null, TreeGridCalcType.Min     , (object)0, 0);
 			_TreeGridPanel.AddColumn(6, Loc.Get("GPUEnd"  ), TreeGridColumnType.Units, TreeGridColumn.VisibilityType.Always, ContentAlignment.MiddleCenter, null, TreeGridCalcType.Max     , (object)0, 0);
 			_TreeGridPanel.AddColumn(7, Loc.Get("GPUDuration"), TreeGridColumnType.Units, TreeGridColumn.VisibilityType.Always, ContentAlignment.MiddleCenter, null, TreeGridCalcType.Duration, (object)5, 6);

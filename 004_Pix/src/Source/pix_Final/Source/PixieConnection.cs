@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using System.Threading;
 using Microsoft.DirectX.Direct3D;
-using RealTraceDumpEngine;
+using TraceDumpEngine;
 using XDevkit;
 
 namespace Pix
@@ -68,12 +68,12 @@ namespace Pix
                 {
                     if (!_MainWindow.DisableAnalysisWarning)
                     {
-                        if (((GpuDoc)_MainWindow.ActiveMdiChild.ViewDocument).FatalForAnalysis)
+                        if (((GpuDoc)((View)_MainWindow.ActiveMdiChild).ViewDocument).FatalForAnalysis)
                         {
                             if (PixMessageBox.YesNo(Loc.Get("FatalForAnalysis"), DialogResult.Yes) == DialogResult.No)
                                 return;
                         }
-                        else if (!((GpuDoc)_MainWindow.ActiveMdiChild.ViewDocument).HasViewedWarnings)
+                        else if (!((GpuDoc)((View)_MainWindow.ActiveMdiChild).ViewDocument).HasViewedWarnings)
                         {
                             if (PixMessageBox.YesNo(Loc.Get("NotViewedWarnings"), DialogResult.Yes) == DialogResult.No)
                                 return;
@@ -266,7 +266,7 @@ namespace Pix
                     if (res != CmdResult.OK)
                         throw new Exception();
 
-                    _GpuDoc = (GpuDoc)_MainWindow.ActiveMdiChild.ViewDocument;
+                    _GpuDoc = (GpuDoc)((View)_MainWindow.ActiveMdiChild).ViewDocument;
                     _PendingRequest = false;
                     _IsConnected = true;
 

@@ -85,5 +85,12 @@ namespace Pix
 			/// </summary>
 			XAUD
 		}
+		/// <summary>
+		/// The statistics columns of the counter list (column identifiers).
+		/// </summary>
+		public enum Function
+		{
+			Minimum = 3, Maximum, Average, Current, LastDisplay
+		}
 	}
 }
