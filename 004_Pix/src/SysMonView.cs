@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.IO;
-using Xbox;
 using Microsoft.Win32;
 using System.Threading;
 using System.Runtime.CompilerServices;

@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
-using GUI;
 using Pix;
-using PixPlugIn;
 
 namespace Pix
 {

@@ -10,7 +10,6 @@ namespace Pix {
     using System.Windows.Forms;
     using System.Xml;
     using System.Reflection;
-    using Pulse.ImageEngine;
 
     public class Debugger : System.Windows.Forms.Panel, IDebuggerPreferences
     {
