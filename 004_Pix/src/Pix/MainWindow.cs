@@ -649,7 +649,7 @@ namespace Pix {
         // Help topics
         private void ShowHelpTopics() {
             RegistryKey AppKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Xbox\2.0\sdk");
-            string Path = (string)AppKey.GetValue("InstallPath", string.Empty );
+            string Path = AppKey == null ? string.Empty : (string)AppKey.GetValue("InstallPath", string.Empty );
             string Specifier = Path + @"\doc\" + System.Threading.Thread.CurrentThread.CurrentUICulture.LCID + @"\Xbox360SDK.chm";
             Help.ShowHelp( this, Specifier, HelpNavigator.Topic, "system_tools_perf_pix_overview.htm");
         }
