@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace Pix
 {
-	public class Histograph : System.Windows.Forms.Panel
+	public class Histogram : System.Windows.Forms.Panel
 	{
 		private const int _pad = 6; //The padding we give the Bitmap
 		private int _White; //Horizontal position of the white-pointer
@@ -14,9 +14,9 @@ namespace Pix
 		private float _Interval; //The size of an interval
 		private float _Scale; //The scale of this histogram
 		private bool _FirstPaint; //Markers still need their initial positions
-		private int[] _Counts = null; //Bucket counts
+		private float[] _Counts = null; //Bucket counts
 
-		public Histograph()
+		public Histogram()
 		{
 			_White = _pad;
 			_Black = this.Width - _pad - 1;
@@ -40,6 +40,38 @@ namespace Pix
 
 		public float GetWhite() { return (_White - _pad) * _Interval; }
 		public float GetBlack() { return (_Black - _pad + 1) * _Interval; }
+
+		//The markers and the bucket count, in buckets (one per pixel column)
+		public int White { get { return _White - _pad; } }
+		public int Black { get { return _Black - _pad + 1; } }
+		public int Samples { get { return this.Width - _pad * 2; } }
+
+		//Depth images have other values than colors: the markers start over
+		private bool _DepthMode;
+		public bool DepthMode
+		{
+			get { return _DepthMode; }
+			set
+			{
+				if(_DepthMode != value)
+				{
+					_DepthMode = value;
+					_FirstPaint = true;
+					this.Invalidate();
+				}
+			}
+		}
+
+		//Takes the bucket counts (Samples of them) and scales them to the height
+		public void SetHistogram(float[] counts)
+		{
+			float max = 0;
+			foreach(float count in counts)
+				max = Math.Max(max, count);
+			_Counts = counts;
+			_Scale = max > 0 ? (this.Height - _pad * 2) / max : 0;
+			this.Invalidate();
+		}
 
 		private void Histograph_Paint(object sender, PaintEventArgs e)
 		{

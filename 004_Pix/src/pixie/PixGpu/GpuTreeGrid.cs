@@ -7,7 +7,7 @@ using System.Resources;
 using XDevkit;
 using Pix;
 
-namespace PixGpu
+namespace Pix
 {
 	public class GpuTreeGrid : TreeGrid
 	{

@@ -6,7 +6,7 @@ using System.Resources;
 using XDevkit;
 using Pix;
 
-namespace PixGpu
+namespace Pix
 {
 	public class OverviewView : Label
 	{
@@ -18,7 +18,7 @@ namespace PixGpu
 		{
 			_SceneOverview = new ListView();
 			_SceneOverview.Dock = DockStyle.Fill;
-			_SceneOverview.View = View.Details;
+			_SceneOverview.View = System.Windows.Forms.View.Details;
 			_SceneOverview.FullRowSelect = true;
 			_SceneOverview.MultiSelect = false;
 			_SceneOverview.Columns.Add(string.Empty, -2, HorizontalAlignment.Left);
@@ -43,7 +43,7 @@ namespace PixGpu
 			if (_OverviewNeedsUpdate) {
 				_OverviewNeedsUpdate = false;
 
-				EmulatorInterface.GetOverview(new EmulatorInterface.ResourceWarningCallback(SetResourceOverview));
+				PixCppInterface.GetOverview(new PixCppInterface.ResourceWarningCallback(SetResourceOverview));
 			}
 
 			message = message.Replace("\r", "");
@@ -63,7 +63,7 @@ namespace PixGpu
 			if (_OverviewNeedsUpdate) {
 				_OverviewNeedsUpdate = false;
 
-				EmulatorInterface.GetOverview(new EmulatorInterface.ResourceWarningCallback(SetResourceOverview));
+				PixCppInterface.GetOverview(new PixCppInterface.ResourceWarningCallback(SetResourceOverview));
 			}
 		}
 		
