@@ -74,6 +74,8 @@ public class TraceReaderTests
     [InlineData(0x90610008u, 0x8004u, MemoryAccess.MEM_Write, 4u, 0x8004u)]    // stw
     [InlineData(0xB0610008u, 0x8002u, MemoryAccess.MEM_Write, 2u, 0x8002u)]    // sth
     [InlineData(0xF8210000u, 0x8008u, MemoryAccess.MEM_Write, 8u, 0x8008u)]    // std
+    [InlineData(0xBBA10000u, 0x8000u, MemoryAccess.MEM_Read, 12u, 0x8000u)]    // lmw r29: r29-r31
+    [InlineData(0x7C612CAAu, 0x8001u, MemoryAccess.MEM_Read, 5u, 0x8001u)]     // lswi, 5 bytes
     [InlineData(0x7C0000CEu, 0x800Cu, MemoryAccess.MEM_Read, 16u, 0x8000u)]    // lvx: 16-byte aligned
     [InlineData(0x7C0007ECu, 0x800Cu, MemoryAccess.MEM_Zero, 128u, 0x8008u)]   // dcbz: 8-byte aligned
     [InlineData(0x7C0000ACu, 0x800Cu, MemoryAccess.MEM_Flush, 128u, 0x8008u)]  // dcbf

@@ -209,14 +209,14 @@ namespace TraceDumpEngine
 
                 case 46:
                     pInstruction.Access = MemoryAccess.MEM_Read;
-                    pInstruction.DataSize = ( 32 - ( ( instruction >> 20 ) & 31 ) ) * 4;
+                    pInstruction.DataSize = ( 32 - ( ( instruction >> 21 ) & 31 ) ) * 4;
                     if ( Read4Bytes( ref pInstruction.DataAddress ) == false )
                         return false;
                     break;
 
                 case 47:
                     pInstruction.Access = MemoryAccess.MEM_Write;
-                    pInstruction.DataSize = ( 32 - ( ( instruction >> 20 ) & 31 ) ) * 4;
+                    pInstruction.DataSize = ( 32 - ( ( instruction >> 21 ) & 31 ) ) * 4;
                     if ( Read4Bytes( ref pInstruction.DataAddress ) == false )
                         return false;
                     break;
@@ -479,8 +479,8 @@ namespace TraceDumpEngine
                         case 597:
                         case 629:
                             pInstruction.Access = MemoryAccess.MEM_Read;
-                            if ( ( ( instruction >> 10 ) & 31 ) != 0 )
-                                pInstruction.DataSize = ( instruction >> 10 ) & 31;
+                            if ( ( ( instruction >> 11 ) & 31 ) != 0 )
+                                pInstruction.DataSize = ( instruction >> 11 ) & 31;
                             else
                                 pInstruction.DataSize = 32;
                             if ( Read4Bytes( ref pInstruction.DataAddress ) == false )
@@ -490,8 +490,8 @@ namespace TraceDumpEngine
                         case 725:
                         case 757:
                             pInstruction.Access = MemoryAccess.MEM_Write;
-                            if ( ( ( instruction >> 10 ) & 31 ) != 0 )
-                                pInstruction.DataSize = ( instruction >> 10 ) & 31;
+                            if ( ( ( instruction >> 11 ) & 31 ) != 0 )
+                                pInstruction.DataSize = ( instruction >> 11 ) & 31;
                             else
                                 pInstruction.DataSize = 32;
                             if ( Read4Bytes( ref pInstruction.DataAddress ) == false )
