@@ -18,11 +18,22 @@ namespace Pix
 		}
 		public delegate void ColumnCalc(TreeGridRow row);
 
+		// The header: a label drawn as a button (Mono draws no text on a
+		// Button less than its font height plus 8 pixels high)
+		private class HeaderButton : Label
+		{
+			protected override void OnPaint(PaintEventArgs e)
+			{
+				ControlPaint.DrawButton(e.Graphics, ClientRectangle, ButtonState.Normal);
+				base.OnPaint(e);
+			}
+		}
+
 		private int _Identifier;
 		private string _UnitsLabel;
 		private TreeGridColumnType _Type;
 		private VisibilityType _Visibility;
-		private Button _Button;
+		private Label _Button;
 		private TreeGridCalcType _CalcType;
 		private ColumnCalc _CustomCalc;
 		private int _Column1;
@@ -48,10 +59,9 @@ namespace Pix
 				_Column1 = (int)column1;
 			_Column2 = column2;
 
-			_Button = new Button();
+			_Button = new HeaderButton();
 			_Button.Text = label;
 			_Button.TextAlign = align;
-			_Button.TabStop = false;
 			_Button.Visible = false;
 		}
 
@@ -64,7 +74,7 @@ namespace Pix
 		public string UnitsLabel { get { return _UnitsLabel; } }
 		public TreeGridColumnType Type { get { return _Type; } }
 		public VisibilityType Visibility { get { return _Visibility; } }
-		public Button Button { get { return _Button; } }
+		public Label Button { get { return _Button; } }
 		public TreeGridCalcType CalcType { get { return _CalcType; } }
 		public ColumnCalc CustomCalc { get { return _CustomCalc; } }
 		public int Column1 { get { return _Column1; } }
