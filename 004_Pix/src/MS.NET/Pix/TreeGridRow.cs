@@ -14,7 +14,7 @@ namespace Pix
 		private object[] _Cell;
 		private ArrayList /*TreeGridRow*/ _Items = null;	// null while the row has no children
 
-		public int Event;
+		public int Event = -1;
 		public TreeGridRow RowParent;
 		public TreeGridRow NextItem;
 		public TreeGridRow PreviousItem;
@@ -27,11 +27,12 @@ namespace Pix
 		public Brush HighlightBrush;
 		public Brush HighlightSelectBrush;
 
-		public TreeGridRow(int eventNumber, TreeGrid owner)
+		// cells: how many values the row holds, -1 for one per column of the grid
+		// (the state lists keep a third value, the format, beside their two columns)
+		public TreeGridRow(int cells, TreeGrid owner)
 		{
-			Event = eventNumber;
 			_Owner = owner;
-			_Cell = new object[owner.ColumnCount];
+			_Cell = new object[cells >= 0 ? cells : owner.ColumnCount];
 			Font = owner.NormalFont;
 		}
 
@@ -52,14 +53,20 @@ namespace Pix
 			get { return new Rectangle(0, Top, Width, Height); }
 		}
 
-		// Values are addressed by column identifier
+		// Values are addressed by column identifier; a value without a column
+		// is kept in the cell of its identifier
+		private int CellIndex(int columnID)
+		{
+			int ordinal = (int)_Owner.IDToOrdinal[columnID];
+			return ordinal >= 0 ? ordinal : columnID;
+		}
 		public object GetValue(int columnID)
 		{
-			return _Cell[(int)_Owner.IDToOrdinal[columnID]];
+			return _Cell[CellIndex(columnID)];
 		}
 		public void SetValue(int columnID, object value)
 		{
-			_Cell[(int)_Owner.IDToOrdinal[columnID]] = value;
+			_Cell[CellIndex(columnID)] = value;
 		}
 
 		public void AddChild(TreeGridRow child)
