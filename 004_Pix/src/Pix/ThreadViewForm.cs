@@ -1,0 +1,63 @@
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace Pix
+{
+    /// <summary>
+    /// The view of a timing capture (ThreadDoc): the GPU and six hardware-thread timelines (ThreadsPanel) on top; below, the OS
+    /// threads the hardware thread under the cursor ran (HWTreeGridPanel) and the events of the OS thread under the cursor
+    /// (TreeGridPanel). ThreadsPanel makes both grids and picks which one shows.
+    /// </summary>
+    public class ThreadView : View
+    {
+        private ThreadsPanel _ThreadsPanel;
+        private Panel _GridPanel;
+        private EventTreeGrid _TreeGridPanel;
+        private ThreadTreeGrid _HWTreeGridPanel;
+
+        public EventTreeGrid TreeGridPanel
+        {
+            get { return _TreeGridPanel; }
+            set { _TreeGridPanel = value; }
+        }
+
+        public ThreadTreeGrid HWTreeGridPanel
+        {
+            get { return _HWTreeGridPanel; }
+            set { _HWTreeGridPanel = value; }
+        }
+
+        public ThreadView( PixDoc doc, MainWindow parent ) : base( doc, parent )
+        {
+            _ThreadsPanel = new ThreadsPanel( (ThreadDoc)doc, this );
+            _ThreadsPanel.Dock = DockStyle.Top;
+            Splitter splitter = new Splitter();
+            splitter.Dock = DockStyle.Top;
+            _GridPanel = new Panel();
+            _GridPanel.Dock = DockStyle.Fill;
+
+            ClientSize = new Size( 1024, 768 );
+            Controls.Add( _GridPanel );
+            Controls.Add( splitter );
+            Controls.Add( _ThreadsPanel );
+
+            ViewName = "Timing View";
+            SetWindowText();
+            IsAnchorView = true;
+        }
+
+        // Once shown (the timelines take the panel's width), read the capture and put the grids below the timelines.
+        public void AfterShow()
+        {
+            _ThreadsPanel.ProcessCapture();
+            foreach ( ThreadTreeGrid grid in _ThreadsPanel.HWGridList )
+                _GridPanel.Controls.Add( grid );
+            Splitter splitter = new Splitter();
+            splitter.Dock = DockStyle.Right;
+            _GridPanel.Controls.Add( splitter );
+            foreach ( EventTreeGrid grid in _ThreadsPanel.GridList )
+                _GridPanel.Controls.Add( grid );
+            _ThreadsPanel.SetDefaultCursor();
+        }
+    }
+}
