@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Drawing.Drawing2D;
 using Microsoft.Win32;
 using System.Drawing.Imaging;
+using System.ComponentModel;
 
 namespace talrolor
 {
@@ -161,6 +162,11 @@ namespace talrolor
             get
             {
                 return base.Shortcut;
+            }
+            set
+            {
+                base.Shortcut = value;
+                shortcutText = (value == Shortcut.None) ? null : TypeDescriptor.GetConverter(typeof(Keys)).ConvertToString((Keys)value);
             }
         }
 

@@ -1164,11 +1164,11 @@ namespace talrolor
 				w.Write("\"{0}\"", GlobalData.GetString("strIdExportHeaderCPU"));
 				for (int i = 0; i < cols; i++)
 				{
-					if (i == 9)
+					if (i == 10)
 					{
 						w.Write(",\"{0}\"", "In " + counterName[1]);
 					}
-					else if (i == 10)
+					else if (i == 11)
 					{
 						w.Write(",\"{0}\"", "Ex " + counterName[1]);
 					}
@@ -1185,7 +1185,7 @@ namespace talrolor
 					}
 					else
 					{
-						w.Write(",\"{0}\"", _functionSummary[(int)CPU.Cpu0].ToHeaderString(i));
+						w.Write(",\"{0}\"", _functionSummary[(int)CPU.Cpu0].ToHeaderString(i == 9 ? 11 : i));	// the comment is column 9
 					}
 				}
 				w.WriteLine("");

@@ -19,6 +19,33 @@ namespace talrolor
 			View = View.Details;
 			Sorting = SortOrder.None;
 			SetStyle(ControlStyles.DoubleBuffer, true);
+			// Mono's list view never sends LVN_GETDISPINFO: fill the rows through VirtualMode instead
+			VirtualMode = true;
+			RetrieveVirtualItem += new RetrieveVirtualItemEventHandler(OnRetrieveVirtualItem);
+		}
+
+		// in VirtualMode the item collection can't be cleared: having no rows is an item count of 0
+		class VirtualItemCollection : ListViewItemCollection {
+			VirtualListView _owner;
+			public VirtualItemCollection(VirtualListView owner) : base(owner) { _owner = owner; }
+			public override void Clear() { _owner.ItemCount = 0; }
+		}
+
+		public new ListViewItemCollection Items {
+			get { return new VirtualItemCollection(this); }
+		}
+
+		private void OnRetrieveVirtualItem(object sender, RetrieveVirtualItemEventArgs e) {
+			ListViewItem item = new ListViewItem(GetItemText(e.ItemIndex, 0));
+			for (int i = 1; i < Columns.Count; i++) {
+				item.SubItems.Add(GetItemText(e.ItemIndex, i));
+			}
+			if (QueryItemImage != null) {
+				int imageIndex;
+				QueryItemImage(e.ItemIndex, 0, out imageIndex);
+				item.ImageIndex = imageIndex;
+			}
+			e.Item = item;
 		}
 
 		#endregion
@@ -42,6 +69,18 @@ namespace talrolor
 		/// <param name="index">Index of the item to select, 0 based</param>
 		/// <param name="selected">Whether to select the item or not</param>
 		public static void SelectItem(IntPtr handle, int index, bool selected) {
+			ListView list = Control.FromHandle(handle) as ListView;
+			if (list != null && list.VirtualMode) {
+				// the selection of a VirtualMode list is kept by the control itself (index -1: every item)
+				if (index != -1) {
+					if (selected) list.SelectedIndices.Add(index); else list.SelectedIndices.Remove(index);
+				} else if (!selected) {
+					list.SelectedIndices.Clear();
+				} else {
+					for (int i = 0; i < list.VirtualListSize; i++) list.SelectedIndices.Add(i);
+				}
+				return;
+			}
 			IntPtr buffer = IntPtr.Zero;
 			try {
 				uint state = selected ? (uint)(LVIS_SELECTED | LVIS_FOCUSED) : 0u;
@@ -126,6 +165,7 @@ namespace talrolor
 			}
 			set {
 				this._itemCount = value;
+				VirtualListSize = value;
 				if(!IsHandleCreated)
 					return;
 
@@ -453,8 +493,8 @@ namespace talrolor
 		#endregion
 
 		#region public members
-		public void EnsureVisible(int index) {
-			Win32APIs.SendMessage(Handle, LVM_ENSUREVISIBLE, index, 0);
+		public new void EnsureVisible(int index) {
+			base.EnsureVisible(index);
 		}
 		#endregion
 

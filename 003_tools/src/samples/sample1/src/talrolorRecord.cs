@@ -821,6 +821,8 @@ namespace talrolor
 
     public class FunctionSummary
     {
+        public enum Pane { MAIN = 0, CALLEDBY = 1, CALLS = 2 }
+
         public enum SortKey
         {
             Name,

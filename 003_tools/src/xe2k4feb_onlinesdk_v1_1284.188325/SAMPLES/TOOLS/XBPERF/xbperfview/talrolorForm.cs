@@ -70,9 +70,9 @@ namespace talrolor
 
 
 
-        // windows messages (WM_USER + n)
-        public const int WMX_IMPORT_CAP_FILE = 1025;
-        public const int WMX_FIND_STRING = 1026;
+        // windows messages (WM_APP + n: Mono uses WM_USER + 1 for its mouse enter message)
+        public const int WMX_IMPORT_CAP_FILE = 0x8001;
+        public const int WMX_FIND_STRING = 0x8002;
 
 
         // menu items
@@ -2869,6 +2869,7 @@ namespace talrolor
         private void _listFunction_Clicked(object sender, System.EventArgs e)
         {
             VirtualListView.SelectedIndexCollection selected = _listFunction.SelectedIndices;
+            if (selected.Count == 0) return;    // the selection was cleared
 
             _talrolorDoc.GetFunctionSummary(_cpuId).SetButterflyFunction(Convert.ToInt32(FunctionSummary.Pane.MAIN), selected[0]);
 
