@@ -2294,7 +2294,7 @@ namespace Pix {
             this.ClientSize = new System.Drawing.Size(588, 400);
             this.Controls.Add(this._ToolBar1);
             this.Controls.Add(this._StatusBar1);
-            this.Controls.Add(this._MDIClient1);
+            // IsMdiContainer adds the MDI client; under Mono a second client added here takes the space and hides the windows.
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.IsMdiContainer = true;
             this.Menu = this._MainMenu1;
