@@ -7,31 +7,27 @@ using System.Windows.Forms;
 
 namespace Microsoft.DirectX.Direct3D
 {
-	public enum DeviceType { Hardware = 1, Reference = 2, Software = 3 }
+	public enum DeviceType { Hardware = 1 }
 
 	[Flags]
-	public enum CreateFlags { SoftwareVertexProcessing = 0x20, HardwareVertexProcessing = 0x40 }
+	public enum CreateFlags { SoftwareVertexProcessing = 0x20 }
 
-	public enum SwapEffect { Discard = 1, Flip = 2, Copy = 3 }
-
-	public enum DepthFormat { Unknown = 0, D16 = 80 }
+	public enum SwapEffect { Discard = 1 }
 
 	[Flags]
-	public enum ClearFlags { Target = 1, ZBuffer = 2, Stencil = 4 }
+	public enum ClearFlags { Target = 1 }
 
-	public enum PrimitiveType { PointList = 1, LineList = 2, LineStrip = 3, TriangleList = 4, TriangleStrip = 5, TriangleFan = 6 }
+	public enum PrimitiveType { PointList = 1, LineList = 2, TriangleList = 4 }
 
-	public enum Cull { None = 1, Clockwise = 2, CounterClockwise = 3 }
+	public enum Cull { None = 1, CounterClockwise = 3 }
 
 	[Flags]
-	public enum VertexFormats { None = 0, Position = 2, Diffuse = 0x40 }
+	public enum VertexFormats { Position = 2, Diffuse = 0x40 }
 
 	public class PresentParameters
 	{
 		public bool Windowed;
 		public SwapEffect SwapEffect;
-		public bool EnableAutoDepthStencil;
-		public DepthFormat AutoDepthStencilFormat;
 	}
 
 	public class Transforms
@@ -43,7 +39,6 @@ namespace Microsoft.DirectX.Direct3D
 	{
 		public bool Lighting = true;
 		public Cull CullMode = Cull.CounterClockwise;
-		public bool ZBufferEnable;
 	}
 
 	public class Device : IDisposable
@@ -80,20 +75,9 @@ namespace Microsoft.DirectX.Direct3D
 			public float X, Y, Z;
 			public int Color;
 
-			public PositionColored(Vector3 value, int c)
-			{
-				X = value.X; Y = value.Y; Z = value.Z; Color = c;
-			}
-
-			public Vector3 Position
-			{
-				get { return new Vector3(X, Y, Z); }
-				set { X = value.X; Y = value.Y; Z = value.Z; }
-			}
-
 			public void SetPosition(Vector3 value)
 			{
-				Position = value;
+				X = value.X; Y = value.Y; Z = value.Z;
 			}
 		}
 	}

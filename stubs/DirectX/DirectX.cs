@@ -11,27 +11,6 @@ namespace Microsoft.DirectX
 		{
 			X = valueX; Y = valueY; Z = valueZ;
 		}
-
-		public static Vector3 operator -(Vector3 left, Vector3 right)
-		{
-			return new Vector3(left.X - right.X, left.Y - right.Y, left.Z - right.Z);
-		}
-
-		public static Vector3 Cross(Vector3 left, Vector3 right)
-		{
-			return new Vector3(left.Y * right.Z - left.Z * right.Y, left.Z * right.X - left.X * right.Z, left.X * right.Y - left.Y * right.X);
-		}
-
-		public static float Dot(Vector3 left, Vector3 right)
-		{
-			return left.X * right.X + left.Y * right.Y + left.Z * right.Z;
-		}
-
-		public static Vector3 Normalize(Vector3 source)
-		{
-			float length = (float)Math.Sqrt(Dot(source, source));
-			return length == 0 ? source : new Vector3(source.X / length, source.Y / length, source.Z / length);
-		}
 	}
 
 	// Row-vector convention as in Direct3D: a point is transformed as p * M, so M41..M43 hold the translation.
@@ -39,7 +18,7 @@ namespace Microsoft.DirectX
 	{
 		public float M11, M12, M13, M14, M21, M22, M23, M24, M31, M32, M33, M34, M41, M42, M43, M44;
 
-		public static Matrix Identity
+		internal static Matrix Identity
 		{
 			get { Matrix m = new Matrix(); m.M11 = m.M22 = m.M33 = m.M44 = 1; return m; }
 		}
@@ -62,32 +41,18 @@ namespace Microsoft.DirectX
 			return m;
 		}
 
-		public static Matrix Translation(float offsetX, float offsetY, float offsetZ)
-		{
-			Matrix m = Identity;
-			m.M41 = offsetX; m.M42 = offsetY; m.M43 = offsetZ;
-			return m;
-		}
-
-		public static Matrix Scaling(float sx, float sy, float sz)
-		{
-			Matrix m = Identity;
-			m.M11 = sx; m.M22 = sy; m.M33 = sz;
-			return m;
-		}
-
 		public static Matrix LookAtLH(Vector3 cameraPosition, Vector3 cameraTarget, Vector3 cameraUpVector)
 		{
-			Vector3 z = Vector3.Normalize(cameraTarget - cameraPosition);
-			Vector3 x = Vector3.Normalize(Vector3.Cross(cameraUpVector, z));
-			Vector3 y = Vector3.Cross(z, x);
+			Vector3 z = Normalize(new Vector3(cameraTarget.X - cameraPosition.X, cameraTarget.Y - cameraPosition.Y, cameraTarget.Z - cameraPosition.Z));
+			Vector3 x = Normalize(Cross(cameraUpVector, z));
+			Vector3 y = Cross(z, x);
 			Matrix m = Identity;
 			m.M11 = x.X; m.M21 = x.Y; m.M31 = x.Z;
 			m.M12 = y.X; m.M22 = y.Y; m.M32 = y.Z;
 			m.M13 = z.X; m.M23 = z.Y; m.M33 = z.Z;
-			m.M41 = -Vector3.Dot(x, cameraPosition);
-			m.M42 = -Vector3.Dot(y, cameraPosition);
-			m.M43 = -Vector3.Dot(z, cameraPosition);
+			m.M41 = -Dot(x, cameraPosition);
+			m.M42 = -Dot(y, cameraPosition);
+			m.M43 = -Dot(z, cameraPosition);
 			return m;
 		}
 
@@ -101,6 +66,22 @@ namespace Microsoft.DirectX
 			m.M34 = 1;
 			m.M43 = -znearPlane * zfarPlane / (zfarPlane - znearPlane);
 			return m;
+		}
+
+		private static Vector3 Cross(Vector3 a, Vector3 b)
+		{
+			return new Vector3(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
+		}
+
+		private static float Dot(Vector3 a, Vector3 b)
+		{
+			return a.X * b.X + a.Y * b.Y + a.Z * b.Z;
+		}
+
+		private static Vector3 Normalize(Vector3 v)
+		{
+			float length = (float)Math.Sqrt(Dot(v, v));
+			return length == 0 ? v : new Vector3(v.X / length, v.Y / length, v.Z / length);
 		}
 
 		public static Matrix operator *(Matrix a, Matrix b)
