@@ -41,10 +41,12 @@ namespace Pix
         {
             StringBuilder rtf = new StringBuilder( @"{\rtf1\ansi\deff0{\fonttbl{\f0\fmodern Courier New;}}" +
                 @"{\colortbl;\red0\green0\blue0;\red0\green128\blue0;\red0\green0\blue255;\red128\green0\blue0;}\f0\fs20" );
+            int lastColor = 0;
             foreach ( Token token in Tokenize( text, _IsHLSL ) )
             {
                 int color = token.Type == TokenType.Comment ? 2 : token.Type == TokenType.Keyword ? 3 : token.Type == TokenType.String ? 4 : 1;
-                rtf.Append( @"\cf" ).Append( color ).Append( ' ' );
+                if ( color != lastColor )
+                    rtf.Append( @"\cf" ).Append( lastColor = color ).Append( ' ' );
                 foreach ( char c in token.String )
                 {
                     if ( c == '\n' ) rtf.Append( "\\par\n" );

@@ -41,22 +41,24 @@ namespace Pix
             Controls.Add( splitter );
             Controls.Add( _ThreadsPanel );
 
+            // Read the capture before the timelines are shown: they take their width at their first paint.
+            _ThreadsPanel.ProcessCapture();
+            foreach ( ThreadTreeGrid grid in _ThreadsPanel.HWGridList )
+                _GridPanel.Controls.Add( grid );
+            Splitter gridSplitter = new Splitter();
+            gridSplitter.Dock = DockStyle.Right;
+            _GridPanel.Controls.Add( gridSplitter );
+            foreach ( EventTreeGrid grid in _ThreadsPanel.GridList )
+                _GridPanel.Controls.Add( grid );
+
             ViewName = "Timing View";
             SetWindowText();
             IsAnchorView = true;
         }
 
-        // Once shown (the timelines take the panel's width), read the capture and put the grids below the timelines.
+        // Once shown, put the cursor at the start of hardware thread 0: its grids show.
         public void AfterShow()
         {
-            _ThreadsPanel.ProcessCapture();
-            foreach ( ThreadTreeGrid grid in _ThreadsPanel.HWGridList )
-                _GridPanel.Controls.Add( grid );
-            Splitter splitter = new Splitter();
-            splitter.Dock = DockStyle.Right;
-            _GridPanel.Controls.Add( splitter );
-            foreach ( EventTreeGrid grid in _ThreadsPanel.GridList )
-                _GridPanel.Controls.Add( grid );
             _ThreadsPanel.SetDefaultCursor();
         }
     }

@@ -264,7 +264,7 @@ namespace Pix
                     EventTreeGrid grid = (EventTreeGrid)_Parent.Grids[tid];
 
                     //- clip region depends on piechart positions
-                    if (grid != null)
+                    if (grid != null && _ThreadList.Count > 0)
                     {                        
                         Region clip = new Region(pea.ClipRectangle);
 
