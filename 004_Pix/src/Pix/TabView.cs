@@ -1,4 +1,4 @@
-using System;
+using System.ComponentModel;
 using System.Windows.Forms;
 
 namespace Pix
@@ -19,10 +19,10 @@ namespace Pix
                 Controls.Add( tabPage.Controls[0] );
             ViewName = tabPage.Text;
             SetWindowText();
-            Closed += new EventHandler( TabView_Closed );
+            Closing += new CancelEventHandler( TabView_Closing );
         }
 
-        private void TabView_Closed( object sender, EventArgs e )
+        private void TabView_Closing( object sender, CancelEventArgs e )
         {
             if ( ViewDocument.IsClosing )
                 return;
