@@ -253,7 +253,7 @@ namespace talrolor
 			{
 				if (_name != null)
 				{
-					return _name.Substring(_name.LastIndexOf('\\') + 1);
+					return _name.Substring(_name.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
 				}
 				else
 				{
