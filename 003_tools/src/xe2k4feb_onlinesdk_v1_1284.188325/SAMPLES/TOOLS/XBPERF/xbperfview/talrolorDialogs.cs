@@ -111,7 +111,7 @@ namespace talrolor
 			_bufferSize.Value = GlobalData.Settings.ProfilingBufferSize;
 
 			Add(new Label(), "Performance counter:", 12, 191, 120);
-			_counter = Add(new ComboBox(), null, 130, 188, 218);
+			_counter = Add(new ComboBox(), null, 140, 188, 208);
 			_counter.DropDownStyle = ComboBoxStyle.DropDownList;
 			uint last = GlobalData.IncludeBiuCounters ? DmAPIs.XProfConstants.XPROF_BIU_LAST : DmAPIs.XProfConstants.XPROF_PMC_LAST;
 			for (int i = 0; i < last; i++)
