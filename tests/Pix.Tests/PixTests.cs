@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Microsoft.Win32;
 using Pix;
 using XDevkit;
+using View = Pix.View;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -31,27 +32,32 @@ public class PixTests : IDisposable
     public void Dispose() => Directory.Delete(dir, true);
 
     // Runs Main(args); once the main window is up, `step` runs every 200 ms until it returns true, then the window closes.
+    // A second timer (Mono fires no timer inside its own tick) records and answers the modal forms, also those a step opens.
     MainWindow Run(string[] args, Func<MainWindow, bool> step, Action<Form> answer = null)
     {
         MainWindow main = null;
-        bool busy = false;
         int ticks = 0;
         var seen = new HashSet<Form>();
-        var timer = new Timer { Interval = 200 };
-        timer.Tick += (s, e) => {
+        var answerer = new Timer { Interval = 200 };
+        answerer.Tick += (s, e) => {
             foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && seen.Add(f)).ToArray()) {
                 shown.Add((string)f.GetType().GetField("msgbox_text", Any)?.GetValue(f) ?? f.Text);
                 (answer ?? (d => d.Close()))(f);
             }
-            main = Application.OpenForms.OfType<MainWindow>().FirstOrDefault() ?? main;
-            if (busy || main == null || !main.Visible || main.IsDisposed) return;
-            busy = true;
-            if (step(main) || ++ticks > 100) { timer.Stop(); main.Close(); }
-            busy = false;
         };
-        timer.Start();
+        var stepper = new Timer { Interval = 200 };
+        stepper.Tick += (s, e) => {
+            main = Application.OpenForms.OfType<MainWindow>().FirstOrDefault() ?? main;
+            if (main == null || !main.Visible) return;
+            stepper.Stop();
+            if (step(main) || ++ticks > 100) main.Close();
+            else stepper.Start();
+        };
+        answerer.Start();
+        stepper.Start();
         MainWindow.Main(args);
-        timer.Dispose();
+        answerer.Dispose();
+        stepper.Dispose();
         return main;
     }
 
@@ -101,5 +107,89 @@ public class PixTests : IDisposable
         Assert.Equal(0, sysMon.FrameCount);
         Assert.Equal("Cannot connect to ", withoutConsole);
         Assert.Empty(shown);
+    }
+
+    [Fact]
+    public void CommandLine_HelpConsoleAnalysisTargetUnknownOptionAndFiles()
+    {
+        Run(new[] { "-help" }, main => true);
+        Run(new[] { "/X", Console("kit2"), "-a", "pc1" }, main => main.AnalysisTarget == "pc1");
+        Assert.Equal("kit2", new XboxManagerClass().DefaultConsole);
+        Run(new[] { "-bogus", "1" }, main => true);
+        string other = Path.Combine(dir, "notes.txt");
+        File.WriteAllText(other, "not a capture");
+        Run(new[] { other }, main => true);
+        Assert.Equal(new[] { Loc.Get("CommandLineHelp"), Loc.Get("InvalidCommandLine"), Loc.Get("DoesNotContainCapture") }, shown);
+        string capture = SysMonCapture();
+        View view = null;
+        Run(new[] { capture }, main => (view = main.MdiChildren.OfType<View>().SingleOrDefault()) != null);
+        Assert.IsType<SysMonView>(view);
+        Assert.Equal(capture, view.ViewDocument.FullName);
+        Assert.Equal(3, ((SysMonDoc)view.ViewDocument).FrameCount);
+    }
+
+    [Fact]
+    public void Options_AreKeptInTheRegistryAndReadBackAtTheNextStart()
+    {
+        string before = null;
+        Run(new string[0], main => { Click(main, "_MenuItemOptions"); return true; }, f => {
+            var options = (Options)f;
+            before = options.CaptureTimeoutText.Text + " " + options.StartSysMon.Checked;
+            options.CaptureTimeoutText.Text = "45";
+            options.StartSysMon.Checked = false;
+            options.DisableSaveWarning.Checked = options.DisableAnalysisWarning.Checked = true;
+            options.UPDBSearchPaths.Text = "/updb;/more";
+            options.DialogResult = DialogResult.OK;
+        });
+        var next = Run(new string[0], main => true);
+        Assert.Equal("30 True", before);
+        Assert.Equal(45, next.CaptureTimeout);
+        Assert.False(next.StartSysmon);
+        Assert.Null(next.SystemMonitorDoc);
+        Assert.True(next.DisableSaveWarning && next.DisableAnalysisWarning);
+        Assert.Equal("/updb;/more", next.UPDBSearchPaths);
+    }
+
+    [Fact]
+    public void SelectDevelopmentKit_SetsTheDefaultConsoleThatSysMonThenPolls()
+    {
+        string before = null;
+        new XboxManagerClass().DefaultConsole = Console("kit1");
+        Console("kit3");
+        Run(new string[0], main => {
+            if (before == null) {
+                Click(main, "_MenuItemSetDevkit");
+                before = Status(main);
+            }
+            return Status(main) == "Connected to kit3";
+        }, f => {
+            var selector = f as XboxSelector;
+            selector.ConsoleName.Text = selector.ConsoleName.Text == "kit1" ? "kit3" : "?";
+            ((Button)selector.AcceptButton).PerformClick();
+        });
+        Assert.Equal("kit3", new XboxManagerClass().DefaultConsole);
+        Assert.Equal(new[] { "Select Development Kit" }, shown);
+    }
+
+    [Fact]
+    public void Units_About_HelpTopics()
+    {
+        var units = new List<string>();
+        string about = null;
+        Run(new string[0], main => {
+            foreach (string item in new[] { "_MenuItemMicroseconds", "_MenuItemFinalGPU", "_MenuItemNanoseconds" }) {
+                Click(main, item);
+                units.Add(UnitScale.CurrentScale + " " + UnitScale.CurrentString + " " + Field<MenuItem>(main, item).Checked);
+            }
+            Click(main, "_MenuItemAbout");
+            Click(main, "_MenuItemHelpTopics");
+            return true;
+        }, f => {
+            about = (f as About)?.Version.Text + " | " + (f as About)?.Copyright.Text;
+            f.Close();
+        });
+        Assert.Equal(new[] { "0.001 (us) True", "0.5 (GPUCycles) True", "1 (ns) True" }, units);
+        Assert.StartsWith("pixcpp stand-in 1.0 | The pixcpp stand-in", about);
+        Assert.Equal(new[] { "About PIX" }, shown);
     }
 }
