@@ -22,9 +22,16 @@ namespace talrolor
 			ClientSize = new Size(width, height);
 		}
 
-		// hands a message to the main window (the WMX_ messages of talrolorForm)
-		[DllImport("user32.dll")]
-		protected static extern bool PostMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
+		// hands a message to the main window (the WMX_ messages of talrolorForm) as PostMessage does: its WndProc gets it
+		// from the message loop once this handler has returned (Mono's queue can't be posted to from outside)
+		protected static void PostMessage(Control target, int msg, IntPtr wParam, IntPtr lParam)
+		{
+			target.BeginInvoke(new MethodInvoker(delegate
+			{
+				Message m = Message.Create(target.Handle, msg, wParam, lParam);
+				ReflectMessage(target.Handle, ref m);
+			}));
+		}
 
 		protected T Add<T>(T control, string text, int x, int y, int width) where T : Control
 		{
@@ -213,7 +220,7 @@ namespace talrolor
 			if (!Failed(hr))
 			{
 				// the main window imports the capture and deletes the temp file
-				PostMessage(GlobalData.MainForm.Handle, talrolorForm.WMX_IMPORT_CAP_FILE, IntPtr.Zero, Marshal.StringToHGlobalAuto(tempName));
+				PostMessage(GlobalData.MainForm, talrolorForm.WMX_IMPORT_CAP_FILE, IntPtr.Zero, Marshal.StringToHGlobalAuto(tempName));
 				DialogResult = DialogResult.OK;
 			}
 		}
@@ -256,7 +263,7 @@ namespace talrolor
 			GlobalData.FindMatchCase = _matchCase.Checked;
 			GlobalData.FindMatchWholeWord = _wholeWord.Checked;
 			GlobalData.FindDirectionUp = _up.Checked;
-			PostMessage(_owner.Handle, talrolorForm.WMX_FIND_STRING, IntPtr.Zero, IntPtr.Zero);
+			PostMessage(_owner, talrolorForm.WMX_FIND_STRING, IntPtr.Zero, IntPtr.Zero);
 		}
 	}
 }

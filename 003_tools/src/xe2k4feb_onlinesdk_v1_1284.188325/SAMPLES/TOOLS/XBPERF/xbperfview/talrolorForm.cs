@@ -166,6 +166,9 @@ namespace talrolor
             GlobalData.Settings = new SettingsStore();
 
             InitializeComponent();
+            // Mono never raises MenuStart, and shows a context menu before the right button's MouseUp: update as a menu opens
+            foreach (MenuItem menu in mainMenu.MenuItems) menu.Popup += new EventHandler(talrolorForm_MenuStart);
+            contextMenu.Popup += new EventHandler(talrolorForm_MenuStart);
 
             _listFunctionsHeaders = new ColumnHeader[20];
             _listCallsHeaders = new ColumnHeader[20];
