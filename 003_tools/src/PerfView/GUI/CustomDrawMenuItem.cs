@@ -229,6 +229,7 @@ namespace talrolor
         protected override void OnDrawItem(DrawItemEventArgs e)
         {
             base.OnDrawItem(e);
+            if (!Visible) return;   // Mono asks hidden items to draw too (in no height)
 
             Font menuFont = SystemInformation.MenuFont;
             DrawItemState state = e.State;
