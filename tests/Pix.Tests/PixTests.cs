@@ -31,7 +31,8 @@ public class PixTests : IDisposable
 
     public void Dispose() => Directory.Delete(dir, true);
 
-    // Runs Main(args); once the main window is up, `step` runs every 200 ms until it returns true, then the window closes.
+    // Runs Main(args); once the main window is up, `step` runs every 200 ms until it returns true, then the window closes
+    // (after 20 s, noted as "timed out").
     // A second timer (Mono fires no timer inside its own tick) records and answers the modal forms, also those a step opens.
     MainWindow Run(string[] args, Func<MainWindow, bool> step, Action<Form> answer = null)
     {
@@ -40,7 +41,8 @@ public class PixTests : IDisposable
         var seen = new HashSet<Form>();
         var answerer = new Timer { Interval = 200 };
         answerer.Tick += (s, e) => {
-            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && seen.Add(f)).ToArray()) {
+            seen.RemoveWhere(f => !f.Visible);     // a dialog shown again is answered again
+            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && seen.Add(f)).ToArray()) {
                 shown.Add((string)f.GetType().GetField("msgbox_text", Any)?.GetValue(f) ?? f.Text);
                 (answer ?? (d => d.Close()))(f);
             }
@@ -50,8 +52,9 @@ public class PixTests : IDisposable
             main = Application.OpenForms.OfType<MainWindow>().FirstOrDefault() ?? main;
             if (main == null || !main.Visible) return;
             stepper.Stop();
-            if (step(main) || ++ticks > 100) main.Close();
-            else stepper.Start();
+            if (step(main)) main.Close();
+            else if (++ticks < 100) stepper.Start();
+            else { shown.Add("timed out"); main.Close(); }
         };
         answerer.Start();
         stepper.Start();
@@ -71,9 +74,9 @@ public class PixTests : IDisposable
         return name;
     }
 
-    string SysMonCapture()   // a saved SysMon capture: preamble, three frame counters of 60, an unread last word
+    string SysMonCapture(string name = "sysmon")   // a saved SysMon capture: preamble, three frame counters of 60, an unread last word
     {
-        string file = Path.Combine(dir, "sysmon.pix2");
+        string file = Path.Combine(dir, name + ".pix2");
         var words = new List<uint> { 50 | 1 << 24 };
         for (int i = 0; i < 3; i++)
             words.AddRange(new[] { Swap(2u << 24 | 0x00200000 | 0x00020002), Swap(BitConverter.ToUInt32(BitConverter.GetBytes(60f), 0)) });
@@ -133,9 +136,10 @@ public class PixTests : IDisposable
     {
         string before = null;
         Run(new string[0], main => { Click(main, "_MenuItemOptions"); return true; }, f => {
-            var options = (Options)f;
-            before = options.CaptureTimeoutText.Text + " " + options.StartSysMon.Checked;
-            options.CaptureTimeoutText.Text = "45";
+            var options = f as Options;
+            if (options == null) { f.Close(); return; }
+            before = before ?? options.CaptureTimeoutText.Text + " " + options.StartSysMon.Checked;
+            options.CaptureTimeoutText.Text = shown.Count == 1 ? "0" : "45";     // 0 is refused and the dialog comes back
             options.StartSysMon.Checked = false;
             options.DisableSaveWarning.Checked = options.DisableAnalysisWarning.Checked = true;
             options.UPDBSearchPaths.Text = "/updb;/more";
@@ -143,6 +147,7 @@ public class PixTests : IDisposable
         });
         var next = Run(new string[0], main => true);
         Assert.Equal("30 True", before);
+        Assert.Equal(new[] { "Options", Loc.Get("InvalidTimeout"), "Options" }, shown);
         Assert.Equal(45, next.CaptureTimeout);
         Assert.False(next.StartSysmon);
         Assert.Null(next.SystemMonitorDoc);
@@ -191,5 +196,54 @@ public class PixTests : IDisposable
         Assert.Equal(new[] { "0.001 (us) True", "0.5 (GPUCycles) True", "1 (ns) True" }, units);
         Assert.StartsWith("pixcpp stand-in 1.0 | The pixcpp stand-in", about);
         Assert.Equal(new[] { "About PIX" }, shown);
+    }
+
+    [Fact]
+    public void WindowMenu_RecentFiles_CloseAll_Exit()
+    {
+        string one = SysMonCapture("one"), two = SysMonCapture("two");
+        RegistryKey recent = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\XenonSDK\PIX\Recent File List");
+        recent.SetValue("File1", one);
+        recent.SetValue("File2", two);
+        var seen = new List<string>();
+        Run(new string[0], main => {
+            seen.Add(Field<MenuItem>(main, "_MenuRecentFile1").Text + "|" + Field<MenuItem>(main, "_MenuRecentFile2").Text);
+            Click(main, "_MenuRecentFile2");
+            MenuItem window = Field<MenuItem>(main, "_MenuItemWindow");
+            typeof(MenuItem).GetMethod("OnPopup", Any).Invoke(window, new object[] { EventArgs.Empty });
+            seen.Add(string.Join("|", Field<MenuItem[]>(main, "_MenuItemWindowItem").Where(m => m.Visible).Select(m => m.Text + (m.Checked ? "*" : ""))));
+            Field<MenuItem[]>(main, "_MenuItemWindowItem")[0].PerformClick();
+            seen.Add(main.ActiveMdiChild.Text);
+            Click(main, "_MenuItemTileHorizontal");
+            int width = main.Controls.OfType<MdiClient>().Single().ClientSize.Width;
+            seen.Add(string.Join("|", main.MdiChildren.Select(c => (c.Width == width) + " " + (c.Top == 0)).OrderBy(t => t)));
+            Click(main, "_MenuItemTileCascade");
+            seen.Add(string.Join("|", main.MdiChildren.Select(c => c.Left > 0).OrderBy(b => b)));
+            Click(main, "_MenuItemCloseAll");
+            seen.Add(main.MdiChildren.Length + " " + (main.SystemMonitorDoc == null));
+            Click(main, "_MenuItemExit");
+            return false;
+        });
+        Assert.Equal(new[] { "&1 " + one + "|&2 " + two, "&0 System Monitor|&1 two *", "System Monitor", "True False|True True", "False|True", "0 True" },
+            seen);
+        Assert.Equal(new[] { two, one }, new[] { recent.GetValue("File1"), recent.GetValue("File2") });
+        Assert.Empty(shown);
+    }
+
+    [Fact]
+    public void InternalMenu_ProfileView_ListsTheProfilersRecords()
+    {
+        bool internalWithout = true;
+        Run(new string[0], main => { internalWithout = Field<MenuItem>(main, "_MenuItemInternal").Visible; return true; });
+        Environment.SetEnvironmentVariable("_NTROOT", dir);
+        string[] records = null;
+        Run(new string[0], main => {
+            Click(main, "_MenuItemProfileView");
+            var list = main.MdiChildren.OfType<ProfileView>().Single().Controls.OfType<ListView>().Single();
+            records = list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+            return Field<MenuItem>(main, "_MenuItemInternal").Visible;
+        });
+        Assert.False(internalWithout);
+        Assert.Equal(new[] { "MainWindow Constructor" }, records);
     }
 }
