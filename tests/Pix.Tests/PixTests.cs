@@ -32,11 +32,12 @@ public class PixTests : IDisposable
     public void Dispose() => Directory.Delete(dir, true);
 
     // Runs Main(args); once the main window is up, `step` runs every 200 ms until it returns true, then the window closes
-    // (after 20 s, noted as "timed out").
-    // A second timer (Mono fires no timer inside its own tick) records and answers the modal forms, also those a step opens.
+    // (after 20 s, noted as "timed out"). A second timer (Mono fires no timer inside its own tick) records and answers the
+    // modal forms, also those a step opens. What a step or an answer throws closes the window and is thrown again here.
     MainWindow Run(string[] args, Func<MainWindow, bool> step, Action<Form> answer = null)
     {
         MainWindow main = null;
+        Exception failure = null;
         int ticks = 0;
         var seen = new HashSet<Form>();
         var answerer = new Timer { Interval = 200 };
@@ -44,7 +45,8 @@ public class PixTests : IDisposable
             seen.RemoveWhere(f => !f.Visible);     // a dialog shown again is answered again
             foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && seen.Add(f)).ToArray()) {
                 shown.Add((string)f.GetType().GetField("msgbox_text", Any)?.GetValue(f) ?? f.Text);
-                (answer ?? (d => d.Close()))(f);
+                try { (answer ?? (d => d.Close()))(f); }
+                catch (Exception x) { failure = failure ?? x; f.Close(); }
             }
         };
         var stepper = new Timer { Interval = 200 };
@@ -52,7 +54,10 @@ public class PixTests : IDisposable
             main = Application.OpenForms.OfType<MainWindow>().FirstOrDefault() ?? main;
             if (main == null || !main.Visible) return;
             stepper.Stop();
-            if (step(main)) main.Close();
+            bool done = true;
+            try { done = step(main) || failure != null; }
+            catch (Exception x) { failure = x; }
+            if (done) main.Close();
             else if (++ticks < 100) stepper.Start();
             else { shown.Add("timed out"); main.Close(); }
         };
@@ -61,6 +66,7 @@ public class PixTests : IDisposable
         MainWindow.Main(args);
         answerer.Dispose();
         stepper.Dispose();
+        if (failure != null) throw failure;
         return main;
     }
 
@@ -68,7 +74,7 @@ public class PixTests : IDisposable
     static void Click(MainWindow main, string menuItem) => Field<MenuItem>(main, menuItem).PerformClick();
     static string Status(MainWindow main) => main.Controls.OfType<StatusBar>().Single().Panels[0].Text;
 
-    string Console(string name)
+    string Kit(string name)   // a console of the stand-in: its folder
     {
         Directory.CreateDirectory(Path.Combine(dir, "consoles", name));
         return name;
@@ -100,7 +106,7 @@ public class PixTests : IDisposable
             sysMon = main.SystemMonitorDoc;
             if (withoutConsole == null && Status(main).StartsWith("Cannot connect")) {
                 withoutConsole = Status(main);
-                new XboxManagerClass().DefaultConsole = Console("devkit");
+                new XboxManagerClass().DefaultConsole = Kit("devkit");
             }
             return Status(main) == "Connected to devkit";
         });
@@ -116,7 +122,7 @@ public class PixTests : IDisposable
     public void CommandLine_HelpConsoleAnalysisTargetUnknownOptionAndFiles()
     {
         Run(new[] { "-help" }, main => true);
-        Run(new[] { "/X", Console("kit2"), "-a", "pc1" }, main => main.AnalysisTarget == "pc1");
+        Run(new[] { "/X", Kit("kit2"), "-a", "pc1" }, main => main.AnalysisTarget == "pc1");
         Assert.Equal("kit2", new XboxManagerClass().DefaultConsole);
         Run(new[] { "-bogus", "1" }, main => true);
         string other = Path.Combine(dir, "notes.txt");
@@ -136,8 +142,7 @@ public class PixTests : IDisposable
     {
         string before = null;
         Run(new string[0], main => { Click(main, "_MenuItemOptions"); return true; }, f => {
-            var options = f as Options;
-            if (options == null) { f.Close(); return; }
+            if (!(f is Options options)) { f.Close(); return; }
             before = before ?? options.CaptureTimeoutText.Text + " " + options.StartSysMon.Checked;
             options.CaptureTimeoutText.Text = shown.Count == 1 ? "0" : "45";     // 0 is refused and the dialog comes back
             options.StartSysMon.Checked = false;
@@ -158,17 +163,16 @@ public class PixTests : IDisposable
     [Fact]
     public void SelectDevelopmentKit_SetsTheDefaultConsoleThatSysMonThenPolls()
     {
-        string before = null;
-        new XboxManagerClass().DefaultConsole = Console("kit1");
-        Console("kit3");
+        bool clicked = false;
+        new XboxManagerClass().DefaultConsole = Kit("kit1");
+        Kit("kit3");
         Run(new string[0], main => {
-            if (before == null) {
+            if (!clicked)
                 Click(main, "_MenuItemSetDevkit");
-                before = Status(main);
-            }
+            clicked = true;
             return Status(main) == "Connected to kit3";
         }, f => {
-            var selector = f as XboxSelector;
+            var selector = (XboxSelector)f;
             selector.ConsoleName.Text = selector.ConsoleName.Text == "kit1" ? "kit3" : "?";
             ((Button)selector.AcceptButton).PerformClick();
         });
@@ -190,7 +194,7 @@ public class PixTests : IDisposable
             Click(main, "_MenuItemHelpTopics");
             return true;
         }, f => {
-            about = (f as About)?.Version.Text + " | " + (f as About)?.Copyright.Text;
+            about = ((About)f).Version.Text + " | " + ((About)f).Copyright.Text;
             f.Close();
         });
         Assert.Equal(new[] { "0.001 (us) True", "0.5 (GPUCycles) True", "1 (ns) True" }, units);
