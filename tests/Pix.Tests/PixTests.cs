@@ -164,20 +164,27 @@ public class PixTests : IDisposable
     public void SelectDevelopmentKit_SetsTheDefaultConsoleThatSysMonThenPolls()
     {
         bool clicked = false;
+        string again = null;
         new XboxManagerClass().DefaultConsole = Kit("kit1");
         Kit("kit3");
         Run(new string[0], main => {
             if (!clicked)
                 Click(main, "_MenuItemSetDevkit");
             clicked = true;
-            return Status(main) == "Connected to kit3";
+            if (Status(main) != "Connected to kit3")
+                return false;
+            StatusBar bar = main.Controls.OfType<StatusBar>().Single();     // the status bar opens it too
+            typeof(StatusBar).GetMethod("OnPanelClick", Any).Invoke(bar, new object[] { new StatusBarPanelClickEventArgs(bar.Panels[0], MouseButtons.Left, 1, 0, 0) });
+            return true;
         }, f => {
             var selector = (XboxSelector)f;
-            selector.ConsoleName.Text = selector.ConsoleName.Text == "kit1" ? "kit3" : "?";
+            if (selector.ConsoleName.Text != "kit1") { again = selector.ConsoleName.Text; f.Close(); return; }
+            selector.ConsoleName.Text = "kit3";
             ((Button)selector.AcceptButton).PerformClick();
         });
         Assert.Equal("kit3", new XboxManagerClass().DefaultConsole);
-        Assert.Equal(new[] { "Select Development Kit" }, shown);
+        Assert.Equal("kit3", again);
+        Assert.Equal(new[] { "Select Development Kit", "Select Development Kit" }, shown);
     }
 
     [Fact]
