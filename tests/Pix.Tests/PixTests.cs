@@ -97,13 +97,14 @@ public class PixTests : IDisposable
     public void Start_ShowsTheMainWindowAndTheSysMonViewPollsTheStandInConsole()
     {
         string[] menus = null;
-        int buttons = 0;
+        int buttons = 0, sysMonViews = 0;
         string withoutConsole = null;
         SysMonDoc sysMon = null;
         Run(new string[0], main => {
             menus = main.Menu.MenuItems.Cast<MenuItem>().Where(m => m.Visible).Select(m => m.Text.Replace("&", "")).ToArray();
             buttons = main.Controls.OfType<ToolBar>().Single().Buttons.Count;
             sysMon = main.SystemMonitorDoc;
+            sysMonViews = main.MdiChildren.OfType<SysMonView>().Count(v => v.Visible);
             if (withoutConsole == null && Status(main).StartsWith("Cannot connect")) {
                 withoutConsole = Status(main);
                 new XboxManagerClass().DefaultConsole = Kit("devkit");
@@ -112,7 +113,7 @@ public class PixTests : IDisposable
         });
         Assert.Equal(new[] { "File", "Edit", "View", "Window", "Help" }, menus);
         Assert.True(buttons > 5);
-        Assert.True(sysMon.IsActive);
+        Assert.True(sysMon.IsActive && sysMonViews == 1);
         Assert.Equal(0, sysMon.FrameCount);
         Assert.Equal("Cannot connect to ", withoutConsole);
         Assert.Empty(shown);
