@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
 using TraceDumpEngine;
@@ -46,20 +45,12 @@ namespace Pix
             }
             summary.Append( memory.DumpMemAccessMapString( globals ) );
 
-            TextBox text = new TextBox();
-            text.Multiline = true;
-            text.ReadOnly = true;
-            text.WordWrap = false;
-            text.ScrollBars = ScrollBars.Both;
-            text.Font = new Font( FontFamily.GenericMonospace, 9 );
-            text.Dock = DockStyle.Fill;
-            text.Text = summary.ToString();
 
             View view = new View( this, Parent );
             view.ViewName = "CPU Trace";
             view.SetWindowText();
             view.IsAnchorView = true;
-            view.Controls.Add( text );
+            view.Controls.Add( RawView.TextPanel( summary.ToString() ) );
             ViewList.Add( view );
             view.Show();
         }

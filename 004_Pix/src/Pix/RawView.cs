@@ -20,6 +20,17 @@ namespace Pix
                 dump.AppendFormat( " {0:x8}", OpcodeInfo.EndianSwap( words[i] ) );
             }
 
+            Controls.Add( TextPanel( dump.ToString() ) );
+
+            ViewName = "Raw Data";
+            SetWindowText();
+        }
+
+        /// <summary>
+        /// A read-only, monospaced text box filling its view.
+        /// </summary>
+        internal static TextBox TextPanel( string contents )
+        {
             TextBox text = new TextBox();
             text.Multiline = true;
             text.ReadOnly = true;
@@ -27,11 +38,8 @@ namespace Pix
             text.ScrollBars = ScrollBars.Both;
             text.Font = new Font( FontFamily.GenericMonospace, 9 );
             text.Dock = DockStyle.Fill;
-            text.Text = dump.ToString();
-            Controls.Add( text );
-
-            ViewName = "Raw Data";
-            SetWindowText();
+            text.Text = contents;
+            return text;
         }
     }
 }
