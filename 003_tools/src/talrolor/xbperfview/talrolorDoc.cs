@@ -1185,7 +1185,7 @@ namespace talrolor
 					}
 					else
 					{
-						w.Write(",\"{0}\"", _functionSummary[(int)CPU.Cpu0].ToHeaderString(i == 9 ? 11 : i));	// the comment is column 9
+						w.Write(",\"{0}\"", _functionSummary[(int)CPU.Cpu0].ToHeaderString(i));
 					}
 				}
 				w.WriteLine("");
