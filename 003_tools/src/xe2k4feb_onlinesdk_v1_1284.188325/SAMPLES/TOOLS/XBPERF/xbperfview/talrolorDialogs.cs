@@ -33,6 +33,16 @@ namespace talrolor
 			}));
 		}
 
+		// shows a failed debug manager call's error; true when hr is a failure
+		protected bool Failed(int hr)
+		{
+			if (hr < 0)
+			{
+				MessageBox.Show(this, DmAPIs.TranslateError(hr), Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
+			return hr < 0;
+		}
+
 		protected T Add<T>(T control, string text, int x, int y, int width) where T : Control
 		{
 			control.Text = text;
@@ -81,13 +91,10 @@ namespace talrolor
 
 		private void OnOK(object sender, EventArgs e)
 		{
-			int hr = DmAPIs.SetXboxName(_name.Text.Trim(), true);
-			if (hr < 0)
+			if (!Failed(DmAPIs.SetXboxName(_name.Text.Trim(), true)))
 			{
-				MessageBox.Show(this, DmAPIs.TranslateError(hr), Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
-				return;
+				DialogResult = DialogResult.OK;
 			}
-			DialogResult = DialogResult.OK;
 		}
 	}
 
@@ -178,15 +185,6 @@ namespace talrolor
 			_stop.Enabled = false;
 			_start.Click += new EventHandler(OnStart);
 			_stop.Click += new EventHandler(OnStop);
-		}
-
-		private bool Failed(int hr)
-		{
-			if (hr < 0)
-			{
-				MessageBox.Show(this, DmAPIs.TranslateError(hr), Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
-			}
-			return hr < 0;
 		}
 
 		private void OnStart(object sender, EventArgs e)
