@@ -5,7 +5,7 @@ namespace talrolor
 {
 	/// <summary>
 	/// One call of a function on a thread (or a context switch away from it): when it started,
-	/// its nesting level, its times and counter deltas, and flags (1 no begin, 2 no end,
+	/// its times and counter deltas, and flags (1 no begin, 2 no end,
 	/// 4 callback, 8 DPC, 16 recursive).
 	/// </summary>
 	public class CallDataEntry
@@ -19,11 +19,10 @@ namespace talrolor
 			ContextSwitch
 		}
 
-		public CallDataEntry(EntryTypes callType, UInt64 tick, uint level, uint[] counters)
+		public CallDataEntry(EntryTypes callType, UInt64 tick, uint[] counters)
 		{
 			CallType = callType;
 			StartTick = tick;
-			Level = level;
 			StartCounters = counters;
 			LostCounters = new uint[counters.Length];
 			// counter 0 is the time base; the others are the extras shown per function
@@ -38,7 +37,6 @@ namespace talrolor
 
 		public EntryTypes	CallType		{ get; }
 		public UInt64		StartTick		{ get; }
-		public uint			Level			{ get; }
 		public uint[]		StartCounters	{ get; }
 		public uint[]		LostCounters	{ get; }
 		public uint			Flags			{ get; set; }
@@ -58,9 +56,10 @@ namespace talrolor
 	/// </summary>
 	public class CallDataEntryList : CollectionBase
 	{
+		// level: the call's nesting depth, which the callers pass and nothing reads
 		public CallDataEntry Add(CallDataEntry.EntryTypes callType, UInt64 tick, uint level, uint[] counters)
 		{
-			CallDataEntry entry = new CallDataEntry(callType, tick, level, counters);
+			CallDataEntry entry = new CallDataEntry(callType, tick, counters);
 			List.Add(entry);
 			return entry;
 		}
