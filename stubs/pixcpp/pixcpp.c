@@ -1,8 +1,8 @@
-/* Stand-in for pixcpp.dll, PIX's native capture-processing core: the 34 entry points of 004_Pix/src/XDashboard/PixCppInterface.cs
-   (cdecl; a C# bool is a 4-byte int, strings are UTF-8, delegates are function pointers). It keeps what it is given (capture words,
-   render data, an image from the analysis console) and answers later calls from that. What needs the Xbox 360 GPU or Direct3D's
-   shader tools (rendering events, the front buffer, textures, post-transform meshes, shader traces, reassembling a shader) is
-   not here: those calls report nothing and return false (GeneratePDBFromDisassembly: E_NOTIMPL).
+/* Stand-in for pixcpp.dll, PIX's native capture-processing core: the entry points of 004_Pix/src/XDashboard/PixCppInterface.cs
+   that PIX calls (cdecl; a C# bool is a 4-byte int, strings are UTF-8, delegates are function pointers). It keeps what it is given
+   (capture words, render data, an image from the analysis console) and answers later calls from that. What needs the Xbox 360 GPU
+   or Direct3D's shader tools (the front buffer, textures, reassembling a shader) is not here: those calls report nothing and
+   return false (GeneratePDBFromDisassembly: E_NOTIMPL).
 
    Capture (SetCaptureData): the words GpuDoc gathers from the GpuData opcodes of a .pix2, as BinaryReader reads them (stored
    little-endian). Records follow one another up to a 0 word or the end: a header word kind << 24 | n, then n words. A string is
@@ -38,17 +38,13 @@
 #include <string.h>
 #include <unistd.h>
 
-typedef int (*ImageCallback)(int, uint32_t, uint32_t, int, int, int, uint32_t *);
 typedef void (*HierarchyCallback)(int, int, const char *);
 typedef void (*EventNameCallback)(const char *);
-typedef int (*DoneCallback)(int);
 typedef int (*StatCallback)(int, uint32_t, float);
-typedef int (*RenderDoneCallback)(int, uint32_t *);
-typedef void (*WordsCallback)(int, const uint32_t *); /* RenderDataCallback, PreLoadDataCallback, DebuggerDataCallback */
+typedef void (*WordsCallback)(int, const uint32_t *); /* RenderDataCallback, PreLoadDataCallback */
 typedef void (*GeneratePDBCallback)(int, uint8_t *);
 typedef void (*StateCallback)(const char *, const char *, const char *);
 typedef void (*ShaderTextCallback)(const char *, int, int);
-typedef void (*MeshCallback)(int, int, float *, float, float, float, float);
 typedef void (*PixcppImageCallback)(int, const uint32_t *, int, int, int, int);
 typedef int (*TextureCallback)(int, uint32_t, int, int, int, int, uint32_t *);
 typedef int (*TextureDetailsCallback)(uint32_t, uint32_t, int, const char *, int, int, int, int, int, uint32_t, uint32_t);
@@ -229,16 +225,6 @@ void GetPreLoadData(WordsCallback cb)
 	free(words);
 }
 
-void GetCommandBuffer(EventNameCallback cb)
-{
-	char line[4096];
-	for (Record *r = recs; r < recs + nrec; r++)
-		if (r->kind == STATE && r->w[0] == 2) {
-			snprintf(line, sizeof line, "%s %s", r->s[0], r->s[1]);
-			cb(line);
-		}
-}
-
 static void Xml(FILE *f, const char *s)
 {
 	for (; *s; s++)
@@ -296,24 +282,13 @@ static int Pixel(const uint32_t *v, int depth, uint32_t format, float *c)
 
 static uint32_t Byte(float f) { return !(f > 0) ? 0 : f >= 1 ? 255 : (uint32_t)(f * 255 + 0.5f); }
 
-int ConvertImageTo8888(int width, int height, uint32_t format, int isDepthFormat, const uint32_t *source, uint32_t *dest)
+static int ConvertImageTo8888(int width, int height, uint32_t format, int isDepthFormat, const uint32_t *source, uint32_t *dest)
 {
 	float c[4];
 	for (long i = 0; i < (long)width * height; i++) {
 		if (!Pixel(source + i * wordsPerPixel(format, isDepthFormat), isDepthFormat, format, c))
 			return 0;
 		dest[i] = Byte(c[0]) << 24 | Byte(c[1]) << 16 | Byte(c[2]) << 8 | Byte(c[3]);
-	}
-	return 1;
-}
-
-int ConvertImageToFloatOrS8(int width, int height, uint32_t format, int isDepthFormat, int returnStencil, const uint32_t *source, float *dest)
-{
-	float c[4];
-	for (long i = 0; i < (long)width * height; i++) {
-		if (!Pixel(source + i * wordsPerPixel(format, isDepthFormat), isDepthFormat, format, c))
-			return 0;
-		dest[i] = returnStencil ? c[0] * 255 : c[1];
 	}
 	return 1;
 }
@@ -429,11 +404,7 @@ void GetAboutInfo(char *version, char *copyright, char *warning)
 		"of stubs/pixcpp/pixcpp.c and renders no images.");
 }
 
-/* Rendering, textures, meshes and shader traces need the Xbox 360 GPU; the counters and reassembly, D3D's tools. */
-void RenderEvents(ImageCallback imageCallback, StatCallback statCB, DoneCallback doneCB, RenderDoneCallback renderDoneCB) { }
-void GetImage(ImageCallback imageCallback, int eventId) { }
-void GetMesh(int eventId, EventNameCallback columnCB, MeshCallback meshCB) { }
-void GetVertexShaderData(int eventId, int vertex, WordsCallback debuggerDataCallback) { }
+/* The front buffer and textures need the Xbox 360 GPU; reassembly, D3D's tools. */
 int GetFrontBuffer(int eventId, PixcppImageCallback imageCB, PixcppImageDetailsCallback detailsCB, int scaleToWidth, int scaleToHeight,
 	int videoWidth, int videoHeight) { return 0; }
 int GetTexture(int eventId, int pixelShader, uint32_t samplerIndex, uint32_t arrayIndex, uint32_t mipIndex, uint32_t flags,
@@ -442,5 +413,4 @@ int GetTextureDetails(int eventId, int pixelShader, uint32_t samplerIndex, uint3
 	TextureDetailsCallback textureCallback) { return 0; }
 int SaveTextureToDDS(int eventId, int pixelShader, uint32_t samplerIndex, uint32_t arrayIndex, uint32_t mipIndex, uint32_t flags,
 	const char *filename) { return 0; }
-float GetCounter(int counterID, float invalidValue) { return invalidValue; }
 int GeneratePDBFromDisassembly(GeneratePDBCallback pdbCB, const char *disassembly) { return (int)0x80004001; }
