@@ -11,22 +11,19 @@ namespace Pix
 	public class ColumnSelect : Form
 	{
 		private TreeGrid _Grid;
-		private int[] _DefaultColumns;
 		private CheckedListBox _List;
-		private Button _Up, _Down, _Default;
+		private Button _Up, _Down;
 
+		// defaultColumns: every caller (ShowSelectColumnsUI()) passes none
 		public ColumnSelect(TreeGrid grid, int[] defaultColumns)
 		{
 			_Grid = grid;
-			_DefaultColumns = defaultColumns;
 
 			_List = new CheckedListBox();
 			_List.SetBounds(8, 8, 220, 300);
 			_List.CheckOnClick = true;
 			_Up = AddButton("Move Up", 8);
 			_Down = AddButton("Move Down", 38);
-			_Default = AddButton("Default", 68);
-			_Default.Visible = defaultColumns != null;
 			Button ok = AddButton(Loc.Get("OK"), 254);
 			ok.DialogResult = DialogResult.OK;
 			Button cancel = AddButton(Loc.Get("&Cancel"), 284);
@@ -59,7 +56,6 @@ namespace Pix
 		// The shown columns checked and in order, then the others
 		private void Fill(ArrayList shown)
 		{
-			_List.Items.Clear();
 			foreach (TreeGridColumn column in shown)
 				_List.Items.Add(column, true);
 			foreach (TreeGridColumn column in _Grid.Columns)
@@ -69,15 +65,6 @@ namespace Pix
 
 		private void Button_Click(object sender, EventArgs e)
 		{
-			if (sender == _Default)
-			{
-				ArrayList shown = new ArrayList();
-				foreach (int id in _DefaultColumns)
-					if ((int)_Grid.IDToOrdinal[id] >= 0)
-						shown.Add(_Grid.Columns[(int)_Grid.IDToOrdinal[id]]);
-				Fill(shown);
-				return;
-			}
 			if (sender != _Up && sender != _Down)
 				return;
 			int index = _List.SelectedIndex;
