@@ -14,7 +14,7 @@ using Xunit;
 
 // PIX as a user runs it: Pix.exe's Main, its menus, on the stand-in console (a folder) and a fresh PIX registry key.
 // A timer inside every message loop records each modal form (message box or dialog) and answers it, so none stays open.
-public class PixTests : IDisposable
+public partial class PixTests : IDisposable
 {
     const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
     readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pix-" + Guid.NewGuid().ToString("N"))).FullName;
