@@ -47,8 +47,8 @@ namespace talrolor
 			{
 				CallDataEntry parent = LastCallEntry();
 				parent.CallOutTime += callEntry.TotalTime;
-				// the overhead of this call was spent inside its caller
-				parent.LostTime += _perCallOverhead;
+				// the overhead of this call was spent inside every call open on the stack
+				AdjustLostTime(_perCallOverhead, new uint[0]);
 				for (int i = 0; i < callEntry.TotalCounters.Length; i++)
 				{
 					parent.CallOutCounters[i] += callEntry.TotalCounters[i];
