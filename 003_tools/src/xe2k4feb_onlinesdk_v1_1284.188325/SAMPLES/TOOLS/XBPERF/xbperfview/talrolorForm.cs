@@ -3237,7 +3237,10 @@ namespace talrolor
 
         private void _tabControl_SelectedIndexChanged(object sender, System.EventArgs e)
         {
-
+            // Mono lays a list view out again only on a change: the list of a tab that was hidden then is laid out now, header shown
+            ListView list = (ListView)_tabControl.SelectedTab.Controls[0];
+            list.BeginUpdate();
+            list.EndUpdate();
         }
 
         private void LaunchSelectedInVS(string filename, uint lineNumber)
