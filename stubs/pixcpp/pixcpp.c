@@ -2,7 +2,7 @@
    that PIX calls (cdecl; a C# bool is a 4-byte int, strings are UTF-8, delegates are function pointers). It keeps what it is given
    (capture words, render data, an image from the analysis console) and answers later calls from that. What needs the Xbox 360 GPU
    or Direct3D's shader tools (the front buffer, textures, reassembling a shader) is not here: those calls report nothing and
-   return false (GeneratePDBFromDisassembly: E_NOTIMPL).
+   return false (GeneratePDBFromDisassembly makes only a source map, below).
 
    Capture (SetCaptureData): the words GpuDoc gathers from the GpuData opcodes of a .pix2, as BinaryReader reads them (stored
    little-endian). Records follow one another up to a 0 word or the end: a header word kind << 24 | n, then n words. A string is
@@ -413,4 +413,53 @@ int GetTextureDetails(int eventId, int pixelShader, uint32_t samplerIndex, uint3
 	TextureDetailsCallback textureCallback) { return 0; }
 int SaveTextureToDDS(int eventId, int pixelShader, uint32_t samplerIndex, uint32_t arrayIndex, uint32_t mipIndex, uint32_t flags,
 	const char *filename) { return 0; }
-int GeneratePDBFromDisassembly(GeneratePDBCallback pdbCB, const char *disassembly) { return (int)0x80004001; }
+
+/* GeneratePDBFromDisassembly: the UPDB XML that PIX's PDB reads (<shader-pdb>), from the disassembly text alone. Its one file is
+   the text itself (path "", the debugger's Disassembly tab), the tool "Assembler". The first line that is not blank or a comment
+   (// or ;) names the target and the pdbHint; each later line is one instruction, pc 0, 1, ... mapped to its line number, except
+   config, def* and dcl* lines. No constants or variables. E_FAIL when no instruction is found. */
+static const char *Word(const char *s, char *w)
+{
+	int n = 0;
+	while (*s == ' ' || *s == '\t' || *s == '\r')
+		s++;
+	for (; *s && !strchr(" \t\r\n", *s); s++)
+		if (n < 63)
+			w[n++] = *s;
+	w[n] = 0;
+	while (*s && *s++ != '\n')
+		;
+	return s;
+}
+
+int GeneratePDBFromDisassembly(GeneratePDBCallback pdbCB, const char *disassembly)
+{
+	char target[64] = "", w[64], *xml = NULL;
+	size_t size = 0;
+	int n = 0, line = 1, *lines;
+	if (!disassembly || !(lines = malloc(sizeof(int) * (strlen(disassembly) + 1))))
+		return (int)0x80004005;
+	for (const char *s = disassembly; *s; line++) {
+		s = Word(s, w);
+		if (!*w || !strncmp(w, "//", 2) || *w == ';')
+			continue;
+		if (!*target)
+			strcpy(target, w);
+		else if (strcmp(w, "config") && strncmp(w, "def", 3) && strncmp(w, "dcl", 3))
+			lines[n++] = line;
+	}
+	FILE *f = open_memstream(&xml, &size);
+	fputs("<?xml version=\"1.0\"?>\n<shader-pdb version=\"2712\" pdbHint=\"", f); Xml(f, target);
+	fputs("\">\n<files>\n<file id=\"0\" path=\"\">", f); Xml(f, disassembly);
+	fputs("</file>\n</files>\n<tool name=\"Assembler\"/>\n<shaders>\n<shader target=\"", f); Xml(f, target);
+	fputs("\" pdbHint=\"", f); Xml(f, target); fputs("\">\n<sourcemap>\n", f);
+	for (int pc = 0; pc < n; pc++)
+		fprintf(f, "<statement pc=\"%d\" file=\"0\" line=\"%d\"/>\n", pc, lines[pc]);
+	fputs("</sourcemap>\n</shader>\n</shaders>\n</shader-pdb>\n", f);
+	fclose(f);
+	if (n)
+		pdbCB((int)size, (uint8_t *)xml);
+	free(lines);
+	free(xml);
+	return n ? 0 : (int)0x80004005;
+}

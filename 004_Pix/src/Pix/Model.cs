@@ -479,7 +479,7 @@ public void SetBreakpointState()
                 {
                     b.State.EffectiveSourceLocation = shaderPdb.SourceLocationOf(b.State.Address);
                     b.State.Hits = 0;
-                    gpu.SetBreakpoint(b.State.Address, true);
+                    if (!b.Disabled) gpu.SetBreakpoint(b.State.Address, true);
                 }
                 else
                 {
@@ -642,6 +642,7 @@ public void StartDebugging()
     {
         Step();
     }
+    else HandlePCChange(this, new PCChangeEventArgs(gpu.PC));
 }
 
 /// <summary>

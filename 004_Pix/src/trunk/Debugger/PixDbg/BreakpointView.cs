@@ -43,6 +43,7 @@ namespace Pix
         private ToolStripMenuItem removeAllBreakpointsMenuItem;
         private ImageList breakpointImages;
         private ToolStripMenuItem InsertRemoveBreakpoint;
+        private ToolStripMenuItem enableDisableBreakpointMenuItem;
         #endregion // Component variables
 
 
@@ -60,6 +61,9 @@ namespace Pix
 
         private void enableDisableBreakpointMenuItem_Click(object sender, System.EventArgs e)
         {
+            foreach (Breakpoint b in this.Model.GetBreakpointsFor(new SourceLocation(this.Path, this.contextMenuFocus)))
+                b.Disabled = !b.Disabled;
+            this.Model.SetBreakpointState();
 
         }
 
@@ -112,7 +116,7 @@ namespace Pix
                 foreach (Breakpoint b in this.Breakpoints)
                 {
                     yoffset = LineToScreen(this.Model.GetEffectiveLineNumber(b));
-                    e.Graphics.DrawImage(this.breakpointImage, 0, yoffset + 3);
+                    e.Graphics.DrawImage(b.Disabled ? this.disabledBreakpointImage : this.breakpointImage, 0, yoffset + 3);
                 }
             }
 
@@ -208,6 +212,7 @@ namespace Pix
             this.removeAllBreakpointsMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.breakpointImages = new System.Windows.Forms.ImageList(this.components);
             this.InsertRemoveBreakpoint = new System.Windows.Forms.ToolStripMenuItem();
+            this.enableDisableBreakpointMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.breakpointContextMenuStrip.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -215,6 +220,7 @@ namespace Pix
             // 
             this.breakpointContextMenuStrip.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.InsertRemoveBreakpoint,
+            this.enableDisableBreakpointMenuItem,
             this.removeAllBreakpointsMenuItem});
             this.breakpointContextMenuStrip.Name = "contextMenuStrip1";
             resources.ApplyResources(this.breakpointContextMenuStrip, "breakpointContextMenuStrip");
@@ -240,6 +246,9 @@ namespace Pix
             this.InsertRemoveBreakpoint.Name = "InsertRemoveBreakpoint";
             resources.ApplyResources(this.InsertRemoveBreakpoint, "InsertRemoveBreakpoint");
             this.InsertRemoveBreakpoint.Click += new System.EventHandler(this.InsertRemoveBreakpoint_Click);
+            this.enableDisableBreakpointMenuItem.Name = "enableDisableBreakpointMenuItem";
+            resources.ApplyResources(this.enableDisableBreakpointMenuItem, "enableDisableBreakpointMenuItem");
+            this.enableDisableBreakpointMenuItem.Click += new System.EventHandler(this.enableDisableBreakpointMenuItem_Click);
             // 
             // BreakpointView
             // 

@@ -352,6 +352,7 @@ namespace Pix
                 model = value;
                 model.OnSourceLocationChange += MainForm_SourceLocChange;
                 model.OnDebuggingStartStop += MainForm_DebuggerStartStop;
+                model.OnBreakpointChange += (sender, e) => Registry.SetValue(kConfigurationKey, kConfigurationValue, model.GetPersistentState());
 
                 string state = (string)Registry.GetValue(kConfigurationKey, kConfigurationValue, "");
                 if (state != null && state.Length > 0)

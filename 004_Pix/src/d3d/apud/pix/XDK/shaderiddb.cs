@@ -95,6 +95,7 @@ namespace Pix {
 	public class Breakpoint {
 		public BreakpointSpecification Specification;
 		public BreakpointState State;
+		public bool Disabled;
 
 		public Breakpoint() {
 		}

@@ -88,7 +88,7 @@ namespace Pix
             try
             {
                 string text;
-                if (mainWindow.CurrentDocument == null)
+                if (!(mainWindow.CurrentDocument is GpuDoc))
                 {
                     text = File.ReadAllText(path);
                 }

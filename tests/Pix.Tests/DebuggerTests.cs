@@ -1,0 +1,120 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Pix;
+using Xunit;
+
+// The shader debugger: File > Open (here the command line) of a .trace, on a trace, its UPDB and sources that the tests write.
+public partial class PixTests
+{
+    // A pixel shader of five instructions: main (shader.hlsl) multiplies the colour by the constant tint, calls brighten
+    // (common.hlsli) and writes oC0. Each trace instruction is one source line (pc n is PC 2n); the call sets csp and cs0.
+    string DebugTrace(string pdbPathHint = null)
+    {
+        string hlsl = Path.Combine(dir, "shader.hlsl"), hlsli = Path.Combine(dir, "common.hlsli"), updb = Path.Combine(dir, "shader.updb");
+        File.WriteAllText(hlsl, "#include \"common.hlsli\"\nfloat4 tint : register(c0);\n\nfloat4 main(float4 color : COLOR0) : COLOR0\n{\n" +
+            "    float4 c = color * tint;\n    c.rgb = brighten(c.rgb);\n    return c;\n}\n");
+        File.WriteAllText(updb, $@"<shader-pdb version=""2712"" pdbHint=""tint_ps"">
+  <files>
+    <file id=""1"" path=""{hlsl}"">{File.ReadAllText(hlsl)}</file>
+    <file id=""2"" path=""{hlsli}"">float3 brighten(float3 rgb)
+{{
+    return rgb + 0.25;
+}}
+</file>
+  </files>
+  <tool name=""Compiler"">
+  </tool>
+  <shaders>
+    <shader entrypoint=""main"" target=""ps_3_0"" pdbHint=""tint_ps"">
+      <constanttable>
+        <constant register=""c0"" count=""1"">
+          <type name=""tint"" class=""vector"" type=""float"" rows=""1"" columns=""4""/>
+        </constant>
+      </constanttable>
+      <sourcemap>
+        <statement pc=""0"" file=""1"" line=""6""/>
+        <statement pc=""1"" file=""1"" line=""7""/>
+        <statement pc=""2"" file=""1"" line=""8""/>
+        <statement pc=""3"" file=""2"" line=""3""/>
+        <statement pc=""4"" file=""2"" line=""4""/>
+      </sourcemap>
+      <variables>
+        <variable id=""1"">
+          <type name=""c"" class=""vector"" type=""float"" rows=""1"" columns=""4""/>
+        </variable>
+      </variables>
+      <variableDebugInfo>
+        {string.Concat(Enumerable.Range(0, 4).Select(i => $@"<info varID=""1"" component=""{i}"" live=""true"" reg=""r1.{"xyzw"[i]}"" at=""true"" pc=""1""/>"))}
+      </variableDebugInfo>
+    </shader>
+  </shaders>
+</shader-pdb>");
+        string trace = Path.Combine(dir, "tint.trace");
+        File.WriteAllText(trace, $@"<shaderDebugPackage pdbHint=""tint_ps"" pdbPathHint=""{pdbPathHint ?? updb}"" shaderType=""ps"">
+  <disassembly>xps_3_0
+    config AutoSerialize=false
+    mul r1, r0, c0
+    call l0
+    mov oC0, r1
+    add r1.xyz, r1, c252.x
+    ret
+</disassembly>
+  <trace>
+    <instruction PC=""0""><inputs><register name=""r0"" x=""0.5"" y=""0.25"" z=""1"" w=""1""/><register name=""c0"" x=""2"" y=""2"" z=""0.5"" w=""1""/></inputs>
+      <outputs><register name=""r1"" x=""1"" y=""0.5"" z=""0.5"" w=""1""/></outputs></instruction>
+    <instruction PC=""1""><outputs><register name=""csp"" x=""0""/><register name=""cs0"" x=""1""/></outputs></instruction>
+    <instruction PC=""3""><inputs><register name=""r1"" x=""1"" y=""0.5"" z=""0.5"" w=""1""/><register name=""c252"" x=""0.25""/></inputs>
+      <outputs><register name=""r1"" x=""1.25"" y=""0.75"" z=""0.75""/></outputs></instruction>
+    <instruction PC=""4""><outputs><register name=""csp"" x=""-1""/></outputs></instruction>
+    <instruction PC=""2""><inputs><register name=""r1"" x=""1.25"" y=""0.75"" z=""0.75"" w=""1""/></inputs>
+      <outputs><register name=""oC0"" x=""1.25"" y=""0.75"" z=""0.75"" w=""1""/></outputs></instruction>
+  </trace>
+</shaderDebugPackage>");
+        return trace;
+    }
+
+    static DebuggerPanel Debugger(MainWindow main) => main.MdiChildren.SelectMany(v => v.Controls.OfType<DebuggerPanel>()).SingleOrDefault();
+    static string[] Rows(DebuggerPanel p, string list) =>
+        Field<ListView>(p, list).Items.Cast<ListViewItem>().Select(i => string.Join(" ", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text))).ToArray();
+    static string[] Rows(TreeGrid grid)
+    {
+        var rows = new System.Collections.Generic.List<string>();
+        for (TreeGridRow row = grid.FirstItem; row != null; row = row.NextItem)
+            rows.Add(string.Join(" ", Enumerable.Range(0, 4).Select(i => row.GetValue(i))));
+        return rows.ToArray();
+    }
+    static SourceViewFrame Source(DebuggerPanel p) => (SourceViewFrame)Field<TabControl>(p, "tabControl1").SelectedTab.Controls[0];
+    static string At(DebuggerPanel p) => Path.GetFileName(Source(p).Path) + ":" + Field<int>(Field<Control>(Source(p), "breakpointView"), "PCLine");
+
+    [Fact]
+    public void DebuggerTrace_ShowsTheSourceAtTheCurrentLineRegistersAutosConstantsVariablesAndCallStack()
+    {
+        string trace = DebugTrace();
+        string[] tabs = null, registers = null, autos = null, constants = null, stack = null, variables = null;
+        string at = null, text = null;
+        Run(new[] { trace }, main => {
+            DebuggerPanel p = Debugger(main);
+            tabs = Field<TabControl>(p, "tabControl1").TabPages.Cast<TabPage>().Select(t => t.Text).ToArray();
+            at = At(p);
+            text = Field<RichTextBox>(Source(p), "sourceView").Lines[5];
+            registers = Rows(p, "RegistersView");
+            autos = Rows(p, "AutosView");
+            constants = Rows(Field<TreeGrid>(p, "treeGrid1"));
+            stack = Rows(p, "callStackListView");
+            Field<ToolStripItem>(p, "stepInToolStripButton").PerformClick();
+            variables = Rows(Field<TreeGrid>(p, "variableTreeGrid"));
+            return true;
+        });
+        Assert.Equal(new[] { "common.hlsli", "shader.hlsl" }, tabs);
+        Assert.Equal("shader.hlsl:6", at);
+        Assert.Equal("    float4 c = color * tint;", text);
+        Assert.Equal(new[] { "r0 (0.5, 0.25, 1, 1)", "lsp0 -1", "c0 (2, 2, 0.5, 1)", "c252 (0.25, _, _, _)" }, registers);
+        Assert.Equal(new[] { "r0 (0.5, 0.25, 1, 1)", "r1 (_, _, _, _)", "c0 (2, 2, 0.5, 1)" }, autos);
+        Assert.Equal(new[] { "tint 2, 2, 0.5, 1 float4 c0" }, constants);
+        Assert.Equal(new[] { Path.Combine(dir, "shader.hlsl") + " line 6" }, stack);
+        Assert.Equal(new[] { "c 1, 0.5, 0.5, 1 float4 r1" }, variables);
+        Assert.Empty(shown);
+    }
+}
