@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Pix;
+using View = Pix.View;
 using Xunit;
 
 // The shader debugger: File > Open (here the command line) of a .trace, on a trace, its UPDB and sources that the tests write.
@@ -87,6 +88,18 @@ public partial class PixTests
     }
     static SourceViewFrame Source(DebuggerPanel p) => (SourceViewFrame)Field<TabControl>(p, "tabControl1").SelectedTab.Controls[0];
     static string At(DebuggerPanel p) => Path.GetFileName(Source(p).Path) + ":" + Field<int>(Field<Control>(Source(p), "breakpointView"), "PCLine");
+    static string Press(DebuggerPanel p, string button)
+    {
+        Field<ToolStripItem>(p, button).PerformClick();
+        return At(p);
+    }
+    Control Margin(DebuggerPanel p, string file, int line, MouseButtons button)   // a click in the breakpoint margin beside the line
+    {
+        var margin = Field<Control>(Field<System.Collections.Generic.Dictionary<string, SourceViewFrame>>(p, "sources")[Path.Combine(dir, file)], "breakpointView");
+        margin.GetType().GetMethod(button == MouseButtons.Left ? "OnMouseUp" : "OnMouseDown", Any)
+            .Invoke(margin, new object[] { new MouseEventArgs(button, 1, 4, (line - 1) * 16 + 4, 0) });
+        return margin;
+    }
 
     [Fact]
     public void DebuggerTrace_ShowsTheSourceAtTheCurrentLineRegistersAutosConstantsVariablesAndCallStack()
@@ -116,5 +129,85 @@ public partial class PixTests
         Assert.Equal(new[] { Path.Combine(dir, "shader.hlsl") + " line 6" }, stack);
         Assert.Equal(new[] { "c 1, 0.5, 0.5, 1 float4 r1" }, variables);
         Assert.Empty(shown);
+    }
+
+    [Fact]
+    public void DebuggerTrace_StepsContinuesRestartsStopsAtBreakpointsShowsThePC_AndKeepsBreakpointsForTheNextStart()
+    {
+        string trace = DebugTrace();
+        var seen = new System.Collections.Generic.List<string>();
+        Run(new[] { trace }, main => {
+            DebuggerPanel p = Debugger(main);
+            seen.Add(string.Join(" ", new[] { "stepInToolStripButton", "stepInToolStripButton" }.Select(b => Press(p, b))));
+            seen.Add(string.Join("|", Rows(p, "callStackListView").Select(Path.GetFileName)));
+            seen.Add(string.Join(" ", new[] { "StepOutToolStripButton", "restartToolStripButton", "stepInToolStripButton", "stepOverToolStripButton",
+                "restartToolStripButton" }.Select(b => Press(p, b))));
+            Margin(p, "common.hlsli", 3, MouseButtons.Left);
+            seen.Add(Press(p, "continueToolStripButton"));
+            Control margin = Margin(p, "common.hlsli", 3, MouseButtons.Right);
+            Field<ToolStripItem>(margin, "enableDisableBreakpointMenuItem").PerformClick();
+            Field<ContextMenuStrip>(margin, "breakpointContextMenuStrip").Close();
+            Press(p, "restartToolStripButton");
+            seen.Add(Press(p, "continueToolStripButton") + " " + p.Model.Stopped);
+            Margin(p, "common.hlsli", 3, MouseButtons.Left);
+            Margin(p, "shader.hlsl", 7, MouseButtons.Left);
+            Field<TabControl>(p, "tabControl1").SelectedIndex = 0;
+            seen.Add(Path.GetFileName(Source(p).Path) + " " + Press(p, "showPCToolStripButton"));
+            return true;
+        });
+        Run(new[] { trace }, main => {
+            DebuggerPanel p = Debugger(main);
+            seen.Add(string.Join(" ", p.Model.GetBreakpointsFor(Path.Combine(dir, "shader.hlsl")).Select(b => b.Specification.SourceLocation.LineNumber)));
+            seen.Add(Press(p, "continueToolStripButton"));
+            return true;
+        });
+        Assert.Equal(new[] { "shader.hlsl:7 common.hlsli:3", "common.hlsli line 3|shader.hlsl line 7",
+            "shader.hlsl:8 shader.hlsl:6 shader.hlsl:7 shader.hlsl:8 shader.hlsl:6", "common.hlsli:3", "shader.hlsl:8 True",
+            "common.hlsli shader.hlsl:8", "7", "shader.hlsl:7" }, seen);
+        Assert.Empty(shown);
+    }
+
+    [Fact]
+    public void DebuggerTrace_TheFloatFormatPickedInTheGpuViewsDebuggerChangesHowValuesShow()
+    {
+        string trace = DebugTrace();
+        var values = new System.Collections.Generic.List<string>();
+        Run(new string[0], main => {
+            var debugger = new Pix.Debugger(null, null, main);     // the GPU view's Debugger tab, in a view of its own
+            new View(new PixDoc(main), main).Controls.Add(debugger);
+            DebuggerPanel p = Field<DebuggerPanel>(debugger, "_SingleStepperPanel");
+            p.SetTrace(File.ReadAllText(trace), debugger);          // as its InitializeDebuggerPanels does with the GPU's trace
+            debugger.GetType().GetMethod("SelectDebugger", Any).Invoke(debugger, new object[] { true });
+            var combo = Field<ComboBox>(debugger, "_FloatFormatCombo");
+            foreach (int format in new[] { 1, 2, 0 }) {
+                combo.SelectedIndex = format;
+                combo.GetType().GetMethod("OnSelectionChangeCommitted", Any).Invoke(combo, new object[] { EventArgs.Empty });
+                values.Add(Rows(p, "AutosView")[0] + " | " + Rows(Field<TreeGrid>(p, "treeGrid1"))[0]);
+            }
+            return true;
+        });
+        Assert.Equal(new[] { "r0 (0x3f000000, 0x3e800000, 0x3f800000, 0x3f800000) | tint 0x40000000, 0x40000000, 0x3f000000, 0x3f800000 float4 c0",
+            "r0 (0.500000, 0.250000, 1.000000, 1.000000) | tint 2.000000, 2.000000, 0.500000, 1.000000 float4 c0",
+            "r0 (0.5, 0.25, 1, 1) | tint 2, 2, 0.5, 1 float4 c0" }, values);
+        Assert.Empty(shown);
+    }
+
+    [Fact]
+    public void DebuggerTrace_WhoseUpdbIsMissingDebugsTheGeneratedDisassemblySource_AndANonTraceGivesTheMessage()
+    {
+        string trace = DebugTrace(Path.Combine(dir, "missing.updb")), notTrace = Path.Combine(dir, "notes.trace");
+        File.WriteAllText(notTrace, "not a trace");
+        string tabs = null, at = null;
+        Run(new[] { trace }, main => {
+            DebuggerPanel p = Debugger(main);
+            tabs = string.Join("|", Field<TabControl>(p, "tabControl1").TabPages.Cast<TabPage>().Select(t => t.Text));
+            at = At(p) + " " + Field<RichTextBox>(Source(p), "sourceView").Lines[2].Trim() + " " + string.Join(" ", new[] { "stepInToolStripButton",
+                "stepInToolStripButton", "stepOverToolStripButton" }.Select(b => Press(p, b)));
+            return true;
+        });
+        Run(new[] { notTrace }, main => true);
+        Assert.Equal("Disassembly", tabs);
+        Assert.Equal(":3 mul r1, r0, c0 :4 :6 :7", at);
+        Assert.Equal(new[] { "Could not open trace file " + notTrace }, shown);
     }
 }
