@@ -384,6 +384,7 @@ namespace Pix {
         //--------------------------------------------------------------------------------------
         private void MenuItemHandler( object sender, System.EventArgs e )
         {
+            sender = Original( (MenuItem)sender );
             if( sender == _MenuItemNew )                New( 0 );
             else if( sender == _MenuItemGpu )           New( 2 );
             else if( sender == _MenuItemCpuTrace )      New( 4 );
@@ -533,6 +534,28 @@ namespace Pix {
                     if(row!=null)
                         doc.GotoItem(row);
                 }
+            }
+        }
+
+        // Mono shows an MDI child's own menu merged into a clone of this menu, where Windows hands a clone's click and popup on to
+        // its original and shows the original's state: a clone's original is found by its place, and a popup copies the state over.
+        private MenuItem Original( MenuItem item ) {
+            if( item.Parent is MenuItem )
+                return Original( (MenuItem)item.Parent ).MenuItems[item.Index];
+            foreach( MenuItem top in Menu.MenuItems )
+                if( top.Text == item.Text )
+                    return top;
+            return item;
+        }
+
+        private void ShowOriginal( object sender, System.EventArgs e ) {
+            foreach( MenuItem item in ((MenuItem)sender).MenuItems ) {
+                MenuItem original = Original( item );
+                item.Text = original.Text;
+                item.Visible = original.Visible;
+                item.Enabled = original.Enabled;
+                item.Checked = original.Checked;
+                ShowOriginal( item, e );
             }
         }
 
@@ -1387,7 +1410,12 @@ namespace Pix {
             this._MenuItemFind.Click += new EventHandler( this._MenuItemFind_Click );            
             this.Resize += new EventHandler( this.MainWindow_Resize );
             this.SetMenusClosed();
+            foreach( MenuItem top in Menu.MenuItems )
+                top.Popup += new EventHandler( ShowOriginal );
             MdiChildActivate += new EventHandler(this.MainWindow_MdiChildActivate);
+            foreach( Control client in Controls )       // Mono raises no MdiChildActivate when the last child closes
+                if( client is MdiClient )
+                    client.ControlRemoved += delegate { MainWindow_MdiChildActivate( null, null ); };
 
             // Open Registry Area to save in the absolute locations preferences
             _RecentFileKey = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\XenonSDK\PIX\Recent File List");
@@ -2540,7 +2568,7 @@ namespace Pix {
         }
 
         private void WindowChosen( object sender, System.EventArgs e ) {
-            MenuItem item = (MenuItem)sender;
+            MenuItem item = Original( (MenuItem)sender );
             if( item == _MenuItemTileHorizontal )
                 LayoutMdi(MdiLayout.TileHorizontal);
             else if( item == _MenuItemTileVertical )

@@ -684,8 +684,8 @@ namespace Pix
 
         public void CloseAllViews()
         {
-            while (ViewList.Count != 0)
-                ((View)ViewList[0]).Close();
+            foreach (View view in ViewList.ToArray())   // once each: Mono raises no Closed for a Close() inside the view's own Closing
+                view.Close();
         }
 
         public void UpdateAllWindowText()
