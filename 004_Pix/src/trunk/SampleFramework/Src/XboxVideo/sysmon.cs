@@ -131,6 +131,7 @@ namespace Pix
                 }
                 stream.Close();
                 IsDirty = false;
+                NeedsRename = false;    // saved under a name: closing must not delete it as a file PIX started
             }
             catch (Exception ex) 
             {
@@ -300,6 +301,7 @@ namespace Pix
                 while(pos < block.Length)
                 {
                     info.GetOpcodeInfo(pos, this);
+                    if (info.NextOpcodeOffset == 0) info.NextOpcodeOffset = 1;     // a word of size 0 (the end of a console's block) is passed over
                     if (pos + info.NextOpcodeOffset > block.Length)
                     {
                         pos = block.Length;
@@ -325,6 +327,7 @@ namespace Pix
                 while(pos < block.Length)
                 {
                     info.GetOpcodeInfo(pos, this);
+                    if (info.NextOpcodeOffset == 0) info.NextOpcodeOffset = 1;     // a word of size 0 (the end of a console's block) is passed over
                     if (pos + info.NextOpcodeOffset > block.Length)
                     {
                         pos = block.Length;
