@@ -132,7 +132,7 @@ public partial class PixTests : IDisposable
         Assert.Equal(new[] { Loc.Get("CommandLineHelp"), Loc.Get("InvalidCommandLine"), Loc.Get("DoesNotContainCapture") }, shown);
         string capture = SysMonCapture();
         View view = null;
-        Run(new[] { capture }, main => (view = main.MdiChildren.OfType<View>().SingleOrDefault()) != null);
+        Run(new[] { capture }, main => (view = main.MdiChildren.OfType<View>().SingleOrDefault()) != null && ((SysMonDoc)view.ViewDocument).FrameCount > 0);
         Assert.IsType<SysMonView>(view);
         Assert.Equal(capture, view.ViewDocument.FullName);
         Assert.Equal(3, ((SysMonDoc)view.ViewDocument).FrameCount);

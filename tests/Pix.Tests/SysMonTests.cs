@@ -10,14 +10,14 @@ using Xunit;
 // The System Monitor: live on the stand-in console (its pixcmd answers), and a saved SysMon file opened again.
 public partial class PixTests
 {
-    static IEnumerable<uint> Counter(uint id, float value) => new[] { 2u << 24 | 0x00200000 | id, BitConverter.ToUInt32(BitConverter.GetBytes(value), 0) };
+    static IEnumerable<uint> CounterWords(uint id, float value) => new[] { 2u << 24 | 0x00200000 | id, BitConverter.ToUInt32(BitConverter.GetBytes(value), 0) };
 
     // One block of counter data as the console sends it (big-endian words): 24 frames, each its Frame Count, the frame time
     // (Frames per Second), %Thread0 Idle 10, 20, 30 in turn and Frame Time (ms) 20; a word of size 0 ends the block.
-    static uint[] SysMonBlock() => Enumerable.Range(1, 24).SelectMany(f => Counter(0x20002, f).Concat(Counter(0x20001, 0.02f))
-        .Concat(Counter(0x10009, 10 * (1 + (f - 1) % 3))).Concat(Counter(0x20000, 20))).Concat(new[] { 0u }).Select(Swap).ToArray();
+    static uint[] SysMonBlock() => Enumerable.Range(1, 24).SelectMany(f => CounterWords(0x20002, f).Concat(CounterWords(0x20001, 0.02f))
+        .Concat(CounterWords(0x10009, 10 * (1 + (f - 1) % 3))).Concat(CounterWords(0x20000, 20))).Concat(new[] { 0u }).Select(Swap).ToArray();
 
-    static string Rows(SysMonView view)   // the counter list: name, scale, minimum, maximum, average, current
+    static string CounterRows(SysMonView view)   // the counter list: name, scale, minimum, maximum, average, current
     {
         var rows = new List<string>();
         for (TreeGridRow row = Field<CmdTreeGrid>(view, "_Counters").FirstItem; row != null; row = row.NextItem)
@@ -44,10 +44,9 @@ public partial class PixTests
         File.WriteAllText(Path.Combine(replies, "pixcmd r"), "203- OK " + block.Length + "\n");
         string csv = Path.Combine(dir, "counters.csv"), saved = Path.Combine(dir, "live.pix2");
         var seen = new List<string>();
-        SysMonView view = null;
         Run(new string[0], main => {
-            view = (SysMonView)main.ActiveMdiChild;
-            string rows = Rows(view);
+            var view = (SysMonView)main.ActiveMdiChild;
+            string rows = CounterRows(view);
             if (rows.EndsWith(" ") || view.IsPaused && Field<Label>(view, "_CursorText").Text == "")
                 return false;     // no poll answered yet, or the paused graph not drawn yet
             seen.Add(rows);
@@ -103,8 +102,8 @@ public partial class PixTests
             2, 0, BitConverter.ToUInt32(BitConverter.GetBytes(80f), 0), 3, 0xFFFFFFFF, 5, 0xFF808080, 6, 0 };
         words[0] = 50 | (uint)words.Count << 24;
         for (int f = 1; f <= 6; f++)
-            words.AddRange(Counter(0x20002, f).Concat(Counter(0x10009, 10 * f)).Concat(Counter(0x20000, 16)).Concat(f % 3 == 0 ? new[] { 0u } : new uint[0])
-                .Select(w => Swap(w)));
+            words.AddRange(CounterWords(0x20002, f).Concat(CounterWords(0x10009, 10 * f)).Concat(CounterWords(0x20000, 16)).Concat(f % 3 == 0 ? new[] { 0u } : new uint[0])
+                .Select(Swap));
         string file = Path.Combine(dir, "saved.pix2");
         File.WriteAllBytes(file, words.SelectMany(BitConverter.GetBytes).ToArray());
         string seen = null;
@@ -112,10 +111,11 @@ public partial class PixTests
             if (seen == null)
                 typeof(Form).GetMethod("ProcessCmdKey", Any).Invoke(main, new object[] { new Message(), Keys.Control | Keys.O });
             var view = (SysMonView)main.ActiveMdiChild;
+            seen = "";
             if (Field<Label>(view, "_CursorText").Text == "")
-                return (seen = "") == null;      // the graph not drawn yet
+                return false;      // the graph not drawn yet
             seen = view.Text.Trim() + ", paused " + view.IsPaused + ", frames " + ((SysMonDoc)view.ViewDocument).FrameCount + ", graph " + view.GraphMin + "-" + view.GraphMax
-                + " grid " + view.GraphGridEnable + ", " + Rows(view);
+                + " grid " + view.GraphGridEnable + ", " + CounterRows(view);
             return true;
         }, f => TypeFileName(f, file));
         Assert.Equal("saved, paused True, frames 6, graph 0-80 grid False, %Thread0 Idle 2 10.00 60.00 35.00 60.00|Frame Time (ms) 1 16.00 16.00 16.00 16.00", seen);
