@@ -25,6 +25,18 @@ namespace Pix
             IsDirty = false;
         }
 
+        public override void ExportToCSV( StreamWriter outStream, bool leavesOnly )
+        {
+            foreach ( View view in ViewList )
+            {
+                if ( view.GetType() == typeof( ThreadView ) )
+                {
+                    ( (ThreadView) view ).TreeGridPanel.ExportToCSV( outStream, leavesOnly );
+                    return;
+                }
+            }
+        }
+
         // The file's 32-bit words as stored (the opcodes are big-endian; OpcodeInfo swaps them as it reads).
         [CLSCompliant( false )]
         public static uint[] ReadWords( string fileName )
