@@ -41,5 +41,13 @@ namespace Pix
             CancelButton = cancel;
             Controls.AddRange( new Control[] { label, _Frames, ok, cancel } );
         }
+
+        // A script (-script, -timing) asks nothing, as PixMessageBox shows nothing then: it records the frame count set last.
+        public new DialogResult ShowDialog()
+        {
+            if ( PixMessageBox.Owner != null && PixMessageBox.Owner.ScriptEnabled )
+                return DialogResult.OK;
+            return base.ShowDialog();
+        }
     }
 }
