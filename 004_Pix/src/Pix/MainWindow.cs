@@ -382,6 +382,14 @@ namespace Pix {
         //--------------------------------------------------------------------------------------
         // Main Menu Handlers
         //--------------------------------------------------------------------------------------
+        // Ctrl+T is both Record CPU Trace and Goto Item: Windows answers a shared shortcut with the first item, Mono with the last.
+        protected override bool ProcessCmdKey( ref Message msg, Keys keyData ) {
+            if( keyData != (Keys)Shortcut.CtrlT || !_MenuItemCpuTrace.Enabled )
+                return base.ProcessCmdKey( ref msg, keyData );
+            _MenuItemCpuTrace.PerformClick();
+            return true;
+        }
+
         private void MenuItemHandler( object sender, System.EventArgs e )
         {
             if( sender == _MenuItemNew )                New( 0 );
@@ -914,7 +922,7 @@ namespace Pix {
             _RecordProgress.ProgressBar1.Step = 20;
 
             Thread ThreadWait = new Thread(new ThreadStart(RecordProc));
-            ThreadWait.Start();
+            BeginInvoke(new MethodInvoker(ThreadWait.Start));   // once the dialog runs: a result set before ShowDialog is lost
 
             if (_RecordProgress.ShowDialog(this) == DialogResult.Cancel) {
                 if (ThreadWait.IsAlive)
