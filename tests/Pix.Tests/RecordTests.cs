@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using Microsoft.Win32;
 using Pix;
 using XDevkit;
-using View = Pix.View;
 using Xunit;
 
 // Recording from the stand-in console (File > Record Timing / GPU / CPU Trace, the ATG key) and the -timing / -script command lines.
@@ -137,6 +136,6 @@ public partial class PixTests
         Assert.Equal(new[] { header, "/Frame/Draw,1,,1500,,1500,3000,,,", "/Frame,0,,7000,,1000,8000,,," }, File.ReadAllLines(Out("tree.csv")));
         Assert.Equal(new[] { Loc.Get("Error") + Loc.Get("UnrecognizedCommand") + "frobnicate.", Loc.Get("Error") + Loc.Get("NoFileOpen") },
             File.ReadAllLines(Out("log.txt")).Where(l => l.StartsWith(Loc.Get("Error"))));
-        Assert.Empty(shown);
+        Assert.Empty(Messages(shown));
     }
 }
