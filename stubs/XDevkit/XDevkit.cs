@@ -12,6 +12,8 @@
 //   <C>.notify  the text notifications the title sends after replying to C, one "Source!Text" a line (e.g. "PIX!done"),
 //               raised as OnTextNotify(Source, Text) before SendTextCommand returns.
 // What a title writes (a capture e:\pix\unnamed.pix2, a crash dump) is the file put in the console's drive folder.
+// Reboot(title) keeps the title's name in <root>/N/title; a console whose title is a pixie.xex on it answers its "pixie"
+// connection as PIX's analysis title does (Pixie.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -77,7 +79,9 @@ namespace XDevkit
 
         public XboxConsole OpenConsole(string XboxName)
         {
-            return new XboxConsole(XboxName);
+            XboxConsole console = new XboxConsole(XboxName);
+            console.Folder();
+            return console;
         }
     }
 
@@ -91,6 +95,8 @@ namespace XDevkit
         readonly string _Name;
         readonly Dictionary<uint, Stream> _Connections = new Dictionary<uint, Stream>();   // what the title sent last on each
         uint _NextConnection = 1;
+        Pixie _Pixie;
+        uint _PixieConnection;
 
         public event XboxEvents_OnTextNotifyEventHandler OnTextNotify;
         public event XboxEvents_OnStdNotifyEventHandler OnStdNotify;
@@ -109,7 +115,7 @@ namespace XDevkit
             }
         }
 
-        string Folder()
+        internal string Folder()
         {
             string dir = Path.Combine(Root, _Name ?? string.Empty);
             if (string.IsNullOrEmpty(_Name) || !Directory.Exists(dir))
@@ -145,9 +151,14 @@ namespace XDevkit
 
         public uint OpenConnection(string Handle)
         {
-            Folder();
+            string title = Path.Combine(Folder(), "title");
             lock (_Connections)
             {
+                if (Handle == "pixie" && File.Exists(title) && File.ReadAllText(title).EndsWith(@"\pixie.xex") && File.Exists(Map(File.ReadAllText(title))))
+                {
+                    _Pixie = new Pixie();
+                    _PixieConnection = _NextConnection;
+                }
                 _Connections[_NextConnection] = Stream.Null;
                 return _NextConnection++;
             }
@@ -163,15 +174,17 @@ namespace XDevkit
         {
             this.Connection(Connection);
             string reply = Path.Combine(Folder(), "replies", Command);
-            string[] lines = File.Exists(reply) ? File.ReadAllLines(reply) : new string[] { "407- unknown command" };
+            byte[] binary = null;
+            string[] lines = Connection == _PixieConnection ? new string[] { _Pixie.Command(Command, out binary) }
+                : File.Exists(reply) ? File.ReadAllLines(reply) : new string[] { "407- unknown command" };
             Response = lines.Length > 0 ? lines[0] : string.Empty;
             int code;
             int.TryParse(Response.Substring(0, Math.Min(3, Response.Length)), out code);
             if (code >= 400)
                 throw new COMException(Response, unchecked((int)0x82DA0000) + code - 400);
-            if (File.Exists(reply + ".bin"))
+            if (binary != null || File.Exists(reply + ".bin"))
                 lock (_Connections)
-                    _Connections[Connection] = new MemoryStream(File.ReadAllBytes(reply + ".bin"));
+                    _Connections[Connection] = new MemoryStream(binary ?? File.ReadAllBytes(reply + ".bin"));
             if (File.Exists(reply + ".notify"))
                 foreach (string line in File.ReadAllLines(reply + ".notify"))
                 {
@@ -180,10 +193,12 @@ namespace XDevkit
                 }
         }
 
-        // What is sent goes to the title, whose answers are the files above: nothing keeps it.
+        // What is sent goes to the title, whose answers are the files above: nothing keeps it, but pixie (Pixie.cs).
         public void SendBinary(uint Connection, byte[] Bytes, uint Length)
         {
             this.Connection(Connection);
+            if (Connection == _PixieConnection)
+                OnTextNotify?.Invoke("PIXGUI", _Pixie.Request(Bytes, Length).ToString());
         }
 
         public void ReceiveBinary(uint Connection, byte[] Bytes, uint Length, out uint BytesReceived)
@@ -232,7 +247,7 @@ namespace XDevkit
         // The folder has nothing to restart; the console tells its listeners that it reboots, as a console does.
         public void Reboot(string Name, string MediaDirectory, string CmdLine, XboxRebootFlags Flags)
         {
-            Folder();
+            File.WriteAllText(Path.Combine(Folder(), "title"), Name ?? string.Empty);
             XboxEventInfo info = new XboxEventInfo();
             info.Info.Event = XboxDebugEventType.ExecStateChange;
             info.Info.ExecState = Flags == XboxRebootFlags.Title ? XboxExecutionState.RebootingTitle : XboxExecutionState.Rebooting;

@@ -125,7 +125,10 @@ namespace Pix
                     if ( _Parent.AnalysisTarget == string.Empty )
                         _AnalysisConsole = _XboxConsole;
                     else if ( _AnalysisConsole == null || _AnalysisConsole == _XboxConsole )
+                    {
                         _AnalysisConsole = _XboxManager.OpenConsole( _Parent.AnalysisTarget );
+                        _AnalysisConsole.OnTextNotify += _TextNotifyHandler;
+                    }
                 }
                 catch ( Exception )
                 {
@@ -252,7 +255,7 @@ namespace Pix
             lock( this )
             {
                 if ( _PixieConnection != 0 )
-                    _XboxConsole.SendTextCommand( _PixieConnection, cmd, out response );
+                    _AnalysisConsole.SendTextCommand( _PixieConnection, cmd, out response );
                 else
                     response = String.Empty;
             }
@@ -264,7 +267,7 @@ namespace Pix
             lock( this )
             {
                 if ( _PixieConnection != 0 )
-                    _XboxConsole.SendBinary( _PixieConnection, data, count );
+                    _AnalysisConsole.SendBinary( _PixieConnection, data, count );
             }
         }
 
@@ -277,7 +280,7 @@ namespace Pix
                 try
                 {
                     if ( _PixieConnection != 0 )
-                        _XboxConsole.ReceiveBinary( _PixieConnection, data, count, out bytesReceived );
+                        _AnalysisConsole.ReceiveBinary( _PixieConnection, data, count, out bytesReceived );
                 }
                 catch( OutOfMemoryException )
                 {

@@ -23,7 +23,7 @@ namespace Pix
         PIXEL_HISTORY = 9,
         READ_WARNING = 0x14,
         READ_OVERVIEW = 0x15,
-        RENDER_DATA_X = 0x40000002,
+        RENDER_DATA_X = 0x40000011,
         MESH_X = 0x40000006,
         VERTEX_DATA_X = 0x40000007,
         PIXEL_DATA_X = 0x40000008,

@@ -208,7 +208,7 @@ namespace Pix
                     bool copied = false;
                     try
                     {
-                        _ConsoleConnection.SendFileAnalysis(Application.StartupPath + @"\pixie.xex", @"xe:\PIX\pixie.xex");
+                        _ConsoleConnection.SendFileAnalysis(System.IO.Path.Combine(Application.StartupPath, "pixie.xex"), @"xe:\PIX\pixie.xex");
                         copied = true;
                     }
                     catch
