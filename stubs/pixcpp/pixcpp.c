@@ -220,8 +220,7 @@ void GetPreLoadData(WordsCallback cb)
 		if (r->kind == PRELOAD)
 			for (int i = 0; i < r->n; i++)
 				words[n++] = r->w[i];
-	if (n)
-		cb(n, words);
+	cb(n, words);
 	free(words);
 }
 

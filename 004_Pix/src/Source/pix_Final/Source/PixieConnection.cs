@@ -218,7 +218,7 @@ namespace Pix
                     {
                         try
                         {
-                            _ConsoleConnection.SendFileAnalysis(Environment.GetEnvironmentVariable("_NT386TREE") + @"\idw\pixie.xex", @"xe:\PIX\pixie.xex");
+                            _ConsoleConnection.SendFileAnalysis(System.IO.Path.Combine(Environment.GetEnvironmentVariable("_NT386TREE"), "idw", "pixie.xex"), @"xe:\PIX\pixie.xex");
                             copied = true;
                         }
                         catch
