@@ -5,8 +5,8 @@
 //   Text commands: PIXIE!{Connect}, {Ping}, {VerifyBeta} answer "200- OK"; {CommandBuffer} {n} answers "204-" and takes the
 //   next SendBinary as a request; {ResponseBuffer} answers "200- OK" while a reply waits, and ReceiveBinary then reads a
 //   30-byte header (zeros) and the reply. Each request ends with the notification "PIXGUI!<reply bytes>".
-//   Requests and replies are big-endian words; a reply is [request opcode with bit 30 for bit 31 (or 0x40000000 |
-//   opcode), status (0 ok, 1 done: nothing to give), the number of words after this one, ...].
+//   Requests and replies are big-endian words; a reply is [0x40000000 | the request's opcode without bit 31, status (0 ok,
+//   1 done: nothing to give), the number of words after this one, ...].
 //     0x80000002 version, 0x80000013 preload data: [reply, 0, 0]
 //     0x80000001 a command buffer segment (the capture words, little-endian, after 3 header words): kept; [reply, 0, 0]
 //     0x80000011 render data: [reply, 0, n, start, cycles of each event] (the replay below)
@@ -15,7 +15,7 @@
 //     0x14 READ_WARNING, 0x15 READ_OVERVIEW [op, 1, request]: [reply, 0, n, request, count, remaining, items]: one item a
 //       reply, remaining counts it; then count 0, remaining 0. Warning item: index, event, priority, p0..p5; overview item:
 //       index, p0..p5 (index into the item names below, PIX's PixieItems)
-//     anything else (loop, image, mesh, vertex, pixel): [0x40000000 | opcode, 1, 0]
+//     anything else (loop, image, mesh, vertex, pixel): [reply, 1, 0]
 //   The replay reads the capture in pixcpp's record layout (stubs/pixcpp/pixcpp.c): each word of an event's records is one
 //   GPU cycle, events one after another; the RWARNING and OVERVIEW records naming an item below are what it finds.
 using System;
