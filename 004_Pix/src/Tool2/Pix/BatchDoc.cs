@@ -130,27 +130,31 @@ namespace Pix
 		{
 			try
 			{
-				Stream myStream = File.Open(_CmdFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
-				BinaryReader myReader = new BinaryReader(myStream);
-				_iBatchHeader = myReader.ReadUInt32();
-				float last = 0;
-				while (myReader.BaseStream.Position < myReader.BaseStream.Length)
+				// -cert hands a folder: each batch capture in it, one after another.
+				foreach (string file in Directory.Exists(_CmdFileName) ? Directory.GetFiles(_CmdFileName, "*.pix2") : new string[] { _CmdFileName })
 				{
-					BatchCaptureData data = ProcessCaptureData(myReader, false);
-					if (data == null || data.arWarnings.Count == 0)
-							continue;
-				
-					((BatchView)ViewList[0]).Frames.Items.Add(new FrameListItem(data));
-
-					while (last < (float) ((float) myReader.BaseStream.Position / (float) myReader.BaseStream.Length))
+					Stream myStream = File.Open(file, FileMode.Open, FileAccess.Read, FileShare.Read);
+					BinaryReader myReader = new BinaryReader(myStream);
+					_iBatchHeader = myReader.ReadUInt32();
+					float last = 0;
+					while (myReader.BaseStream.Position < myReader.BaseStream.Length)
 					{
-						_RecordProgress.ProgressBar1.PerformStep();
-						last += .01F;
+						BatchCaptureData data = ProcessCaptureData(myReader, false);
+						if (data == null || data.arWarnings.Count == 0)
+								continue;
+				
+						((BatchView)ViewList[0]).Frames.Items.Add(new FrameListItem(data));
+
+						while (last < (float) ((float) myReader.BaseStream.Position / (float) myReader.BaseStream.Length))
+						{
+							_RecordProgress.ProgressBar1.PerformStep();
+							last += .01F;
+						}
+						if (_bBreakProcessing)
+							break;
 					}
-					if (_bBreakProcessing)
-						break;
+					myStream.Close();
 				}
-				myStream.Close();
 			}
 			catch (Exception e)
 			{
