@@ -971,6 +971,7 @@ namespace Pix {
                 _OpenCrashDump.Close();
                 return;
             }
+            while (!_OpenCrashDump.Visible) Thread.Sleep(10);    // Mono closes it at once from this thread, so not before ShowDialog has it up
             _OpenCrashDump.DialogResult = DialogResult.OK;
             _OpenCrashDump.Close();
         }
