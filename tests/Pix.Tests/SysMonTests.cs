@@ -25,13 +25,6 @@ public partial class PixTests
         return string.Join("|", rows);
     }
 
-    static void TypeFileName(Form f, string file)   // Mono's file dialog: the name typed in, then Open/Save
-    {
-        object dialog = f.GetType().GetField("owner", Any).GetValue(f);
-        ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Any).GetValue(dialog)).Text = file;
-        ((Button)typeof(FileDialog).GetField("openSaveButton", Any).GetValue(dialog)).PerformClick();
-    }
-
     [Fact]
     public void SysMonLive_GraphsTheConsolesCounters_CountersPropertiesPauseZoomCsvAndSave()
     {
@@ -80,7 +73,7 @@ public partial class PixTests
                 ((Button)f.AcceptButton).PerformClick();
             }
             else
-                TypeFileName(f, f.Text == Loc.Get("ExportCSV") ? csv : saved);
+                Choose(f, f.Text == Loc.Get("ExportCSV") ? csv : saved);
         });
         Assert.Equal(new[] { "Frames per Second 1 50.00 50.00 50.00 50.00|%Thread0 Idle 1 20.00 20.00 20.00 20.00",
             "%Thread0 Idle 1 20.00 20.00 20.00 20.00|Frame Time (ms) 1 20.00 20.00 20.00 20.00",
@@ -117,7 +110,7 @@ public partial class PixTests
             seen = view.Text.Trim() + ", paused " + view.IsPaused + ", frames " + ((SysMonDoc)view.ViewDocument).FrameCount + ", graph " + view.GraphMin + "-" + view.GraphMax
                 + " grid " + view.GraphGridEnable + ", " + CounterRows(view);
             return true;
-        }, f => TypeFileName(f, file));
+        }, f => Choose(f, file));
         Assert.Equal("saved, paused True, frames 6, graph 0-80 grid False, %Thread0 Idle 2 10.00 60.00 35.00 60.00|Frame Time (ms) 1 16.00 16.00 16.00 16.00", seen);
         Assert.Equal(new[] { "Open" }, shown);
     }
