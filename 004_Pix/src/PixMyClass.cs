@@ -196,7 +196,7 @@ namespace Pix
 			{
 				return System.IO.File.OpenRead( path );
 			}
-			string fileName = System.IO.Path.GetFileName( path );
+			string fileName = System.IO.Path.GetFileName( path.Replace( '\\', '/' ) );
 			System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex( @"([0-9a-fA-F]{2})\\\1[0-9a-fA-F]{6}-[0-9a-fA-F]{8}\.updb?$" );
 			System.Text.RegularExpressions.Match match = rgx.Match( path );
 			if ( match.Success )
@@ -206,7 +206,7 @@ namespace Pix
 			string[] dirs = Parent.UPDBSearchPaths.Split( ';' );
 			foreach ( string dir in dirs )
 			{
-				string file = dir + "\\" + fileName;
+				string file = System.IO.Path.Combine( dir, fileName.Replace( '\\', System.IO.Path.DirectorySeparatorChar ) );
 				if ( System.IO.File.Exists( file ) )
 				{
 					return System.IO.File.OpenRead( file );

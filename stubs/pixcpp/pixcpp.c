@@ -17,7 +17,7 @@
       6 STATE     type (GetStateType), name, value, format ("<tree level><B bold|N>", or "" for none)
                   GetState, CommandDisassembly (2): the event's own records. Other types: every name of that type in the capture,
                   in first-seen order, with the value of its last record up to the event ("" before any) and its first format.
-      7 SHADER    isVertex (0/1), text                    GetShaderText: the last vertex and pixel shader up to the event, plain
+      7 SHADER    isVertex (0/1), text                    GetShaderText: the last vertex and pixel shader up to the event, plain or RTF
       8 WARNING   event (-1: scene), priority, fatal (0/1), text       GetWarnings: asciiCB
       9 RWARNING  event, priority, p0..p5 (floats), id (Strings key)   GetWarnings: resourceCB
      10 OVERVIEW  event, priority, p0..p5 (floats), id                 GetOverview
@@ -181,8 +181,16 @@ void GetShaderText(int eventId, ShaderTextCallback cb, int isRichText)
 		for (Record *r = recs; r < recs + nrec && r->ev <= eventId; r++)
 			if (r->kind == SHADER && (r->w[0] != 0) == vertex)
 				text = r->s[0];
-		if (text)
+		if (text && !isRichText)
 			cb(text, 0, vertex);
+		else if (text) { /* as RTF: \ { } escaped, a line break is \line */
+			char *rtf = malloc(strlen(text) * 8 + 64), *o = rtf + sprintf(rtf, "{\\rtf1\\ansi\\deff0{\\fonttbl{\\f0 Courier New;}}\\f0\\fs18 ");
+			for (const char *c = text; *c; c++)
+				o += *c == '\n' ? sprintf(o, "\\line\r\n") : sprintf(o, "%s%c", strchr("\\{}", *c) ? "\\" : "", *c);
+			strcpy(o, "}");
+			cb(rtf, 1, vertex);
+			free(rtf);
+		}
 	}
 }
 
@@ -410,7 +418,7 @@ int GetFrontBuffer(int eventId, PixcppImageCallback imageCB, PixcppImageDetailsC
 int GetTexture(int eventId, int pixelShader, uint32_t samplerIndex, uint32_t arrayIndex, uint32_t mipIndex, uint32_t flags,
 	TextureCallback textureCallback) { return 0; }
 int GetTextureDetails(int eventId, int pixelShader, uint32_t samplerIndex, uint32_t arrayIndex, uint32_t mipIndex, uint32_t flags,
-	TextureDetailsCallback textureCallback) { return 0; }
+	TextureDetailsCallback textureCallback) { textureCallback(0, 1, 0, "", 0, 0, 0, 0, 0, 0, 0); return 0; } /* flags 1: no texture */
 int SaveTextureToDDS(int eventId, int pixelShader, uint32_t samplerIndex, uint32_t arrayIndex, uint32_t mipIndex, uint32_t flags,
 	const char *filename) { return 0; }
 int GeneratePDBFromDisassembly(GeneratePDBCallback pdbCB, const char *disassembly) { return (int)0x80004001; }
