@@ -5,18 +5,21 @@ namespace Pix
 {
     /// <summary>
     /// A tab detached from a view's DetachableTabControl into a window of its own; closing the window puts the tab back.
+    /// The page stays in a tab control of the window's own: the panels on it look for the tab control that shows their page.
     /// </summary>
     public class TabView : View
     {
         private TabPage _TabPage;
         private DetachableTabControl _TabControl;
+        private TabControl _Tabs = new TabControl();
 
         public TabView( TabPage tabPage, DetachableTabControl tabControl, PixDoc doc, MainWindow parent ) : base( doc, parent )
         {
             _TabPage = tabPage;
             _TabControl = tabControl;
-            while ( tabPage.Controls.Count > 0 )
-                Controls.Add( tabPage.Controls[0] );
+            _Tabs.Dock = DockStyle.Fill;
+            _Tabs.TabPages.Add( tabPage );
+            Controls.Add( _Tabs );
             ViewName = tabPage.Text;
             SetWindowText();
             Closing += new CancelEventHandler( TabView_Closing );
@@ -26,8 +29,7 @@ namespace Pix
         {
             if ( ViewDocument.IsClosing )
                 return;
-            while ( Controls.Count > 0 )
-                _TabPage.Controls.Add( Controls[0] );
+            _Tabs.TabPages.Remove( _TabPage );
             _TabControl.TabPages.Add( _TabPage );
             _TabControl.SelectedTab = _TabPage;
         }

@@ -58,6 +58,7 @@ namespace Pix
 			if (column1 is int)
 				_Column1 = (int)column1;
 			_Column2 = column2;
+			Dirty = calcType == TreeGridCalcType.Custom;	// calculated from the other columns once they are filled
 
 			_Button = new HeaderButton();
 			_Button.Text = label;

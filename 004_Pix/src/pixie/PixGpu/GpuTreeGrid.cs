@@ -49,7 +49,9 @@ namespace Pix
 		{
 			if (sender == _MenuItem1) {
 
-				ShowSelectColumnsUI();
+				int[] columnOrder = ShowSelectColumnsUI();
+				if (columnOrder != null)
+					((GpuDoc)ParentDoc).SetColumnRegistry(columnOrder);
 
 			} else if (sender == _MenuItem2) {
 
