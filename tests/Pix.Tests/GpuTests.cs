@@ -12,7 +12,7 @@ using Xunit;
 public partial class PixTests
 {
     // A GPU capture: the Gpu opcode, one GpuData opcode holding the stand-in's records (stubs/pixcpp/pixcpp.c), the Last opcode.
-    // Events: 0 Clear, 1 DrawIndexedVertices 1 (in "Frame" > "Shadow pass"), the marker "Shadows done", 2 DrawIndexedVertices 2
+    // Then two words of render data. Events: 0 Clear, 1 DrawIndexedVertices 1 (in "Frame" > "Shadow pass"), the marker "Shadows done", 2 DrawIndexedVertices 2
     // (with a warning), 3 Resolve, 4 Swap. The vertex shader names its UPDB, written to <dir>/updb, which Options searches.
     string GpuCapture(string name = "gpu")
     {
@@ -54,7 +54,7 @@ public partial class PixTests
         rec(1, new object[] { "Swap" });
         var words = new List<uint> { 0x34000002, 0, Swap(0x80000000 | 32), Swap((uint)gpu.Count + 2) };
         words.AddRange(gpu);
-        words.Add(Swap(24));
+        words.AddRange(new[] { Swap(0x80000000 | 34), Swap(4), 0xCAFE0001, 0xCAFE0002, Swap(24) });   // render data, Last
         string file = Path.Combine(dir, name + ".pix2");
         File.WriteAllBytes(file, words.SelectMany(BitConverter.GetBytes).ToArray());
         Directory.CreateDirectory(Path.Combine(dir, "updb"));
@@ -142,17 +142,18 @@ public partial class PixTests
             doc.SetGpuData(0x40000005, image.SelectMany(w => new[] { (byte)(w >> 24), (byte)(w >> 16), (byte)(w >> 8), (byte)w }).ToArray(), 44);
             seen.Add(Field<StdImage>(page(view, "Frame Buffer"), "_ImagePanel").Picture.Image.Size.ToString());
             Field<MenuItem>(page(view, "Frame Buffer"), "_DDSMenuItem").PerformClick();
-            view.Tabs.GetType().GetField("_DetachSender", Any).SetValue(view.Tabs, tab("Shaders"));
+            TreeGrid d3d = (TreeGrid)page(view, "D3D State");
+            view.Tabs.GetType().GetField("_DetachSender", Any).SetValue(view.Tabs, tab("D3D State"));
             Field<MenuItem>(view.Tabs, "_MenuItem1").PerformClick();
             TabView detached = main.MdiChildren.OfType<TabView>().Single();
-            doc.GotoItem(doc.FindItem(2));     // Clear: the detached shaders follow
-            seen.Add(detached.Text + " " + view.Tabs.TabPages.Count);
+            doc.GotoItem(doc.FindItem(5));     // DrawIndexedVertices 2: the detached D3D state follows
+            seen.Add(detached.Text + " " + view.Tabs.TabPages.Count + " " + Show(d3d, 0, 1));
             detached.Close();
             seen.Add(view.Tabs.TabPages.Count + " " + view.Tabs.SelectedTab.Text);
             return true;
         }, f => SaveTo(f, files.Dequeue()));
         Assert.Equal(new[] { "True", "D3DRS_ZENABLE TRUE", "DRAW_INDX 0x00030000", "Draw with no render target bound -> DrawIndexedVertices 2",
-            "{Width=2, Height=1}", "gpu Shaders 11", "12 Shaders" }, seen);
+            "{Width=2, Height=1}", "gpu D3D State 11 D3DRS_ZENABLE FALSE", "12 D3D State" }, seen);
         Assert.Equal(128 + 8, File.ReadAllBytes(dds).Length);
         Assert.Contains("<command name=\"DRAW_INDX\" value=\"0x00030000\"/>", File.ReadAllText(xml));
     }
@@ -187,10 +188,11 @@ public partial class PixTests
         Assert.Equal(before, after);
         Assert.Contains("====>     return p;", shader);
         byte[] words = File.ReadAllBytes(capture);     // the GpuData records and the 5 words the end of a command buffer gets
-        Assert.Equal(words.Skip(16).Take(words.Length - 20).Concat(new byte[20]), File.ReadAllBytes(rtl));
+        Assert.Equal(words.Skip(16).Take(words.Length - 36).Concat(new byte[20]), File.ReadAllBytes(rtl));
+        Assert.Contains(string.Join(",", words.Skip(words.Length - 20).Take(16)), string.Join(",", File.ReadAllBytes(saved)));  // render data
         Assert.Equal(new[] { "/Frame/Shadow pass/Clear", "/Frame/Shadow pass/DrawIndexedVertices 1", "/Frame/Shadows done",
             "/Frame/DrawIndexedVertices 2", "/Frame/Resolve", "/Swap", "/Totals" }, File.ReadAllLines(leaves).Skip(1).Select(l => l.Split(',')[0]));
         Assert.Equal(9, File.ReadAllLines(tree).Length - 1);
-        Assert.Empty(shown.Where(s => !s.StartsWith("Save") && !s.StartsWith("Export")));
+        Assert.DoesNotContain(shown, s => !s.StartsWith("Save") && !s.StartsWith("Export"));
     }
 }
