@@ -45,6 +45,7 @@ namespace Pix
 			{
 				int selectedIndex = SelectedIndex;
 				TabPages.Remove( _DetachSender );
+				SelectedIndex = -1;		// Mono keeps the index of a removed selected page and does not show the page now at it
 				_ParentView.ViewDocument.CreateTabView( _DetachSender  , this );
 				if( selectedIndex >= TabPages.Count )
 					selectedIndex--;
