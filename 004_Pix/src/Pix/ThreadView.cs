@@ -315,8 +315,10 @@ namespace Pix
 			_PreviousEnd   = -1.0;
 						
 			//Loop through the threads
+			uint[] initialThreads = (uint[])_InitialThreads.Clone();
 			foreach( System.Collections.DictionaryEntry entry in _Grids )
 			{						
+				_InitialThreads = (uint[])initialThreads.Clone();
 				_RowCounter = 0;
 				_TreeGrid      = (EventTreeGrid)entry.Value;
 				_WritebackIndex = 0;
@@ -344,6 +346,7 @@ namespace Pix
 			SetTimeScale( (float)(_EndTime * 1e-9f) );
 			
 			//Add the initial threads to our timeline
+			_InitialThreads = initialThreads;
 			_Thread0.ThreadList.Add( new ThreadInterval( _InitialThreads[0], 0.0f ) );
 			_Thread1.ThreadList.Add( new ThreadInterval( _InitialThreads[1], 0.0f ) );
 			_Thread2.ThreadList.Add( new ThreadInterval( _InitialThreads[2], 0.0f ) );
@@ -387,6 +390,7 @@ namespace Pix
 						lastInterval = interval;
 					}
 				}
+				_HWGridList[i].CalculateColumn( 3 );
 			}
 		}		
 		

@@ -37,6 +37,7 @@ namespace Pix
             _GridPanel.Dock = DockStyle.Fill;
 
             ClientSize = new Size( 1024, 768 );
+            AutoScale = false;     // Mono scales the grids' header buttons at Load, after the grids have laid them out
             Controls.Add( _GridPanel );
             Controls.Add( splitter );
             Controls.Add( _ThreadsPanel );
@@ -49,7 +50,10 @@ namespace Pix
             gridSplitter.Dock = DockStyle.Right;
             _GridPanel.Controls.Add( gridSplitter );
             foreach ( EventTreeGrid grid in _ThreadsPanel.GridList )
+            {
+                grid.ResizeAndRedraw();     // lays out the rows the timelines draw
                 _GridPanel.Controls.Add( grid );
+            }
 
             ViewName = "Timing View";
             SetWindowText();
