@@ -37,7 +37,6 @@ namespace Pix
             _GridPanel.Dock = DockStyle.Fill;
 
             ClientSize = new Size( 1024, 768 );
-            AutoScale = false;     // Mono scales the grids' header buttons at Load, after the grids have laid them out
             Controls.Add( _GridPanel );
             Controls.Add( splitter );
             Controls.Add( _ThreadsPanel );

@@ -27,6 +27,10 @@ namespace Pix
 				ControlPaint.DrawButton(e.Graphics, ClientRectangle, ButtonState.Normal);
 				base.OnPaint(e);
 			}
+			// The grid sizes its headers from their text: a form's Load scaling (Mono's comes after the grid's layout) leaves them
+			protected override void ScaleCore(float dx, float dy)
+			{
+			}
 		}
 
 		private int _Identifier;

@@ -114,7 +114,7 @@ namespace Pix
 				{
 					if (!opinfo.IsEndOpcode)
 						continue;
-					_CPUSync = OpcodeInfo.EndianSwap(_ParentDoc.GetRawData()[loc + opinfo.PayloadOffset]);
+					_CPUSync = opinfo[0];
 					break;
 				}
 			}
