@@ -3,9 +3,8 @@ namespace Pix
 	/// <summary>
 	/// The event grid of one OS thread in the thread (timing) view
 	/// </summary>
-	public class EventTreeGrid : TreeGrid
+	public class EventTreeGrid : GpuTreeGrid
 	{
-		public PixDoc ParentDoc;
 		public uint ThreadID;
 	}
 }

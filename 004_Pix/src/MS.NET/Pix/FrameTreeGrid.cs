@@ -1,19 +1,9 @@
 namespace Pix
 {
 	/// <summary>
-	/// The event grid of the frame view
+	/// The event grid of the frame view (its context menu, ParentDoc and ReceiveEvent are GpuTreeGrid's)
 	/// </summary>
-	public class FrameTreeGrid : TreeGrid
+	public class FrameTreeGrid : GpuTreeGrid
 	{
-		public PixDoc ParentDoc;
-
-		public void ReceiveEvent(BCEvent thisEvent, TreeGridRow row, float cursorValue)
-		{
-			if (row != null)
-			{
-				MakeVisible(row);
-				SelectedItem = row;
-			}
-		}
 	}
 }

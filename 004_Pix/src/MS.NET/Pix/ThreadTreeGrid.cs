@@ -3,9 +3,8 @@ namespace Pix
 	/// <summary>
 	/// The grid of the OS threads run by one hardware thread in the thread (timing) view
 	/// </summary>
-	public class ThreadTreeGrid : TreeGrid
+	public class ThreadTreeGrid : GpuTreeGrid
 	{
-		public PixDoc ParentDoc;
 		public readonly int ThreadID;
 
 		public ThreadTreeGrid(int threadID)

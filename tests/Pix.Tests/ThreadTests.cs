@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using Pix;
+using View = Pix.View;
+using Xunit;
+
+// Timing, frame and CPU-trace captures opened, saved and searched as a user does, on captures written here in the layout
+// ThreadsPanel, FrameView and TraceDumpEngine read.
+public partial class PixTests
+{
+    const int Begin = 0x800000, End = 0x400000, Gpu = 0x100000;
+    const uint A = 0xF9000004, B = 0xF9000008, C = 0xF900000C, S = 0xFB000004;     // title threads 1-3, a system thread
+
+    static uint Op(int code, int size, int flags = 0) => (uint)(size << 24 | flags | code);
+    static byte[] Be(params uint[] words) => words.SelectMany(w => BitConverter.GetBytes(Swap(w))).ToArray();
+    static byte[] Cat(params byte[][] parts) => parts.SelectMany(p => p).ToArray();
+    static byte[] Text(uint head, string s)   // an opcode whose payload is a string, as it lies in memory
+    {
+        byte[] chars = Encoding.ASCII.GetBytes(s + "\0");
+        Array.Resize(ref chars, (chars.Length + 3) / 4 * 4);
+        return Cat(Be(head + (uint)(chars.Length / 4 << 24)), chars);
+    }
+    static byte[] Event(string name, uint t0, uint t1, params byte[][] inner) =>
+        Cat(Be(Op(0x14, 2, Begin), t0), Text(Op(0x16, 1), name), Cat(inner), Be(Op(0x14, 2, End), t1));
+
+    // 100 MHz ticks (10 ns); from GPUBegin at tick 1000: Frame 1100-2000 > Draw 1200-1500 > DrawPrimitive 1300-1400, which the
+    // GPU finished at writeback 100000 (500 MHz) and which was kicked off at 1450; the GPU sync at 3000 is the last writeback, 102500.
+    static readonly byte[] Frame = Event("Frame", 1100, 2000, Event("Draw", 1200, 1500, Be(Op(1, 2, Begin), 1300, Op(1, 2, End | Gpu), 1400, Op(0x38, 2), 1450)));
+    static readonly byte[] SyncAndWritebacks = Cat(Be(Op(0x39, 2, Begin), 2900, Op(0x39, 2, End), 3000, 0x80000034, 4),
+        BitConverter.GetBytes(100000u), BitConverter.GetBytes(102500u));
+
+    string Capture(string name, params byte[][] parts)
+    {
+        string file = Path.Combine(dir, name);
+        File.WriteAllBytes(file, Cat(Cat(parts), Be(Op(0x18, 1))));
+        return file;
+    }
+
+    // Hardware thread 0 runs A ("Render": Frame) and from tick 2100 C (Audio 2200-2600, the sync); hardware thread 1 runs B
+    // (Physics 1500-2500 with the marker Step at 1600); 2-4 idle, 5 a system thread.
+    string TimingCapture() => Capture("timing.pix2",
+        Be(Op(0x44, 1), Op(0x19, 3), 0, 100000000, Op(0x3C, 2), 1000, Op(0x46, 7), A, B, 0, 0, 0, S, Op(0x3E, 3), 0, 0), Frame,
+        Be(Op(0x45, 3), 2100, C), Event("Audio", 2200, 2600), SyncAndWritebacks,
+        Cat(Be(Op(0x4A, 2 + 2), A), Encoding.ASCII.GetBytes("Render\0\0")),
+        Be(Op(0x3F, 3), 0, 0), Event("Physics", 1500, 2500, Be(Op(0x15, 2), 1600), Text(Op(0x16, 1), "Step")));
+
+    // A grid's rows as a user reads them: name, CPU begin and end, GPU begin and end (ns), children indented
+    static string Rows(TreeGrid grid) => string.Join("|", grid.Rows.Cast<TreeGridRow>().SelectMany(r => Lines(r, "")));
+    static IEnumerable<string> Lines(TreeGridRow row, string indent) =>
+        new[] { indent + string.Join(" ", new[] { 0, 1, 2, 5, 6 }.Select(row.GetValue)) }
+            .Concat((row.Items ?? new System.Collections.ArrayList()).Cast<TreeGridRow>().SelectMany(r => Lines(r, indent + ">")));
+
+    static void SaveTo(Form f, string file)   // Mono's file dialog: its form holds the dialog, which holds the name box and the button
+    {
+        var dialog = (FileDialog)f.GetType().GetField("owner", Any).GetValue(f);
+        ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Any).GetValue(dialog)).Text = file;
+        ((Button)typeof(FileDialog).GetField("openSaveButton", Any).GetValue(dialog)).PerformClick();
+    }
+
+    [Fact]
+    public void TimingCapture_EachThreadsEventsAndTimelineFollowEachOtherAndTheUnits()
+    {
+        string hw0 = null, render = null, cursor = null, grid = null, label = null;
+        Run(new[] { TimingCapture() }, main => {
+            var view = main.MdiChildren.OfType<ThreadView>().SingleOrDefault();
+            if (view == null) return false;
+            var panel = Field<ThreadsPanel>(view, "_ThreadsPanel");
+            if (hw0 == null) {
+                hw0 = string.Join("|", panel.HWGridList[0].Rows.Cast<TreeGridRow>().Select(r => r.GetValue(0) + " " + r.GetValue(1) + " " + r.GetValue(3)));
+                render = Rows(view.TreeGridPanel);
+                TreeGridRow draw = (TreeGridRow)((TreeGridRow)view.TreeGridPanel.Rows[0]).Items[0];
+                view.TreeGridPanel.MakeVisible((TreeGridRow)draw.Items[0]);      // expands Frame and Draw
+                panel.Timelines[0].MoveCursor(3500, true);
+                cursor = view.TreeGridPanel.SelectedItem.GetValue(0) + " " + panel.Timelines[6].TimelineCursor;
+                panel.Timelines[0].MoveCursor(12500, true);
+                cursor += "|" + view.TreeGridPanel.SelectedItem.GetValue(0) + " " + view.HWTreeGridPanel.SelectedItem.GetValue(0);
+                view.TreeGridPanel.Focus();
+                view.TreeGridPanel.SelectedItem = (TreeGridRow)view.TreeGridPanel.Rows[0];    // Audio: the cursor goes to its start
+                grid = panel.FocusTimeline.HWThread + " " + panel.CursorTime;
+                Click(main, "_MenuItemMicroseconds");
+                return false;
+            }
+            label = view.TreeGridPanel.VisibleColumns.Cast<TreeGridColumn>().Single(c => c.Identifier == 1).Label;
+            if (!label.EndsWith("(us)")) return false;
+            Click(main, "_MenuItemNanoseconds");
+            return true;
+        });
+        Assert.Equal("Render 0 11000|TitleThread3 11000 5000", hw0);
+        Assert.Equal("Frame 1000 10000 NaN NaN|>Draw 2000 5000 NaN NaN|>>DrawPrimitive 3000 4000 4500 15000", render);
+        Assert.Equal("DrawPrimitive 4500|Audio TitleThread3", cursor);
+        Assert.Equal("0 12000", grid);
+        Assert.Equal("CPU Begin (us)", label);
+        Assert.Empty(shown);
+    }
+}
