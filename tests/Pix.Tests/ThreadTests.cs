@@ -96,4 +96,116 @@ public partial class PixTests
         Assert.Equal("CPU Begin (us)", label);
         Assert.Empty(shown);
     }
+
+    [Fact]
+    public void FrameCaptureAndCpuTrace_ShowTheirTimesAndCounts()
+    {
+        string rows = null, trace = null;
+        float cursor = 0;
+        Run(new[] { Capture("frame.pix2", Be(Op(0x1A, 2), 0, Op(0x19, 3), 0, 100000000), Frame, SyncAndWritebacks) }, main => {
+            var view = main.MdiChildren.OfType<FrameView>().Single();
+            rows = Rows(view.TreeGridPanel);
+            view.TreeGridPanel.SelectedItem = (TreeGridRow)((TreeGridRow)view.TreeGridPanel.Rows[0]).Items[0];
+            cursor = Field<TimelinePanel>(view, "_CPU0Panel").CursorTime;
+            return true;
+        });
+        // TRAC v0 from 0x1000: addi, lwz from 0x2000, stw to 0x2004, nop, b back to 0x1000, addi
+        string file = Path.Combine(dir, "cpu.pix2");
+        File.WriteAllBytes(file, Be(0x54524143, 0, 0x1000, 0x38600001, 0x80830000, 0x2000, 0x90830004, 0x2004, 0x60000000, 0x4BFFFFF0, 0x1000, 0x38600001));
+        Run(new[] { file }, main => {
+            trace = main.MdiChildren.OfType<View>().Single().Controls.OfType<TextBox>().Single().Text;
+            return true;
+        });
+        Assert.Equal("Frame 0 9000 3500 14000|>Draw 1000 4000 3500 14000|>>DrawPrimitive 2000 3000 3500 14000", rows);
+        Assert.Equal(2500, cursor);      // the middle of Draw
+        Assert.Contains("6 instructions", trace);
+        Assert.Contains("1   16.67% branchInstructions", trace);
+        Assert.Contains("1   16.67% read instructions", trace);
+        Assert.Contains("00002000:", trace);
+        Assert.Empty(shown);
+    }
+
+    [Fact]
+    public void TimingCapture_SaveAsOpensTheSameAgain_ClosingAChangedUnnamedCaptureAsksToSave()
+    {
+        string capture = TimingCapture(), saved = Path.Combine(dir, "saved.pix2"), kept = Path.Combine(dir, "kept.pix2");
+        string before = null, title = null, after = null;
+        Run(new[] { capture }, main => {
+            var view = main.MdiChildren.OfType<ThreadView>().Single();
+            before = Rows(view.TreeGridPanel);
+            Click(main, "_MenuItemSaveAs");
+            title = view.Text;
+            return true;
+        }, f => SaveTo(f, saved));
+        Run(new[] { saved }, main => {
+            var view = main.MdiChildren.OfType<ThreadView>().Single();
+            after = Rows(view.TreeGridPanel);
+            return true;
+        });
+        string recorded = Path.Combine(dir, "unnamed.pix2");
+        File.Copy(capture, recorded);
+        Run(new[] { recorded }, main => {
+            PixDoc doc = main.MdiChildren.OfType<ThreadView>().Single().ViewDocument;
+            doc.NeedsRename = doc.IsDirty = true;      // as Record Timing leaves the capture it received
+            Click(main, "_MenuItemExit");
+            return false;
+        }, f => {
+            if (f.GetType().GetField("msgbox_text", Any) != null) f.DialogResult = DialogResult.Yes;
+            else SaveTo(f, kept);
+        });
+        Assert.Equal("saved Timing View", title);
+        Assert.Equal(before, after);
+        Assert.Equal(File.ReadAllBytes(capture), File.ReadAllBytes(saved));
+        Assert.Equal(File.ReadAllBytes(capture), File.ReadAllBytes(kept));
+        Assert.False(File.Exists(recorded));
+        Assert.Equal(new[] { "Save As", Loc.Get("FileHasBeenModified") + "unnamed?", "Save As" }, shown);
+    }
+
+    [Fact]
+    public void ThreadView_EditFindsCopiesTheGridAndChoosesColumns()
+    {
+        var finds = new List<string>();
+        string menus = null, found = null, copied = null, columns = null;
+        Run(new[] { TimingCapture() }, main => {
+            var view = main.MdiChildren.OfType<ThreadView>().Single();
+            EventTreeGrid grid = view.TreeGridPanel;
+            view.ActiveControl = grid;
+            foreach (string menu in new[] { "_MenuItemEdit", "_MenuItemView" })
+                typeof(MenuItem).GetMethod("OnPopup", Any).Invoke(Field<MenuItem>(main, menu), new object[] { EventArgs.Empty });
+            menus = string.Join(" ", new[] { "_MenuItemCopyGrid", "_MenuItemFind", "_MenuItemGoto" }.Select(m => Field<MenuItem>(main, m).Visible && Field<MenuItem>(main, m).Enabled));
+            Click(main, "_MenuItemFind");
+            found = (string)grid.SelectedItem.GetValue(0);
+            Click(main, "_MenuItemFind");
+            Click(main, "_MenuItemCopyGrid");
+            copied = Clipboard.GetText();
+            ((MenuItem)typeof(GpuTreeGrid).GetField("_MenuItem1", Any).GetValue(grid)).PerformClick();
+            columns = string.Join(",", grid.VisibleColumns.Cast<TreeGridColumn>().Select(c => c.Label));
+            return true;
+        }, f => {
+            if (f is TreeGridFindDialog find) {
+                find.FindText = finds.Count == 0 ? "draw" : "absent";
+                finds.Add(find.FindLabel.Text + " " + find.FindText);
+                f.DialogResult = DialogResult.OK;
+                var again = new Timer { Interval = 100, Enabled = finds.Count == 2 };    // not found: the dialog comes back, cancelled
+                again.Tick += (s, e) => {
+                    if (!f.Visible || find.FindLabel.Text == Loc.Get("EnterText")) return;
+                    again.Dispose();
+                    finds.Add(find.FindLabel.Text);
+                    f.DialogResult = DialogResult.Cancel;
+                };
+            }
+            else {
+                var list = f.Controls.OfType<CheckedListBox>().Single();
+                list.SetItemChecked(list.Items.Cast<object>().Select(c => c.ToString()).ToList().IndexOf("Item"), false);
+                f.DialogResult = DialogResult.OK;
+            }
+        });
+        Assert.Equal("True True False", menus);      // Goto Item is offered for GPU captures only
+        Assert.Equal("Draw", found);
+        Assert.Equal(new[] { Loc.Get("EnterText") + " draw", Loc.Get("EnterText") + " absent", Loc.Get("NotFound") }, finds);
+        Assert.Equal(new[] { "Event", "Item", "", "CPU Duration (ns)" }, copied.Split('\n')[0].Split('\t').Take(4).Select(h => h.Trim()));
+        Assert.Contains("DrawPrimitive", copied);
+        Assert.Equal("Event,,CPU Duration (ns),GPU Duration (ns),CPU Begin (ns),CPU End (ns),GPU Begin (ns),GPU End (ns)", columns);
+        Assert.Equal(new[] { Loc.Get("Find"), Loc.Get("Find"), Loc.Get("SelectColumns") }, shown);
+    }
 }
