@@ -81,10 +81,11 @@ public partial class PixTests
                 view.TreeGridPanel.Focus();
                 view.TreeGridPanel.SelectedItem = (TreeGridRow)view.TreeGridPanel.Rows[0];    // Audio: the cursor goes to its start
                 grid = panel.FocusTimeline.HWThread + " " + panel.CursorTime;
-                Click(main, "_MenuItemMicroseconds");
                 return false;
             }
-            label = view.TreeGridPanel.VisibleColumns.Cast<TreeGridColumn>().Single(c => c.Identifier == 1).Label;
+            if (label == null)
+                Click(main, "_MenuItemMicroseconds");      // the grids shown so far have been painted
+            label = view.HWTreeGridPanel.VisibleColumns.Cast<TreeGridColumn>().Single(c => c.Identifier == 1).Label;
             if (!label.EndsWith("(us)")) return false;
             Click(main, "_MenuItemNanoseconds");
             return true;

@@ -452,7 +452,7 @@ namespace Pix {
                 _MenuItemFinalGPU.Checked = false;
                 UnitScale.CurrentScale = 1;
                 UnitScale.CurrentString = "(ns)";
-                this.Invalidate( true ); // So it redraws immediately.
+                InvalidateAll( this ); // So it redraws immediately.
             }
             else if(sender == _MenuItemMicroseconds)
             {
@@ -461,7 +461,7 @@ namespace Pix {
                 _MenuItemFinalGPU.Checked = false;
                 UnitScale.CurrentScale = 0.001f;
                 UnitScale.CurrentString = "(us)";
-                this.Invalidate( true );
+                InvalidateAll( this );
             }
             else if(sender == _MenuItemFinalGPU)
             {
@@ -470,7 +470,7 @@ namespace Pix {
                 _MenuItemFinalGPU.Checked = true;
                 UnitScale.CurrentScale = 0.5f;
                 UnitScale.CurrentString = "(GPUCycles)";
-                this.Invalidate( true );
+                InvalidateAll( this );
             }
             else if(sender == _MenuItemCopy)
             {
@@ -534,6 +534,13 @@ namespace Pix {
                         doc.GotoItem(row);
                 }
             }
+        }
+
+        // Mono's Invalidate(true) reaches the direct children only; the grids inside the views redraw in the new units
+        private static void InvalidateAll( Control control ) {
+            control.Invalidate();
+            foreach( Control child in control.Controls )
+                InvalidateAll( child );
         }
 
         private void _MenuItemFind_Click( object sender, System.EventArgs e ) {
