@@ -536,13 +536,6 @@ namespace Pix {
             }
         }
 
-        // Mono's Invalidate(true) reaches the direct children only; the grids inside the views redraw in the new units
-        private static void InvalidateAll( Control control ) {
-            control.Invalidate();
-            foreach( Control child in control.Controls )
-                InvalidateAll( child );
-        }
-
         private void _MenuItemFind_Click( object sender, System.EventArgs e ) {
             Control myControl = GetCurrentActiveControl();
             if(myControl is TreeGrid ) {
@@ -2614,6 +2607,13 @@ namespace Pix {
             else if( control is NoFlickerPanel ) {
                 ((NoFlickerPanel)control).Copy();
             }
+        }
+
+        // Mono's Invalidate(true) reaches the direct children only; the grids inside the views redraw in the new units
+        private static void InvalidateAll( Control control ) {
+            control.Invalidate();
+            foreach( Control child in control.Controls )
+                InvalidateAll( child );
         }
 
         private void EditCut() {
