@@ -42,14 +42,14 @@ public partial class PixTests
 
     // Hardware thread 0 runs A ("Render": Frame) and from tick 2100 C (Audio 2200-2600, the sync); hardware thread 1 runs B
     // (Physics 1500-2500 with the marker Step at 1600); 2-4 idle, 5 a system thread.
-    string TimingCapture() => Capture("timing.pix2",
+    string ThreadCapture() => Capture("timing.pix2",
         Be(Op(0x44, 1), Op(0x19, 3), 0, 100000000, Op(0x3C, 2), 1000, Op(0x46, 7), A, B, 0, 0, 0, S, Op(0x3E, 3), 0, 0), Frame,
         Be(Op(0x45, 3), 2100, C), Event("Audio", 2200, 2600), SyncAndWritebacks,
         Cat(Be(Op(0x4A, 2 + 2), A), Encoding.ASCII.GetBytes("Render\0\0")),
         Be(Op(0x3F, 3), 0, 0), Event("Physics", 1500, 2500, Be(Op(0x15, 2), 1600), Text(Op(0x16, 1), "Step")));
 
     // A grid's rows as a user reads them: name, CPU begin and end, GPU begin and end (ns), children indented
-    static string Rows(TreeGrid grid) => string.Join("|", grid.Rows.Cast<TreeGridRow>().SelectMany(r => Lines(r, "")));
+    static string EventRows(TreeGrid grid) => string.Join("|", grid.Rows.Cast<TreeGridRow>().SelectMany(r => Lines(r, "")));
     static IEnumerable<string> Lines(TreeGridRow row, string indent) =>
         new[] { indent + string.Join(" ", new[] { 0, 1, 2, 5, 6 }.Select(row.GetValue)) }
             .Concat((row.Items ?? new System.Collections.ArrayList()).Cast<TreeGridRow>().SelectMany(r => Lines(r, indent + ">")));
@@ -65,13 +65,13 @@ public partial class PixTests
     public void TimingCapture_EachThreadsEventsAndTimelineFollowEachOtherAndTheUnits()
     {
         string hw0 = null, render = null, cursor = null, grid = null, label = null;
-        Run(new[] { TimingCapture() }, main => {
+        Run(new[] { ThreadCapture() }, main => {
             var view = main.MdiChildren.OfType<ThreadView>().SingleOrDefault();
             if (view == null) return false;
             var panel = Field<ThreadsPanel>(view, "_ThreadsPanel");
             if (hw0 == null) {
                 hw0 = string.Join("|", panel.HWGridList[0].Rows.Cast<TreeGridRow>().Select(r => r.GetValue(0) + " " + r.GetValue(1) + " " + r.GetValue(3)));
-                render = Rows(view.TreeGridPanel);
+                render = EventRows(view.TreeGridPanel);
                 TreeGridRow draw = (TreeGridRow)((TreeGridRow)view.TreeGridPanel.Rows[0]).Items[0];
                 view.TreeGridPanel.MakeVisible((TreeGridRow)draw.Items[0]);      // expands Frame and Draw
                 panel.Timelines[0].MoveCursor(3500, true);
@@ -105,7 +105,7 @@ public partial class PixTests
         float cursor = 0;
         Run(new[] { Capture("frame.pix2", Be(Op(0x1A, 2), 0, Op(0x19, 3), 0, 100000000), Frame, SyncAndWritebacks) }, main => {
             var view = main.MdiChildren.OfType<FrameView>().Single();
-            rows = Rows(view.TreeGridPanel);
+            rows = EventRows(view.TreeGridPanel);
             view.TreeGridPanel.SelectedItem = (TreeGridRow)((TreeGridRow)view.TreeGridPanel.Rows[0]).Items[0];
             cursor = Field<TimelinePanel>(view, "_CPU0Panel").CursorTime;
             return true;
@@ -129,18 +129,18 @@ public partial class PixTests
     [Fact]
     public void TimingCapture_SaveAsOpensTheSameAgain_ClosingAChangedUnnamedCaptureAsksToSave()
     {
-        string capture = TimingCapture(), saved = Path.Combine(dir, "saved.pix2"), kept = Path.Combine(dir, "kept.pix2");
+        string capture = ThreadCapture(), saved = Path.Combine(dir, "saved.pix2"), kept = Path.Combine(dir, "kept.pix2");
         string before = null, title = null, after = null;
         Run(new[] { capture }, main => {
             var view = main.MdiChildren.OfType<ThreadView>().Single();
-            before = Rows(view.TreeGridPanel);
+            before = EventRows(view.TreeGridPanel);
             Click(main, "_MenuItemSaveAs");
             title = view.Text;
             return true;
         }, f => SaveTo(f, saved));
         Run(new[] { saved }, main => {
             var view = main.MdiChildren.OfType<ThreadView>().Single();
-            after = Rows(view.TreeGridPanel);
+            after = EventRows(view.TreeGridPanel);
             return true;
         });
         string recorded = Path.Combine(dir, "unnamed.pix2");
@@ -167,7 +167,7 @@ public partial class PixTests
     {
         var finds = new List<string>();
         string menus = null, found = null, copied = null, columns = null;
-        Run(new[] { TimingCapture() }, main => {
+        Run(new[] { ThreadCapture() }, main => {
             var view = main.MdiChildren.OfType<ThreadView>().Single();
             EventTreeGrid grid = view.TreeGridPanel;
             view.ActiveControl = grid;
