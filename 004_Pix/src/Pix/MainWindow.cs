@@ -461,7 +461,7 @@ namespace Pix {
                 _MenuItemFinalGPU.Checked = false;
                 UnitScale.CurrentScale = 1;
                 UnitScale.CurrentString = "(ns)";
-                this.Invalidate( true ); // So it redraws immediately.
+                InvalidateAll( this ); // So it redraws immediately.
             }
             else if(sender == _MenuItemMicroseconds)
             {
@@ -470,7 +470,7 @@ namespace Pix {
                 _MenuItemFinalGPU.Checked = false;
                 UnitScale.CurrentScale = 0.001f;
                 UnitScale.CurrentString = "(us)";
-                this.Invalidate( true );
+                InvalidateAll( this );
             }
             else if(sender == _MenuItemFinalGPU)
             {
@@ -479,7 +479,7 @@ namespace Pix {
                 _MenuItemFinalGPU.Checked = true;
                 UnitScale.CurrentScale = 0.5f;
                 UnitScale.CurrentString = "(GPUCycles)";
-                this.Invalidate( true );
+                InvalidateAll( this );
             }
             else if(sender == _MenuItemCopy)
             {
@@ -2644,6 +2644,13 @@ namespace Pix {
             else if( control is NoFlickerPanel ) {
                 ((NoFlickerPanel)control).Copy();
             }
+        }
+
+        // Mono's Invalidate(true) reaches the direct children only; the grids inside the views redraw in the new units
+        private static void InvalidateAll( Control control ) {
+            control.Invalidate();
+            foreach( Control child in control.Controls )
+                InvalidateAll( child );
         }
 
         private void EditCut() {

@@ -49,7 +49,10 @@ namespace Pix
             gridSplitter.Dock = DockStyle.Right;
             _GridPanel.Controls.Add( gridSplitter );
             foreach ( EventTreeGrid grid in _ThreadsPanel.GridList )
+            {
+                grid.ResizeAndRedraw();     // lays out the rows the timelines draw
                 _GridPanel.Controls.Add( grid );
+            }
 
             ViewName = "Timing View";
             SetWindowText();
