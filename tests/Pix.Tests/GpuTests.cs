@@ -75,13 +75,6 @@ public partial class PixTests
     static string Show(TreeGrid grid, params int[] columns) => string.Join("|", Rows(grid.Rows)
         .Select(r => string.Join(" ", columns.Select(c => r.GetValue(c) is float f ? (float.IsNaN(f) ? "-" : f.ToString()) : r.GetValue(c)))));
 
-    static void SaveTo(Form fileDialog, string file)    // answers Mono's file dialog: the name typed in, then Save
-    {
-        object dialog = fileDialog.GetType().GetField("owner", Any).GetValue(fileDialog);
-        ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Any).GetValue(dialog)).Text = file;
-        ((Button)typeof(FileDialog).GetField("openSaveButton", Any).GetValue(dialog)).PerformClick();
-    }
-
     [Fact]
     public void GpuCapture_ShowsEventTreeStatisticsAndTimeline_AChangedColumnOrderIsUsedAtTheNextStart()
     {
@@ -152,7 +145,7 @@ public partial class PixTests
             detached.Close();
             seen.Add(view.Tabs.TabPages.Count + " " + view.Tabs.SelectedTab.Text);
             return true;
-        }, f => SaveTo(f, files.Dequeue()));
+        }, f => Choose(f, files.Dequeue()));
         Assert.Equal(new[] { "True", "D3DRS_ZENABLE TRUE", "DRAW_INDX 0x00030000", "Draw with no render target bound -> DrawIndexedVertices 2",
             "{Width=2, Height=1}", "gpu D3D State 11 True D3DRS_ZENABLE FALSE", "12 D3D State" }, seen);
         Assert.Equal(128 + 8, File.ReadAllBytes(dds).Length);
@@ -176,7 +169,7 @@ public partial class PixTests
             Field<MenuItem>(grid, "_MenuItem2").PerformClick();     // Export CSV
             Field<MenuItem>(grid, "_MenuItem3").PerformClick();     // Export CSV with the hierarchy
             return true;
-        }, f => SaveTo(f, files.Dequeue()));
+        }, f => Choose(f, files.Dequeue()));
         Directory.Delete(Path.Combine(dir, "updb"), true);     // the saved capture carries the UPDB
         Run(new[] { saved }, main => {
             GpuView view = main.MdiChildren.OfType<GpuView>().Single();

@@ -91,6 +91,15 @@ public partial class PixTests : IDisposable
         return file;
     }
 
+    static void Choose(Form f, string path)   // goes to the path's folder in a file dialog, types the path and presses Open/Save
+    {
+        object dialog = f.GetType().GetField("owner", Any).GetValue(f);
+        object folders = typeof(FileDialog).GetField("mwfFileView", Any).GetValue(dialog);    // Mono starts in Desktop, which may not exist
+        folders.GetType().GetMethod("ChangeDirectory", new[] { typeof(object), typeof(string), typeof(string) }).Invoke(folders, new object[] { null, Path.GetDirectoryName(path), null });
+        ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Any).GetValue(dialog)).Text = path;
+        ((Button)typeof(FileDialog).GetField("openSaveButton", Any).GetValue(dialog)).PerformClick();
+    }
+
     static uint Swap(uint w) => OpcodeInfo.EndianSwap(w);
 
     [Fact]

@@ -131,7 +131,7 @@ public partial class PixTests
         Assert.Equal(TimingCapture(), File.ReadAllBytes(Out("timing.pix2")));
         Assert.Equal(TimingCapture(), File.ReadAllBytes(Out("again.pix2")));
         Assert.Empty(Directory.GetFiles(dir, @"\Capture*"));
-        string header = "Event,Item,,CPU Duration,GPU Duration,CPU Begin,CPU End,GPU Begin,GPU End,";
+        string header = "Event,Item,,CPU Duration (ns),GPU Duration (ns),CPU Begin (ns),CPU End (ns),GPU Begin (ns),GPU End (ns),";
         Assert.Equal(new[] { header, "/Frame/Draw,1,,1500,,1500,3000,,," }, File.ReadAllLines(Out("leaves.csv")));
         Assert.Equal(new[] { header, "/Frame/Draw,1,,1500,,1500,3000,,,", "/Frame,0,,7000,,1000,8000,,," }, File.ReadAllLines(Out("tree.csv")));
         Assert.Equal(new[] { Loc.Get("Error") + Loc.Get("UnrecognizedCommand") + "frobnicate.", Loc.Get("Error") + Loc.Get("NoFileOpen") },

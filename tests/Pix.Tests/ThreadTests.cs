@@ -54,13 +54,6 @@ public partial class PixTests
         new[] { indent + string.Join(" ", new[] { 0, 1, 2, 5, 6 }.Select(row.GetValue)) }
             .Concat((row.Items ?? new System.Collections.ArrayList()).Cast<TreeGridRow>().SelectMany(r => Lines(r, indent + ">")));
 
-    static void SaveTo(Form f, string file)   // Mono's file dialog: its form holds the dialog, which holds the name box and the button
-    {
-        var dialog = (FileDialog)f.GetType().GetField("owner", Any).GetValue(f);
-        ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Any).GetValue(dialog)).Text = file;
-        ((Button)typeof(FileDialog).GetField("openSaveButton", Any).GetValue(dialog)).PerformClick();
-    }
-
     [Fact]
     public void TimingCapture_EachThreadsEventsAndTimelineFollowEachOtherAndTheUnits()
     {
@@ -137,7 +130,7 @@ public partial class PixTests
             Click(main, "_MenuItemSaveAs");
             title = view.Text;
             return true;
-        }, f => SaveTo(f, saved));
+        }, f => Choose(f, saved));
         Run(new[] { saved }, main => {
             var view = main.MdiChildren.OfType<ThreadView>().Single();
             after = EventRows(view.TreeGridPanel);
@@ -152,7 +145,7 @@ public partial class PixTests
             return false;
         }, f => {
             if (f.GetType().GetField("msgbox_text", Any) != null) f.DialogResult = DialogResult.Yes;
-            else SaveTo(f, kept);
+            else Choose(f, kept);
         });
         Assert.Equal("saved Timing View", title);
         Assert.Equal(before, after);

@@ -50,7 +50,7 @@ namespace Pix
 			if (sender == _MenuItem1) {
 
 				int[] columnOrder = ShowSelectColumnsUI();
-				if (columnOrder != null)
+				if (columnOrder != null && ParentDoc is GpuDoc)		// the thread and frame grids keep no order
 					((GpuDoc)ParentDoc).SetColumnRegistry(columnOrder);
 
 			} else if (sender == _MenuItem2) {
