@@ -1422,9 +1422,11 @@ namespace Pix {
             foreach( MenuItem top in Menu.MenuItems )
                 top.Popup += new EventHandler( ShowOriginal );
             MdiChildActivate += new EventHandler(this.MainWindow_MdiChildActivate);
-            foreach( Control client in Controls )       // Mono raises no MdiChildActivate when the last child closes
-                if( client is MdiClient )
+            foreach( Control client in Controls )       // Mono raises no MdiChildActivate when the last child closes, nor when a child is clicked
+                if( client is MdiClient ) {
                     client.ControlRemoved += delegate { MainWindow_MdiChildActivate( null, null ); };
+                    client.ControlAdded += delegate( object s, ControlEventArgs a ) { ((Form)a.Control).Activated += MainWindow_MdiChildActivate; };
+                }
 
             // Open Registry Area to save in the absolute locations preferences
             _RecentFileKey = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\XenonSDK\PIX\Recent File List");
