@@ -1002,7 +1002,6 @@ namespace Pix {
                 _OpenCrashDump.Close();
                 return;
             }
-            while (!_OpenCrashDump.Visible) Thread.Sleep(10);    // Mono closes it at once from this thread, so not before ShowDialog has it up
             _OpenCrashDump.DialogResult = DialogResult.OK;
             _OpenCrashDump.Close();
         }
@@ -1015,7 +1014,7 @@ namespace Pix {
             _OpenCrashDump.ProgressBar1.Step = 40;
 
             Thread ThreadWait = new Thread(new ThreadStart(CrashDumpProc));
-            ThreadWait.Start();
+            BeginInvoke(new MethodInvoker(ThreadWait.Start));   // once the dialog runs: a result set before ShowDialog is lost
 
             if (_OpenCrashDump.ShowDialog(this) == DialogResult.Cancel) {
                 if (ThreadWait.IsAlive)
