@@ -162,6 +162,8 @@ namespace Pix
     			if (e.GetType() == typeof(Exception) || e.GetType() == typeof(SystemException))
 	    			throw e;
 			}
+			while (!_RecordProgress.Visible)	// a result set before ShowDialog has the dialog up is lost (Mono)
+				System.Threading.Thread.Sleep(10);
 			_RecordProgress.DialogResult = DialogResult.OK;
 			_RecordProgress.Close();
 		}

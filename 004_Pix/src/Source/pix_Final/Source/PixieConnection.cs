@@ -147,7 +147,7 @@ namespace Pix
             _RecordProgress.ProgressBar1.Maximum = 100;
             _RecordProgress.ProgressBar1.Step=9;
             System.Threading.Thread start = new System.Threading.Thread(new ThreadStart(PixieStartProc));
-            start.Start();
+            _MainWindow.BeginInvoke(new MethodInvoker(start.Start));   // once the dialog runs: a result set before ShowDialog is lost
             if (_RecordProgress.ShowDialog(_MainWindow)==DialogResult.Cancel)
             {
                 if(start.IsAlive)
