@@ -48,7 +48,7 @@ namespace talrolor
 				CallDataEntry parent = LastCallEntry();
 				parent.CallOutTime += callEntry.TotalTime;
 				// the overhead of this call was spent inside every call open on the stack
-				AdjustLostTime(_perCallOverhead, new uint[0]);
+				AdjustLostTime(_perCallOverhead, Array.Empty<uint>());
 				for (int i = 0; i < callEntry.TotalCounters.Length; i++)
 				{
 					parent.CallOutCounters[i] += callEntry.TotalCounters[i];
