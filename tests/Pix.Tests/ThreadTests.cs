@@ -92,6 +92,18 @@ public partial class PixTests
     }
 
     [Fact]
+    public void TimingCapture_EachKickoffMovesItsEventsGpuBegin()
+    {
+        // DrawPrimitive 1300-1400 kicked off at 1450, written back at 96000; DrawPrimitive 1500-1600 kicked off at 2100, at 100000
+        string rows = null;
+        Run(new[] { Capture("kickoffs.pix2", Be(Op(0x44, 1), Op(0x19, 3), 0, 100000000, Op(0x3C, 2), 1000, Op(0x46, 7), A, 0, 0, 0, 0, S, Op(0x3E, 3), 0, 0),
+                Event("Frame", 1100, 2800, Be(Op(1, 2, Begin), 1300, Op(1, 2, End | Gpu), 1400, Op(0x38, 2), 1450, Op(1, 2, Begin), 1500, Op(1, 2, End | Gpu), 1600, Op(0x38, 2), 2100)),
+                Be(Op(0x39, 2, Begin), 2900, Op(0x39, 2, End), 3000, 0x80000034, 5), BitConverter.GetBytes(96000u), BitConverter.GetBytes(100000u), BitConverter.GetBytes(102500u)) },
+            main => { rows = EventRows(main.MdiChildren.OfType<ThreadView>().Single().TreeGridPanel); return true; });
+        Assert.Equal("Frame 1000 18000 NaN NaN|>DrawPrimitive 3000 4000 4500 7000|>DrawPrimitive 5000 6000 11000 15000", rows);
+    }
+
+    [Fact]
     public void FrameCaptureAndCpuTrace_ShowTheirTimesAndCounts()
     {
         string rows = null, trace = null;

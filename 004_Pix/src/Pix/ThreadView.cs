@@ -1141,7 +1141,7 @@ namespace Pix
 					{
 						SetTime( Op[0] );
 						float cpuTime = (float)((_CurrentTime - _BeginTime) * _Period );
-						_WritebackRecords.Add( new WritebackRecord( _KickoffTarget, cpuTime, true, 0, 0 ) );
+						_WritebackRecords.Add( new WritebackRecord( _KickoffTarget, cpuTime, true, (int)(float)_KickoffTarget.GetValue( 9 ), 0 ) );
 					}
 					_KickoffTarget = null;
 					first += Op.NextOpcodeOffset;

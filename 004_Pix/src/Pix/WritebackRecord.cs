@@ -2,7 +2,8 @@ namespace Pix
 {
     /// <summary>
     /// An event row that put work on the GPU: GPUEventOffset indexes the capture's GPU writebacks (the time the GPU finished it);
-    /// a kickoff record instead holds the CPU time (CPUEnd) the work was sent to the GPU. Records sort by GPUEventOffset.
+    /// a kickoff record instead holds the CPU time (CPUEnd) the work was sent to the GPU. Records sort by GPUEventOffset, a kickoff
+    /// (which carries its row's) after the row's writeback.
     /// </summary>
     public class WritebackRecord : System.IComparable
     {
@@ -23,7 +24,8 @@ namespace Pix
 
         public int CompareTo( object other )
         {
-            return GPUEventOffset.CompareTo( ((WritebackRecord)other).GPUEventOffset );
+            int order = GPUEventOffset.CompareTo( ((WritebackRecord)other).GPUEventOffset );
+            return order != 0 ? order : IsKickoff.CompareTo( ((WritebackRecord)other).IsKickoff );
         }
     }
 }
