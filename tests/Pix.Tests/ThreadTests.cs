@@ -92,6 +92,26 @@ public partial class PixTests
     }
 
     [Fact]
+    public void TimingCapture_GridsShownAfterAUnitsSwitchNameTheirUnit()
+    {
+        string labels = null;
+        int step = 0;
+        Run(new[] { ThreadCapture() }, main => {
+            var view = main.MdiChildren.OfType<ThreadView>().SingleOrDefault();
+            if (view == null) return false;
+            var timelines = Field<ThreadsPanel>(view, "_ThreadsPanel").Timelines;
+            if (step < 3) timelines[step == 1 ? 0 : 1].MoveCursor(6000, true);
+            if (step == 1) Click(main, "_MenuItemMicroseconds");      // Thread1's grids, shown and painted before, are hidden now
+            if (step++ < 2) return false;
+            labels = string.Join("|", new TreeGrid[] { view.HWTreeGridPanel, view.TreeGridPanel }.Select(g => g.VisibleColumns.Cast<TreeGridColumn>().Single(c => c.Identifier == 1).Label));
+            if (!labels.EndsWith("(us)") && step < 10) return false;
+            Click(main, "_MenuItemNanoseconds");
+            return true;
+        });
+        Assert.Equal("CPU Begin (us)|CPU Begin (us)", labels);
+    }
+
+    [Fact]
     public void TimingCapture_EachKickoffMovesItsEventsGpuBegin()
     {
         // DrawPrimitive 1300-1400 kicked off at 1450, written back at 96000; DrawPrimitive 1500-1600 kicked off at 2100, at 100000

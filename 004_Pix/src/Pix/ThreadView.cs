@@ -528,6 +528,7 @@ namespace Pix
 					headerGrid.Width     = width;		
 					_ParentView.TreeGridPanel = headerGrid;
 					headerGrid.Visible   = true;
+					headerGrid.Invalidate();	// paints in the units chosen while it was hidden
 					headerGrid.TabStop   = headerGrid.RowCount > 0;
 				}
 				else
@@ -583,6 +584,7 @@ namespace Pix
 						}
 						_ParentView.HWTreeGridPanel = headerGrid;
 						headerGrid.Visible   = true;
+						headerGrid.Invalidate();
 					}
 					else
 					{
