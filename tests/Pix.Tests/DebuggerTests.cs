@@ -95,9 +95,11 @@ public partial class PixTests
     }
     Control Margin(DebuggerPanel p, string file, int line, MouseButtons button)   // a click in the breakpoint margin beside the line
     {
-        var margin = Field<Control>(Field<System.Collections.Generic.Dictionary<string, SourceViewFrame>>(p, "sources")[Path.Combine(dir, file)], "breakpointView");
-        margin.GetType().GetMethod(button == MouseButtons.Left ? "OnMouseUp" : "OnMouseDown", Any)
-            .Invoke(margin, new object[] { new MouseEventArgs(button, 1, 4, (line - 1) * 16 + 4, 0) });
+        var frame = Field<System.Collections.Generic.Dictionary<string, SourceViewFrame>>(p, "sources")[Path.Combine(dir, file)];
+        var margin = Field<Control>(frame, "breakpointView");
+        var text = Field<RichTextBox>(frame, "sourceView");     // where the source view draws the line, the margin beside it
+        margin.GetType().GetMethod(button == MouseButtons.Left ? "OnMouseUp" : "OnMouseDown", Any).Invoke(margin, new object[] {
+            new MouseEventArgs(button, 1, 4, text.GetPositionFromCharIndex(text.GetFirstCharIndexFromLine(line - 1)).Y - margin.Top + 4, 0) });
         return margin;
     }
 
@@ -209,5 +211,24 @@ public partial class PixTests
         Assert.Equal("Disassembly", tabs);
         Assert.Equal(":3 mul r1, r0, c0 :4 :6 :7", at);
         Assert.Equal(new[] { "Could not open trace file " + notTrace }, shown);
+    }
+
+    [Fact]
+    public void DebuggerTrace_AClickInTheMarginBesideALineSetsThatLinesBreakpoint_WhoseMarkIsDrawnBesideIt()
+    {
+        string trace = DebugTrace(), set = null;
+        int mark = 0, line = 0;
+        Run(new[] { trace }, main => {
+            DebuggerPanel p = Debugger(main);
+            Control margin = Margin(p, "shader.hlsl", 8, MouseButtons.Left);     // the margin counted 16 px a line, the text 13: line 6
+            set = string.Join(" ", p.Model.GetBreakpointsFor(Path.Combine(dir, "shader.hlsl")).Select(b => b.Specification.SourceLocation.LineNumber));
+            mark = margin.Top + (int)margin.GetType().GetMethod("LineToScreen").Invoke(margin, new object[] { 8 });
+            var text = Field<RichTextBox>(Source(p), "sourceView");
+            line = text.GetPositionFromCharIndex(text.GetFirstCharIndexFromLine(7)).Y;
+            return true;
+        });
+        Assert.Equal("8", set);
+        Assert.Equal(line, mark);
+        Assert.Empty(shown);
     }
 }

@@ -43,7 +43,7 @@ namespace Pix {
 			sourceView.VScroll += new EventHandler(SourceViewFrame_SV_VScroll);
 			// NOTE: these should change when the format of the code display totally
 			// changes (due to switching fonts most likely)
-			breakpointView.TextFontHeight = kBreakpointViewWidth;
+			breakpointView.TextFontHeight = sourceView.SelectionFont.Height;
 			breakpointView.Breakpoints = Model.GetBreakpointsFor(_path);
 			breakpointView.Model = model;
 			breakpointView.Path = path;
