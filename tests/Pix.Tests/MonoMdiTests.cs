@@ -84,4 +84,16 @@ public partial class PixTests
         });
         Assert.Equal(new[] { "Record Timing Capture", "Record GPU Capture", "Record CPU Trace", "-", "Open...", "Open Crash Dump...", "Close All", "-", "Exit" }, file);
     }
+
+    [Fact]
+    public void MainWindow_SavesTheSizeItWasRestoredTo()     // Mono's Load scaling made it grow at every start
+    {
+        RegistryKey position = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\XenonSDK\PIX\Position");
+        position.SetValue("Maximized", 0);
+        position.SetValue("Width", 900);
+        position.SetValue("Height", 600);
+        Run(new string[0], main => true);
+        position = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\XenonSDK\PIX\Position");
+        Assert.Equal("900 600", position.GetValue("Width") + " " + position.GetValue("Height"));
+    }
 }

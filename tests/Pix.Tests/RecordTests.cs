@@ -138,4 +138,15 @@ public partial class PixTests
             File.ReadAllLines(Out("log.txt")).Where(l => l.StartsWith(Loc.Get("Error"))));
         Assert.Empty(Messages(shown));
     }
+
+    [Fact]
+    public void Script_GoesOnAfterARefusedCapture()
+    {
+        File.WriteAllText(Path.Combine(Recorder(TimingCapture()), "replies", "PIX!t"), "408- PIX!error\n");
+        string script = Path.Combine(dir, "script.txt"), log = Path.Combine(dir, "log.txt");
+        File.WriteAllLines(script, new[] { "capturetiming", "savelogfile " + log, "exit" });
+        Run(new[] { "-script", script }, main => false, Answer);
+        Assert.Contains(Loc.Get("Error") + Loc.Get("NotSupportPIXCaptures"), File.ReadAllLines(log));
+        Assert.Empty(Messages(shown));
+    }
 }

@@ -957,8 +957,8 @@ namespace Pix {
                     newDoc.NeedsRename = true;
                     newDoc.IsDirty = true;
                 }
-                _IsRecording = false;
             }
+            _IsRecording = false;
         }
 
         /// <summary>
@@ -1482,6 +1482,7 @@ namespace Pix {
             _SetMaximized = (maximized==1);
             this.Location = new Point(x, y);
             this.Size = new Size(width, height);
+            this.AutoScale = false;     // Mono scales the restored size at Load: the size saved grew at every start
 
             this.VisibleChanged += new EventHandler(this.MainWindow_VisibleChanged);
             MainWindow_MdiChildActivate( null, null );
