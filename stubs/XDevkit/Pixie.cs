@@ -13,11 +13,13 @@
 //     4 STATISTICS [4, 2, column, request]: [reply, 0, n, request, events, a float a event]: column 13 (measured start) the
 //       event's start, any other column the event's cycles
 //     0x14 READ_WARNING, 0x15 READ_OVERVIEW [op, 1, request]: [reply, 0, n, request, count, remaining, items]: one item a
-//       reply, remaining counts it; then count 0, remaining 0. Warning item: index, event, priority, p0..p5; overview item:
-//       index, p0..p5 (index into the item names below, PIX's PixieItems)
+//       reply, remaining counts it; then count 0, remaining 0. Warning item: index, item (below), priority, p0..p5; overview
+//       item: index, p0..p5 (index into the item names below, PIX's PixieItems)
 //     anything else (loop, image, mesh, vertex, pixel): [reply, 1, 0]
 //   The replay reads the capture in pixcpp's record layout (stubs/pixcpp/pixcpp.c): each word of an event's records is one
-//   GPU cycle, events one after another; the RWARNING and OVERVIEW records naming an item below are what it finds.
+//   GPU cycle, events one after another; the RWARNING and OVERVIEW records naming an item below are what it finds (pixcpp
+//   reports the capture's other warnings and overview records), each warning with its event's item (-1: scene): the
+//   event's row in PIX's event list, where groups (BEGIN) and markers are rows too.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -109,14 +111,19 @@ namespace XDevkit
             return events;
         }
 
-        // The records of a kind (RWARNING 9, OVERVIEW 10: event, priority, p0..p5, id) whose id is an item: [index, event,
-        // priority, p0..p5].
+        // The records of a kind (RWARNING 9, OVERVIEW 10: event, priority, p0..p5, id) whose id is an item: [index, event's
+        // item, priority, p0..p5].
         List<uint[]> Found(uint kind, string prefix, string[] names)
         {
             var found = new List<uint[]>();
-            for (int i = 0; i < _Capture.Count && _Capture[i] != 0; i += 1 + (int)(_Capture[i] & 0xffffff))
+            var rows = new List<uint>();     // each event's row: EVENT, BEGIN and MARKER records are rows
+            for (int i = 0, row = 0; i < _Capture.Count && _Capture[i] != 0; i += 1 + (int)(_Capture[i] & 0xffffff))
             {
                 int n = (int)(_Capture[i] & 0xffffff);
+                if (_Capture[i] >> 24 == 1)
+                    rows.Add((uint)row);
+                if (_Capture[i] >> 24 == 1 || _Capture[i] >> 24 == 2 || _Capture[i] >> 24 == 4)
+                    row++;
                 if (_Capture[i] >> 24 != kind || n < 9)
                     continue;
                 byte[] id = new byte[4 * (n - 8)];
@@ -128,6 +135,8 @@ namespace XDevkit
                     found.Add(new uint[] { (uint)index, _Capture[i + 1], _Capture[i + 2], _Capture[i + 3], _Capture[i + 4],
                         _Capture[i + 5], _Capture[i + 6], _Capture[i + 7], _Capture[i + 8] });
             }
+            foreach (uint[] f in found)
+                f[1] = f[1] < rows.Count ? rows[(int)f[1]] : f[1];     // a scene warning's -1 stays
             return found;
         }
     }

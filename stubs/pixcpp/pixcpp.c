@@ -21,6 +21,8 @@
       8 WARNING   event (-1: scene), priority, fatal (0/1), text       GetWarnings: asciiCB
       9 RWARNING  event, priority, p0..p5 (floats), id (Strings key)   GetWarnings: resourceCB
      10 OVERVIEW  event, priority, p0..p5 (floats), id                 GetOverview
+                  An id PixWarning_* or PixOverview_* is an item of the analysis (PixieItems): the analysis console's pixie
+                  (stubs/XDevkit/Pixie.cs) reports it after F5, GetWarnings and GetOverview pass over it; they report the rest.
      11 UPDB      path                                    GetUpdbPaths
      12 PRELOAD   words                                   GetPreLoadData: all PRELOAD words in order
    SaveAsXML lists the CommandDisassembly records and events in order; SaveAsRTL writes the capture words as given.
@@ -203,13 +205,13 @@ void GetWarnings(AsciiWarningCallback asciiWarningCallback, ResourceWarningCallb
 {
 	for (Record *r = recs; r < recs + nrec; r++)
 		if (r->kind == WARNING) asciiWarningCallback(r->s[0], (int)r->w[0], (int)r->w[1], r->w[2] != 0);
-		else if (r->kind == RWARNING) Resource(resourceWarningCallback, r);
+		else if (r->kind == RWARNING && strncmp(r->s[0], "PixWarning_", 11)) Resource(resourceWarningCallback, r);
 }
 
 void GetOverview(ResourceWarningCallback resourceWarningCallback)
 {
 	for (Record *r = recs; r < recs + nrec; r++)
-		if (r->kind == OVERVIEW)
+		if (r->kind == OVERVIEW && strncmp(r->s[0], "PixOverview_", 12))
 			Resource(resourceWarningCallback, r);
 }
 

@@ -12,7 +12,8 @@ using Xunit;
 public partial class PixTests
 {
     // A GPU capture, its GpuData in pixcpp's record layout: group "Scene" { Draw 0: stats of every column but the analysis's
-    // measured start and duration (12, 13); Draw 1: a scene warning and an overview item of pixie's }: 600 and 37 words.
+    // measured start and duration (12, 13); Draw 1: a warning on Draw 1 (item 2) and a scene overview item of pixie's }: 600
+    // and 37 words.
     string AnalysisCapture()
     {
         Func<string, uint[]> text = s => { byte[] b = Encoding.UTF8.GetBytes(s + "\0".PadRight(4 - s.Length % 4, '\0'));
@@ -22,7 +23,7 @@ public partial class PixTests
         uint[] found = { uint.MaxValue, 1, two, 0, 0, 0, 0, 0 };
         uint[] capture = new[] {
             rec(2, new[] { text("Scene") }) }.Concat(Enumerable.Range(0, 200).Where(t => t != 11 && t != 12).Select(t => rec(5, new[] { new[] { (uint)t, one } })))
-            .Concat(new[] { rec(1, new[] { text("Draw") }), rec(9, new[] { found, text("PixWarning_Scene_DoubleDepth") }),
+            .Concat(new[] { rec(1, new[] { text("Draw") }), rec(9, new[] { new uint[] { 1, 1, 0, 0, 0, 0, 0, 0 }, text("PixWarning_Event_DoubleDepth") }),
             rec(10, new[] { found, text("PixOverview_HierarchicalBenefit") }), rec(1, new[] { text("Draw") }), rec(3, new uint[0][]) }).SelectMany(r => r).ToArray();
         uint[] words = new uint[] { 0x34000002, 0, Swap(0x80000020), Swap((uint)capture.Length + 2) }.Concat(capture).Concat(new[] { Swap(0x01000018) }).ToArray();
         string file = Path.Combine(dir, "analysis.pix2");
@@ -55,13 +56,13 @@ public partial class PixTests
                 return false;
             var view = doc.ViewList[0];
             seen += "|" + string.Join(" ", new[] { 0, 1 }.Select(e => doc.GetEventRow(e).GetValue(13) + "+" + doc.GetEventRow(e).GetValue(12)))
-                + "|" + string.Join(" ", Field<ListView>(Field<object>(view, "_Overview"), "_SceneOverview").Items.Cast<ListViewItem>().Select(i => i.Text).Distinct())
-                + "|" + Field<ListView>(Field<object>(view, "_Warnings"), "_SceneWarnings").Items.Count;
+                + "|" + string.Join(" ", Field<ListView>(Field<object>(view, "_Overview"), "_SceneOverview").Items.Cast<ListViewItem>().Select(i => i.Text))
+                + "|" + string.Join(" ", Field<ListView>(Field<object>(view, "_Warnings"), "_EventWarnings").Items.Cast<ListViewItem>().Select(i => i.Text));
             Click(main, "_MenuItemPixie");
             title = main.Pixie.IsConnected + File.ReadAllText(Path.Combine(dir, "consoles", "pc1", "title"));
             return true;
         }, answer);
-        Assert.Equal(@"Connected to devkit|xe:\PIX\pixie.xex|0+600 600+37|Hierarchical Z rejected 2.0% of the pixels.|1", seen);
+        Assert.Equal(@"Connected to devkit|xe:\PIX\pixie.xex|0+600 600+37|Hierarchical Z rejected 2.0% of the pixels.|2", seen);
         Environment.SetEnvironmentVariable("_NT386TREE", null);
         Assert.Equal("False", title);
         Assert.Equal(new[] { "", Loc.Get("UnableConnectAnalysis"), "" }, shown);
