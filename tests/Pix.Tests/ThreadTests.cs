@@ -200,6 +200,6 @@ public partial class PixTests
         Assert.Equal(new[] { "Event", "Item", "", "CPU Duration (ns)" }, copied.Split('\n')[0].Split('\t').Take(4).Select(h => h.Trim()));
         Assert.Contains("DrawPrimitive", copied);
         Assert.Equal("Event,,CPU Duration (ns),GPU Duration (ns),CPU Begin (ns),CPU End (ns),GPU Begin (ns),GPU End (ns)", columns);
-        Assert.Equal(new[] { Loc.Get("Find"), Loc.Get("Find"), Loc.Get("SelectColumns") }, shown);
+        Assert.Equal(new[] { "Find", "Find", Loc.Get("SelectColumns") }, shown);     // the dialogs' titles
     }
 }

@@ -27,7 +27,7 @@ namespace Pix
 			cancel.DialogResult = DialogResult.Cancel;
 			cancel.SetBounds(205, 64, 75, 23);
 
-			Text = Loc.Get("Find");
+			Text = Loc.Get("Find").Replace("&", "").TrimEnd('.');     // the menu's text without its mnemonic and ellipsis
 			ClientSize = new Size(288, 95);
 			FormBorderStyle = FormBorderStyle.FixedDialog;
 			MaximizeBox = false;
