@@ -141,13 +141,15 @@ public partial class PixTests
             Field<MenuItem>(view.Tabs, "_MenuItem1").PerformClick();
             TabView detached = main.MdiChildren.OfType<TabView>().Single();
             doc.GotoItem(doc.FindItem(5));     // DrawIndexedVertices 2: the detached D3D state follows
-            seen.Add(detached.Text + " " + view.Tabs.TabPages.Count + " " + view.Tabs.SelectedTab.Visible + " " + Show(d3d, 0, 1));
+            seen.Add(detached.Text + " " + view.Tabs.TabPages.Count + " " + view.Tabs.SelectedTab.Visible + " " + Show(d3d, 0, 1) + " "
+                + detached.RectangleToScreen(detached.ClientRectangle).Contains(d3d.RectangleToScreen(d3d.ClientRectangle)));   // on the window
+            d3d.Focus();     // clicked into, then closed
             detached.Close();
             seen.Add(view.Tabs.TabPages.Count + " " + view.Tabs.SelectedTab.Text);
             return true;
         }, f => Choose(f, files.Dequeue()));
         Assert.Equal(new[] { "True", "D3DRS_ZENABLE TRUE", "DRAW_INDX 0x00030000", "Draw with no render target bound -> DrawIndexedVertices 2",
-            "{Width=2, Height=1}", "gpu D3D State 11 True D3DRS_ZENABLE FALSE", "12 D3D State" }, seen);
+            "{Width=2, Height=1}", "gpu D3D State 11 True D3DRS_ZENABLE FALSE True", "12 D3D State" }, seen);
         Assert.Equal(128 + 8, File.ReadAllBytes(dds).Length);
         Assert.Contains("<command name=\"DRAW_INDX\" value=\"0x00030000\"/>", File.ReadAllText(xml));
     }

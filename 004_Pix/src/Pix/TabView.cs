@@ -18,7 +18,7 @@ namespace Pix
             _TabPage = tabPage;
             _TabControl = tabControl;
             _Tabs.Dock = DockStyle.Fill;
-            _Tabs.TabPages.Add( tabPage );
+            Load += delegate { _Tabs.TabPages.Add( tabPage ); };   // Mono leaves the window of a page shown before off the view unless the tab control has one by then
             Controls.Add( _Tabs );
             ViewName = tabPage.Text;
             SetWindowText();
@@ -29,6 +29,7 @@ namespace Pix
         {
             if ( ViewDocument.IsClosing )
                 return;
+            _Tabs.SelectedIndex = -1;      // Mono keeps the index of a removed selected page, and reads it when the focus leaves the page
             _Tabs.TabPages.Remove( _TabPage );
             _TabControl.TabPages.Add( _TabPage );
             _TabControl.SelectedTab = _TabPage;
