@@ -121,6 +121,8 @@ namespace Pix
             if (timeScale > 0f)
             {
                 _TimelinePanel.Visible = true;
+                _TimelinePanel.Parent = null;   // Mono leaves a window made before its parent had one, and hidden then, off the view until it joins the parent again
+                _TimelinePanel.Parent = _UpperPanel;
                 _TimelineStatus.Text = String.Format(Loc.Get("RoughEstimate"), timeScale * 0.000001f, 1f / (timeScale * 0.000000001f));
                 _TimelinePanel.AdjustSize(TimelineAdjustSize.TimelineReset);
             }
