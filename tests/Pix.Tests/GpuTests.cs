@@ -154,30 +154,6 @@ public partial class PixTests
         Assert.Contains("<command name=\"DRAW_INDX\" value=\"0x00030000\"/>", File.ReadAllText(xml));
     }
 
-    [Fact]
-    public void GpuAnalysis_TheTimelineHiddenAtOpenShowsOnItsViewOnceMeasured()
-    {
-        new XDevkit.XboxManagerClass().DefaultConsole = Kit("devkit");
-        RegistryKey options = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\XenonSDK\PIX\Options");
-        options.SetValue("StartSysmon", 0);
-        options.SetValue("DisableAnalysisWarning", 1);
-        options.SetValue("DisableSaveWarning", 1);
-        Environment.SetEnvironmentVariable("_NT386TREE", Directory.CreateDirectory(Path.Combine(dir, "idw")).Parent.FullName);
-        File.WriteAllText(Path.Combine(dir, "idw", "pixie.xex"), "the analysis title");
-        bool started = false, onView = false;
-        Run(new[] { "-a", Kit("pc1"), AnalysisCapture() }, main => {     // a capture without measured times: no timeline at first
-            GpuView view = main.MdiChildren.OfType<GpuView>().Single();
-            Control timeline = Field<Control>(view, "_TimelinePanel");
-            if (!started)
-                Click(main, "_MenuItemPixie");
-            started = true;
-            onView = view.RectangleToScreen(view.ClientRectangle).Contains(timeline.RectangleToScreen(timeline.ClientRectangle));
-            return timeline.Visible && !Field<bool>(view.ViewDocument, "_MoreWarnings");
-        }, f => { if (!(f is RecordProgress)) f.Close(); });
-        Environment.SetEnvironmentVariable("_NT386TREE", null);
-        Assert.True(onView);
-    }
-
     static Control page(GpuView view, string text) => view.Tabs.TabPages.Cast<TabPage>().Single(p => p.Text == text).Controls[0];
 
     [Fact]

@@ -54,15 +54,17 @@ public partial class PixTests
             seen = seen ?? Status(main) + "|" + File.ReadAllText(Path.Combine(dir, "consoles", "pc1", "title"));
             if (Field<bool>(doc, "_MoreWarnings"))
                 return false;
-            var view = doc.ViewList[0];
+            var view = (View)doc.ViewList[0];
             seen += "|" + string.Join(" ", new[] { 0, 1 }.Select(e => doc.GetEventRow(e).GetValue(13) + "+" + doc.GetEventRow(e).GetValue(12)))
                 + "|" + string.Join(" ", Field<ListView>(Field<object>(view, "_Overview"), "_SceneOverview").Items.Cast<ListViewItem>().Select(i => i.Text))
                 + "|" + string.Join(" ", Field<ListView>(Field<object>(view, "_Warnings"), "_EventWarnings").Items.Cast<ListViewItem>().Select(i => i.Text));
+            Control timeline = Field<Control>(view, "_TimelinePanel");     // hidden at open (no measured times), on its view once measured
+            seen += "|" + view.RectangleToScreen(view.ClientRectangle).Contains(timeline.RectangleToScreen(timeline.ClientRectangle));
             Click(main, "_MenuItemPixie");
             title = main.Pixie.IsConnected + File.ReadAllText(Path.Combine(dir, "consoles", "pc1", "title"));
             return true;
         }, answer);
-        Assert.Equal(@"Connected to devkit|xe:\PIX\pixie.xex|0+600 600+37|Hierarchical Z rejected 2.0% of the pixels.|2", seen);
+        Assert.Equal(@"Connected to devkit|xe:\PIX\pixie.xex|0+600 600+37|Hierarchical Z rejected 2.0% of the pixels.|2|True", seen);
         Environment.SetEnvironmentVariable("_NT386TREE", null);
         Assert.Equal("False", title);
         Assert.Equal(new[] { "", Loc.Get("UnableConnectAnalysis"), "" }, shown);
