@@ -89,6 +89,10 @@ namespace Microsoft.TV.Tools.FontParser {
 					Console.WriteLine(e.Message);
 					Console.WriteLine("WARNING: Skipping segment");
 				}
+				catch(System.ArgumentOutOfRangeException e) {
+					Console.WriteLine(e.Message);
+					Console.WriteLine("WARNING: Skipping segment");
+				}
 			}
 			return codeSet;
 		}
@@ -295,6 +299,8 @@ namespace Microsoft.TV.Tools.FontParser {
 
 		#region StripMappings
 		internal void StripMappings() {
+			if (this.primaryMapping == null)
+				throw new Exception("Bad format");
 			this.tableList.Clear();
 			this.tableList.Add(this.primaryMapping);
 			this.didStrip = true;
