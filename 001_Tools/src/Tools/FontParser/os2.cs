@@ -32,6 +32,7 @@ namespace Microsoft.TV.Tools.FontParser {
 		private short sWinDescent;
 		private uint ulCodePageRange1;
 		private uint ulCodePageRange2;
+		private byte[] trailing;
 		
 		internal OS2Table(FontFile fontFile) 
 			: base("OS/2", fontFile) { 
@@ -69,6 +70,9 @@ namespace Microsoft.TV.Tools.FontParser {
 			if (this.version != 0) {
 				this.ulCodePageRange1 = fr.ReadUInt32();
 				this.ulCodePageRange2 = fr.ReadUInt32();
+				if (length > 86) {
+					this.trailing = fr.ReadBytes(length - 86);
+				}
 			}
 		}
 		#endregion
@@ -105,6 +109,9 @@ namespace Microsoft.TV.Tools.FontParser {
 			if (this.version != 0) {
 				fw.Write(this.ulCodePageRange1);
 				fw.Write(this.ulCodePageRange2);
+				if (this.trailing != null) {
+					fw.Write(this.trailing);
+				}
 			}
 		}
 		#endregion
