@@ -32,8 +32,11 @@ namespace Microsoft.TV.Tools.FontParser
 			maxMemType42 = fr.ReadUInt32();
 			minMemType1 = fr.ReadUInt32();
 			maxMemType1 = fr.ReadUInt32();
-			numberGlyphs = fr.ReadUInt16();
-			nameData = fr.ReadBytes(length - (int)(fr.BaseStream.Position - position)); 
+			if(length - (int)(fr.BaseStream.Position - position) >= 2)
+			{
+				numberGlyphs = fr.ReadUInt16();
+				nameData = fr.ReadBytes(length - (int)(fr.BaseStream.Position - position)); 
+			}
 		}
 
 		internal override void Write(FontWriter fw)
