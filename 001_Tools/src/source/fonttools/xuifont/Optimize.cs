@@ -816,7 +816,7 @@ namespace Microsoft.TV.Tools.FontParser
       if (!opts.Enabled)
         return;
 
-      bool retainD3DCompatTables = false;
+      bool retainD3DCompatTables = (opts.Settings & ~Optimizations.SettingFlags.Default) == 0;
 
       //
       // Remove data from tables not needed for rendering
