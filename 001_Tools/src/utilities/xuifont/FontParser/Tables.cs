@@ -588,9 +588,9 @@ namespace Microsoft.TV.Tools.FontParser
             this.scaleY = fr.ReadInt16();
 
          if ((this.flags & WE_HAVE_A_TWO_BY_TWO) != 0) {
-            // Note, scaleY is read before the skew values to make
+            // Note, the skew values are read before scaleY to make
             // all cases work.
-            this.skewX = scaleY;
+            this.skewX = fr.ReadInt16();
             this.skewY = fr.ReadInt16();
             this.scaleY = fr.ReadInt16();
          }
