@@ -131,7 +131,7 @@ namespace TraceDumpEngine
                         return false;
                     pInstruction.rD = FIELDT(instruction);
                     pInstruction.rA = FIELDA(instruction);
-                    pInstruction.Offset = (instruction & 0xffff) << 16 >> 16;
+                    pInstruction.Offset = (uint)((int)(instruction << 16) >> 16);
                     break;
 
                 case 50:
@@ -144,7 +144,7 @@ namespace TraceDumpEngine
                         return false;
                     pInstruction.rD = FIELDT(instruction);
                     pInstruction.rA = FIELDA(instruction);
-                    pInstruction.Offset = (instruction & 0xffff) << 16 >> 16;
+                    pInstruction.Offset = (uint)((int)(instruction << 16) >> 16);
                     break;
 
                 case 38:
@@ -177,7 +177,7 @@ namespace TraceDumpEngine
                         return false;
                     pInstruction.rD = FIELDT(instruction);
                     pInstruction.rA = FIELDA(instruction);
-                    pInstruction.Offset = (instruction & 0xffff) << 16 >> 16;
+                    pInstruction.Offset = (uint)((int)(instruction << 16) >> 16);
                     break;
 
                 case 54:
@@ -190,7 +190,7 @@ namespace TraceDumpEngine
                         return false;
                     pInstruction.rD = FIELDT(instruction);
                     pInstruction.rA = FIELDA(instruction);
-                    pInstruction.Offset = (instruction & 0xffff) << 16 >> 16;
+                    pInstruction.Offset = (uint)((int)(instruction << 16) >> 16);
                     break;
 
                 case 58:
@@ -236,14 +236,14 @@ namespace TraceDumpEngine
                     pInstruction.InstructionType = ITYPE.IT_addi;
                     pInstruction.rD = FIELDT(instruction);
                     pInstruction.rA = FIELDA(instruction);
-                    pInstruction.Offset = (instruction & 0xffff) << 16 >> 16;
+                    pInstruction.Offset = (uint)((int)(instruction << 16) >> 16);
                     break;
 
                 case 15:
                     pInstruction.InstructionType = ITYPE.IT_addis;
                     pInstruction.rD = FIELDT( instruction );
                     pInstruction.rA = FIELDA( instruction );
-                    pInstruction.Offset = ( instruction & 0xffff ) << 16 >> 16;
+                    pInstruction.Offset = ( uint )( ( int )( instruction << 16 ) >> 16 );
                     if ( pInstruction.rA == 0 )
                     {
                         m_globals.g_bigCounters[ 28 ]++;
