@@ -247,6 +247,7 @@ namespace TraceDumpEngine
             if (m_nextInstructionValid)
             {
                 pInstruction = m_nextInstruction;
+                m_nextInstruction = new InstructionExecution();
                 m_nextInstructionValid = false;
 
                 return true;
