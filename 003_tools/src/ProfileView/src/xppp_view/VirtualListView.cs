@@ -230,7 +230,7 @@ namespace talrolor
 			if (!headerImageSet) {
 				headerImageSet = true;
 				IntPtr headerHandle = (IntPtr)Win32APIs.SendMessage(Handle, LVM_GETHEADER, 0, 0);
-				Win32APIs.SendMessage(headerHandle, HDM_SETIMAGELIST, 0, (int)HeaderImage.Handle);
+				SendHeaderImageListMessage(headerHandle, HDM_SETIMAGELIST, 0, HeaderImage.Handle);
 			}
 		}
 
@@ -392,6 +392,8 @@ namespace talrolor
 		#region Win32 imports
 		[DllImport("user32", EntryPoint="SendMessage")] 
 		static extern IntPtr SendHeaderItemMessage(IntPtr handle, int msg, int wParam,ref  HDITEM lParam);
+		[DllImport("user32", EntryPoint="SendMessage")] 
+		static extern IntPtr SendHeaderImageListMessage(IntPtr handle, int msg, int wParam, IntPtr lParam);
 		#endregion
 		#endregion
 		#endregion
