@@ -32,7 +32,7 @@ namespace talrolor
             {
                 uint addr1 = ((FunctionHeader)x).Address;
                 uint addr2 = (uint)y;
-                return unchecked((int)addr1 - (int)addr2);
+                return addr1.CompareTo(addr2);
             }
         }
 
@@ -43,7 +43,7 @@ namespace talrolor
             {
                 uint addr1 = ((FunctionHeader)x).Address;
                 uint addr2 = ((FunctionHeader)y).Address;
-                return unchecked((int)addr1 - (int)addr2);
+                return addr1.CompareTo(addr2);
             }
         }
 
@@ -740,7 +740,7 @@ namespace talrolor
 
 
                     // to make an inverted function call list
-                    FunctionCall inverted = called.CalledByList.FindFunctionCall(header, caller);
+                    FunctionCall inverted = (caller == null) ? null : called.CalledByList.FindFunctionCall(header, caller);
 
 
                     if ((calling != null) && (inverted == null))
@@ -1423,12 +1423,12 @@ namespace talrolor
                         fields2 = call2.Counters.ExclusiveTime;
                         break;
                     case SortKey.InclusivePerCall:
-                        fields1 = (double)(call1.Counters.InclusiveTime) / (double)(call1.Counters.Calls);
-                        fields2 = (double)(call2.Counters.InclusiveTime) / (double)(call2.Counters.Calls);
+                        fields1 = (call1.Counters.Calls == 0) ? (double)(call1.Counters.InclusiveTime) : (double)(call1.Counters.InclusiveTime) / (double)(call1.Counters.Calls);
+                        fields2 = (call2.Counters.Calls == 0) ? (double)(call2.Counters.InclusiveTime) : (double)(call2.Counters.InclusiveTime) / (double)(call2.Counters.Calls);
                         break;
                     case SortKey.ExclusivePerCall:
-                        fields1 = (double)(call1.Counters.ExclusiveTime) / (double)(call1.Counters.Calls);
-                        fields2 = (double)(call2.Counters.ExclusiveTime) / (double)(call2.Counters.Calls);
+                        fields1 = (call1.Counters.Calls == 0) ? (double)(call1.Counters.ExclusiveTime) : (double)(call1.Counters.ExclusiveTime) / (double)(call1.Counters.Calls);
+                        fields2 = (call2.Counters.Calls == 0) ? (double)(call2.Counters.ExclusiveTime) : (double)(call2.Counters.ExclusiveTime) / (double)(call2.Counters.Calls);
                         break;
                     case SortKey.InclusiveExtra0:
                         if (ShowPercentages)
