@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
+using System.Reflection;
 
 namespace talrolor
 {
@@ -1065,6 +1066,52 @@ namespace talrolor
 			return newTalrolorDoc;
 		}
 
+		private sealed class DocumentBinder : SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				string name = new AssemblyName(assemblyName).Name;
+				Assembly asm = null;
+				if (name == typeof(talrolorDoc).Assembly.GetName().Name)
+				{
+					asm = typeof(talrolorDoc).Assembly;
+				}
+				else if (name == typeof(object).Assembly.GetName().Name)
+				{
+					asm = typeof(object).Assembly;
+				}
+				Type type = (asm == null) ? null : asm.GetType(typeName);
+				if (type == null || !IsAllowedType(type))
+				{
+					throw new SerializationException("Unexpected type in file: " + typeName);
+				}
+				return type;
+			}
+
+			private static bool IsAllowedType(Type type)
+			{
+				if (type.IsArray)
+				{
+					return IsAllowedType(type.GetElementType());
+				}
+				if (type.IsGenericType)
+				{
+					foreach (Type arg in type.GetGenericArguments())
+					{
+						if (!IsAllowedType(arg))
+						{
+							return false;
+						}
+					}
+					type = type.GetGenericTypeDefinition();
+				}
+				return type.Assembly == typeof(talrolorDoc).Assembly || type.IsPrimitive || type == typeof(object) ||
+					type == typeof(string) || type == typeof(Guid) || type == typeof(DateTime) || type == typeof(TimeSpan) ||
+					type == typeof(decimal) || type == typeof(Hashtable) || type == typeof(ArrayList) ||
+					type == typeof(System.Collections.Generic.List<>);
+			}
+		}
+
 		static public talrolorDoc OpenDocumentVersion0006or0007(string fileName)
 		{
 			talrolorDoc newTalrolorDoc = null;
@@ -1106,6 +1153,7 @@ namespace talrolor
 						}
 					}
 					BinaryFormatter formatter = new BinaryFormatter();
+					formatter.Binder = new DocumentBinder();
 
 					newTalrolorDoc = (talrolorDoc)formatter.Deserialize(ms);
 					newTalrolorDoc.DeserializeRecordList0006(br);
