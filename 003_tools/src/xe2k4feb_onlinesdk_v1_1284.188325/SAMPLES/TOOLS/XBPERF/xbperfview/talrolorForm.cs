@@ -2259,6 +2259,10 @@ namespace talrolor
                 if (result == System.Windows.Forms.DialogResult.Yes)
                 {
                     menuFileSave.PerformClick();
+                    if (_talrolorDoc.Dirty)
+                    {
+                        result = System.Windows.Forms.DialogResult.Cancel;
+                    }
                 }
             }
             return result;
@@ -2950,6 +2954,12 @@ namespace talrolor
 
         public void ImportRawCapData(string fileName, bool deleteFile)
         {
+            // file open and recent file paths have prompted already; captured data has not
+            if (deleteFile && OnDocumentClosingPrompt() == System.Windows.Forms.DialogResult.Cancel)
+            {
+                System.IO.File.Delete(fileName);
+                return;
+            }
             Cursor = Cursors.WaitCursor;
             UpdateStatusBarText("strIdProcessing");
             CloseDocument();
