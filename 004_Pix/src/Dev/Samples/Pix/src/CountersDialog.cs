@@ -316,6 +316,8 @@ namespace Pix
 			}
 			if (this._ActiveCounterList.Items.Count > 0)
 				this._ActiveCounterList.SelectedIndex = 0;
+			else
+				this._ActiveCounterList_SelectedIndexChanged(this, EventArgs.Empty);
 		}
 
 		/// <summary>
