@@ -324,6 +324,9 @@ namespace Pix
 			{
 				case PixFileOpcode.EmulatorStatsColumn:
 				case PixFileOpcode.EmulatorImage:
+				case PixFileOpcode.EmulatorCompressedImage:
+				case PixFileOpcode.EmulatorImageNative:
+				case PixFileOpcode.EmulatorCompressedImageNative:
 				case PixFileOpcode.EmulatorRenderData:
 					return true;
 				default:
