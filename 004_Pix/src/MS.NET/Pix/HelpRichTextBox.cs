@@ -191,10 +191,11 @@ namespace Pix
 				if (Keyword.Length > 0)
 				{
 					RegistryKey Key = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Xbox\\2.0\\sdk");					
-					Help.ShowHelp(this, 
-							  (string)Key.GetValue("InstallPath", "") + "\\doc\\" + Thread.CurrentThread.CurrentUICulture.LCID.ToString() + "\\Xbox360SDK.chm",
-							  HelpNavigator.KeywordIndex,
-							  (string)Keyword);
+					if (Key != null)
+						Help.ShowHelp(this, 
+								  (string)Key.GetValue("InstallPath", "") + "\\doc\\" + Thread.CurrentThread.CurrentUICulture.LCID.ToString() + "\\Xbox360SDK.chm",
+								  HelpNavigator.KeywordIndex,
+								  (string)Keyword);
 				}
 			}
 		}
