@@ -673,6 +673,7 @@ namespace Pix
 	        }
 
 	        // Find the sizes of the rows and columns
+            _LinearRows.Clear();
             bool first_row = true;
             foreach(object item in _Rows)
             {
@@ -1246,6 +1247,7 @@ namespace Pix
         public void ClearRows()
         {
             _Rows.Clear();
+            _RowCount = 0;
             _LinearRowsDirty = true;
             SetSelectedItem(null);
             ResizeAndRedraw();
@@ -1399,7 +1401,7 @@ namespace Pix
                         // See if they clicked a link column
                         if (_HasLinkColumn)
                         {
-                            int column = e.X - _HBar.Value;
+                            int column = e.X + _HBar.Value;
                             foreach(TreeGridColumn item in _Columns)
                                 if (item.Button.Left <= column && item.Button.Right > column)
                                 {
@@ -1450,13 +1452,13 @@ namespace Pix
             if (!_HasLinkColumn)
                 return;
 
-            int x = e.X - _HBar.Value;
+            int x = e.X + _HBar.Value;
             foreach(TreeGridColumn column in _Columns)
             {
                 if (column.Button.Left <= x && column.Button.Right > x)
                 {
                     if (column.Type == TreeGridColumnType.Link &&
-                        _LastRow.Bounds.Bottom > e.Y - _VBar.Value)
+                        _LastRow != null && _LastRow.Bounds.Bottom > e.Y - _VBar.Value)
                         _Grid.Cursor = Cursors.Hand;
                     else
                         _Grid.Cursor = Cursors.Default;
@@ -1588,7 +1590,7 @@ namespace Pix
 		        }
 		        ResizeAndRedraw();
                 OnHierarchyChanged(EventArgs.Empty);
-                if (_ShowHierarchy)
+                if (_ShowHierarchy && SelectedItem != null)
                     MakeVisible(SelectedItem);
 	        }
         }
@@ -1835,7 +1837,7 @@ namespace Pix
                         break;
                     case TreeGridColumnType.Float:
                         if (!float.IsNaN((float)row.Cell[Column]))
-                            str = ((float)row.Cell[Column] * UnitScale.CurrentScale).ToString("G");
+                            str = ((float)row.Cell[Column]).ToString("G");
                         break;
                 }
                 if (Widths != null)
