@@ -123,8 +123,20 @@ namespace Pix
 			foreach (TreeGridRow row in rows)
 			{
 				if (exceptName == null || (row.GetValue(0) as string) != exceptName)
-					AddChild(row.Clone());
+				{
+					TreeGridRow copy = row.Clone();
+					AddChild(copy);
+					_Owner.RowCount += CountBelow(copy);
+				}
 			}
+		}
+		private static int CountBelow(TreeGridRow row)
+		{
+			int count = 0;
+			if (row._Items != null)
+				foreach (TreeGridRow child in row._Items)
+					count += 1 + CountBelow(child);
+			return count;
 		}
 	}
 }
