@@ -262,7 +262,7 @@ namespace Pix
 								userrow.SetValue(5, Single.NaN);
 								userrow.SetValue(6, Single.NaN);
 								userrow.SetValue(7, Single.NaN);
-								first += opinfoNext.NextOpcodeOffset + opinfoBegin.NextOpcodeOffset;
+								first += opinfoBegin.NextOpcodeOffset;
 							}
 							else
 							{
