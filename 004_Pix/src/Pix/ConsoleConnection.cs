@@ -141,7 +141,14 @@ namespace Pix
 
         public void DisconnectPixie()
         {
-            if ( _AnalysisConsole == _XboxConsole ) return;
+            if ( _AnalysisConsole == _XboxConsole )
+            {
+                uint pixieConnection = _PixieConnection;
+                _PixieConnection = 0;
+                if ( pixieConnection != 0 && _AnalysisConsole != null )
+                    _AnalysisConsole.CloseConnection( pixieConnection );
+                return;
+            }
 
             if ( _AnalysisConsole != null )
             {
