@@ -284,7 +284,11 @@ namespace Pix
 			if( image == null )
 			{
 				if ( _MainWindow.Pixie.IsConnected )
+				{
 					_ImagePanel.ImageStatus.Text = Loc.Get("RetrievingImage");
+					if ( _ImagePanel.Picture.Image == null )
+						_ImagePanel.Picture.Image = _WaitForPixie;
+				}
 				else
 				{
 					_ImagePanel.Picture.Image = _NullImage;
