@@ -438,7 +438,8 @@ public void ToggleBreakpoint(SourceLocation sourceLocation)
     }
 
     // This calls down to the SortedList breakpointsBySourceLocation to try to find the source location.
-    if (breakpointsBySourceLocation.TryGetValue(sourceLocation, out list))
+    if (breakpointsBySourceLocation.TryGetValue(sourceLocation, out list) ||
+        (debugging && TryFindByEffectiveLocation(sourceLocation, out list)))
     {
         RemoveBreakpoint(list[0]);
     }
@@ -446,6 +447,27 @@ public void ToggleBreakpoint(SourceLocation sourceLocation)
     {
         AddBreakpoint(new BreakpointSpecification(sourceLocation));
     }
+}
+
+/// <summary>
+/// Finds the breakpoint list holding a breakpoint whose effective source location matches.
+/// </summary>
+bool TryFindByEffectiveLocation(SourceLocation sourceLocation, out BreakpointList found)
+{
+    found = null;
+    foreach (BreakpointList candidate in breakpointsBySourceLocation.Values)
+    {
+        foreach (Breakpoint b in candidate)
+        {
+            if (b.State.EffectiveSourceLocation.HasValue &&
+                b.State.EffectiveSourceLocation.Value.Equals(sourceLocation))
+            {
+                found = candidate;
+                return true;
+            }
+        }
+    }
+    return false;
 }
 
 /// <summary>
@@ -859,7 +881,7 @@ public string Evaluate(string text)
     RegisterName regName;
     Register reg;
 
-    if (!IsRegister(firstToken.String, out regName, out reg))
+    if (firstToken == null || !IsRegister(firstToken.String, out regName, out reg))
         return null;
 
     return reg.ToString();
@@ -944,6 +966,13 @@ internal bool Evaluate(string text, out RegisterName registerName, out Register 
     // Retrieve the first token, skipping spaces (this doesn't do anything
     // other than skip the spaces).
     CodeFormatter.Token firstToken = Next(tokens);
+
+    if (firstToken == null)
+    {
+        registerName = default(RegisterName);
+        register = null;
+        return false;
+    }
 
     return IsRegister(firstToken.String, out registerName, out register);
 }
