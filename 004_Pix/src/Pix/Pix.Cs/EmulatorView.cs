@@ -189,9 +189,12 @@ namespace Pix
         // We use it to step forward in the Emulator Status dialog
         public bool EmulatorEventDone(int eventId)
         {
-            _TreeGridPanel.ResizeAndRedraw();
-            if (!_EmulatorStatusForm.IsDisposed)
-                _EmulatorStatusForm.EmulatorProgress.PerformStep();
+            BeginInvoke((MethodInvoker)delegate
+            {
+                _TreeGridPanel.ResizeAndRedraw();
+                if (!_EmulatorStatusForm.IsDisposed)
+                    _EmulatorStatusForm.EmulatorProgress.PerformStep();
+            });
             return !_IsEmulatorAborting;
         }
 
@@ -209,7 +212,7 @@ namespace Pix
 
             EmulatorInterface.RenderEvents(ImageDone, SetStat, EventDone, RenderDone);
 
-            FinishEmulatorRender();
+            BeginInvoke(new MethodInvoker(FinishEmulatorRender));
         }
 
         public void AbortEmulatorRender()
@@ -336,10 +339,16 @@ namespace Pix
                 // Sleep just under a second(this forces the SetTime heartbeat
                 Thread.Sleep(950);
                 elapsed = DateTime.Now - startTime;
-                _EmulatorStatusForm.ElapsedTime.Text = Loc.Get("ElapsedTime") +
-                                                       elapsed.Hours.ToString("d2") + ":" +
-                                                       elapsed.Minutes.ToString("d2") + ":" +
-                                                       elapsed.Seconds.ToString("d2");
+                string elapsedText = Loc.Get("ElapsedTime") +
+                                     elapsed.Hours.ToString("d2") + ":" +
+                                     elapsed.Minutes.ToString("d2") + ":" +
+                                     elapsed.Seconds.ToString("d2");
+                EmulatorStatus statusForm = _EmulatorStatusForm;
+                BeginInvoke((MethodInvoker)delegate
+                {
+                    if (!statusForm.IsDisposed)
+                        statusForm.ElapsedTime.Text = elapsedText;
+                });
                 // Try to refresh the Current Rendering area every other second while
                 // acknowledging short renders may have already flopped into position
                 elapsed = DateTime.Now - lastUpdate;
