@@ -858,7 +858,7 @@ namespace Pix
 				{
 					uint id = opInfo[0];
 					string s  = opInfo.GetString( 1, _Document );
-					_ThreadNames.Add( id, s );
+					_ThreadNames[id] = s;
 				}
 
 				loc += opInfo.NextOpcodeOffset;
@@ -981,7 +981,7 @@ namespace Pix
 						break;
 					case PixFileOpcode.ContextSwap:
 						SetTime( Op[0] );
-						dest.Add( new ThreadInterval( Op[1], (int)((_CurrentTime-_BeginTime) * _Period) ));
+						dest.Add( new ThreadInterval( Op[1], (float)((_CurrentTime-_BeginTime) * _Period) ));
 						break;
 					case PixFileOpcode.Last:
 						return;
@@ -1226,7 +1226,7 @@ namespace Pix
 							row.SetValue( 7, float.NaN );
 							row.SetValue( 8, (float)(_CurrentHWThread) );
 
-							first += arg.NextOpcodeOffset + Op.NextOpcodeOffset;
+							first += Op.NextOpcodeOffset + ( arg.Opcode == PixFileOpcode.UserString ? arg.NextOpcodeOffset : 0 );
 						}
 						else
 							first += Op.NextOpcodeOffset;
