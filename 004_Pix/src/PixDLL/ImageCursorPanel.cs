@@ -652,14 +652,13 @@ namespace PixGpu
             try
             {
                 this._DevkitBuffer = null;
-                this.AskForFrontbuffer(this._CurrentRow.Event, 1);
+                this.Invoke(new MethodInvoker(this.AskForDevkitFrontbuffer));
                 if (this._DevkitBuffer == null)
                 {
-                    this._PreviewDialog.DialogResult = DialogResult.Cancel;
-                    this._PreviewDialog.Close();
+                    this.Invoke(new MethodInvoker(this.CancelPreviewDialog));
                     return;
                 }
-                this._PreviewDialog.ProgressBar.PerformStep();
+                this.Invoke(new MethodInvoker(this._PreviewDialog.ProgressBar.PerformStep));
                 phase = 1;
                 if (!this._MainWindow.XDKConnection.Connect())
                     throw new Exception();
@@ -742,6 +741,17 @@ namespace PixGpu
                 if (this._PreviewDialog.Visible)
                     this._PreviewDialog.Close();
             }
+        }
+
+        private void AskForDevkitFrontbuffer()
+        {
+            this.AskForFrontbuffer(this._CurrentRow.Event, 1);
+        }
+
+        private void CancelPreviewDialog()
+        {
+            this._PreviewDialog.DialogResult = DialogResult.Cancel;
+            this._PreviewDialog.Close();
         }
 
         /// <summary>
