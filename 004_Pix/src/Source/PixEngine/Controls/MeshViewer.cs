@@ -527,6 +527,8 @@ namespace Pix
 		private void _StaticMesh_Resize(object sender, EventArgs e)
 		{
 			int size = _StaticMesh.Height;
+			if(size <= 0)
+				return;
 			_Offscreen = new Bitmap(size, size);
 
 			_Object.Image = new Bitmap(size, size);
