@@ -82,7 +82,7 @@ namespace Pix
 			ArrayList _LabelPositions;
 			double _CumulativeSum;
 			float _CumulativeMax;
-			float _CumulativeMin;
+			float _CumulativeMin=Single.MaxValue;
 			bool _FirstPauseRedraw;
 			bool _NeedsGraphSummaryUpdate;
 
@@ -1044,6 +1044,8 @@ namespace Pix
 			}
 			private void UpdateCounterList()
 			{
+				lock(_Counters)
+				{
 				_Counters.ClearRows();
 
 				int i = 0;
@@ -1065,6 +1067,7 @@ namespace Pix
 					_Counters.SelectedItem=null;
 
 				_Counters.ResizeAndRedraw();
+				}
 
 				_CountersDirty=true;
 				_NeedsGraphSummaryUpdate=true;
@@ -1225,7 +1228,7 @@ namespace Pix
 						Frames+=Pixels;
 						Divisor+=frames;
 					}
-					if(Frames<=0)
+					if(Frames<=0 || Divisor<=0)
 						_FramesPerPixel=8;
 					else
 					{
@@ -1233,7 +1236,7 @@ namespace Pix
 						float scale=0.00006103515625f;
 
 						while((_FramesPerPixel*scale)>1 || (_FramesPerPixel*scale)<0.5)
-							scale*=2;
+							scale=((_FramesPerPixel*scale)>1) ? scale/2 : scale*2;
 
 						if(_FramesPerPixel*scale>0.75)
 							_FramesPerPixel=1/scale;
@@ -1978,7 +1981,16 @@ namespace Pix
 					if(_IsPaused)
 						ResumeDevkit();
 					if(_StartCounters==false)
-						StopCounters();
+					{
+						try
+						{
+							StopCounters();
+						}
+						catch(Exception)
+						{
+							;
+						}
+					}
 					this.MainWindow.SysMonClosed();
 				}
 			}
