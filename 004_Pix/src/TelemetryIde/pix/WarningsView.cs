@@ -387,7 +387,7 @@ namespace Pix
 
 		private void _EventWarnings_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
-			if(_EventWarnings.SelectedItems.Count > 0)			
+			if(_EventWarnings.SelectedItems.Count > 0 && _EventWarnings.SelectedItems[0].Text != string.Empty)			
 			{
 				_ParentView.SwitchToEvent(_EventWarnings, int.Parse(_EventWarnings.SelectedItems[0].Text));				
 			}
