@@ -143,11 +143,12 @@ namespace Pix
 						if (data == null || data.arWarnings.Count == 0)
 								continue;
 				
-						((BatchView)ViewList[0]).Frames.Items.Add(new FrameListItem(data));
+						BatchView view = (BatchView)ViewList[0];
+						view.BeginInvoke(new MethodInvoker(delegate { view.Frames.Items.Add(new FrameListItem(data)); }));
 
 						while (last < (float) ((float) myReader.BaseStream.Position / (float) myReader.BaseStream.Length))
 						{
-							_RecordProgress.ProgressBar1.PerformStep();
+							view.BeginInvoke(new MethodInvoker(_RecordProgress.ProgressBar1.PerformStep));
 							last += .01F;
 						}
 						if (_bBreakProcessing)
