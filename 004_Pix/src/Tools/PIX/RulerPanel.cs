@@ -74,7 +74,7 @@ namespace Pix
 			// size to demark tics without crowding.
 
 			int pixelSpacing = 80; // 80 pixels
-			int ticSlots = (right - _LeftPad) / pixelSpacing;
+			int ticSlots = Math.Max(1, (right - _LeftPad) / pixelSpacing);
 			float span = (_RightTime - _LeftTime) / ticSlots;
 			
 			// Find base
