@@ -868,7 +868,7 @@ namespace PixGpu
                 global.right = _DrawPanel.Width;
                 global.bottom = _DrawPanel.Height;
                 ScrollWindow(_DrawPanel.Handle, 0, -scrolled, ref global, ref global);
-                _DrawPanel.Invalidate(new Rectangle(0, _DrawPanelHeight - scrolled, _DrawPanel.Width, _DrawPanelHeight));
+                _DrawPanel.Invalidate(new Rectangle(0, _DrawPanel.Height - scrolled, _DrawPanel.Width, scrolled));
             }
             else
                 if (e.NewValue < _VScroll.Value)
@@ -931,6 +931,8 @@ namespace PixGpu
 
         private void _DrawPanel_KeyDown(object sender, KeyEventArgs e)
         {
+            if (!_VScroll.Visible)
+                return;
             int newPosition = 0;
             switch (e.KeyData)
             {
