@@ -350,6 +350,10 @@ namespace Pix
             set
             {
                 model = value;
+                if (model == null)
+                {
+                    return;
+                }
                 model.OnSourceLocationChange += MainForm_SourceLocChange;
                 model.OnDebuggingStartStop += MainForm_DebuggerStartStop;
                 model.OnBreakpointChange += (sender, e) => Registry.SetValue(kConfigurationKey, kConfigurationValue, model.GetPersistentState());
