@@ -193,13 +193,13 @@ namespace Pix
             int endOpcodeOffset = opcodeOffset + NextOpcodeOffset;
             int index = 0;
 
-            br.BaseStream.Position = 4 * (opcodeOffset + 1);
-            for (int offset = opcodeOffset + 1; offset < endOpcodeOffset; ++offset)
+            br.BaseStream.Position = 4 * (opcodeOffset + PayloadOffset);
+            for (int offset = opcodeOffset + PayloadOffset; offset < endOpcodeOffset; ++offset)
             {
-                str[index++] = (char)br.ReadChar();
-                str[index++] = (char)br.ReadChar();
-                str[index++] = (char)br.ReadChar();
-                str[index++] = (char)br.ReadChar();
+                str[index++] = (char)br.ReadByte();
+                str[index++] = (char)br.ReadByte();
+                str[index++] = (char)br.ReadByte();
+                str[index++] = (char)br.ReadByte();
             }
 
             int count = 0;
@@ -240,6 +240,7 @@ namespace Pix
             if (offset < 0 || offset >= br.BaseStream.Length / 4)
             {
                 _Opcode = PixFileOpcode.Last;
+                _Facility = PixFacility.Default;
                 _IsBeginOpcode = false;
                 _IsEndOpcode = false;
                 _IsCounter = false;
@@ -252,6 +253,7 @@ namespace Pix
                 br.BaseStream.Position = 4 * offset;
                 uint rawOpcode = EndianSwap(br.ReadUInt32());
                 _Opcode = (PixFileOpcode)(rawOpcode & _OpcodeMask);
+                _Facility = (PixFacility)((rawOpcode & _OpcodeFacilityMask) >> _OpcodeFacilityShift);
                 _IsBeginOpcode = ((rawOpcode & _OpcodeBeginMask) == _OpcodeBeginMask);
                 _IsEndOpcode = ((rawOpcode & _OpcodeEndMask) == _OpcodeEndMask);
                 _IsCounter = ((rawOpcode & _OpcodeCounterMask) == _OpcodeCounterMask);
