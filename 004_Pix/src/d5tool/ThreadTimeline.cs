@@ -564,6 +564,9 @@ namespace Pix
 
                 foreach (WritebackRecord wbr in _Parent.WritebackRecords)
                 {
+                    if (wbr.Row == null)
+                        continue;
+
                     tbstart = (float)wbr.Row.GetValue(5);
 
                     if (float.IsNaN(tbstart))
