@@ -657,7 +657,7 @@ namespace PixGpu
 				for( ; i < 32 && _Thumbnails[i] != null; i++ )
 					if( !_Thumbnails[i].Visible && _Thumbnails[i].Uniqueness == uniqueness )
 						break;
-				if( _Thumbnails[i] == null )
+				if( i == 32 || _Thumbnails[i] == null )
 				{
 					// Now find an invisible thumbnail to use (with a different uniqueness value)
 					for( i = 0; i < 32 && _Thumbnails[i] != null && _Thumbnails[i].Visible; i++ );
