@@ -577,7 +577,7 @@ namespace Pix
                 item = new ListViewItem(Loc.Get("MaxMIPLevel"));
                 item.SubItems.Add((levelCount - 1).ToString());
                 _TextureDetails.Items.Add(item);
-                _MIP.Maximum = levelCount - 1;
+                _MIP.Maximum = Math.Min(levelCount - 1, ScaleFromMIP.Length - 1);
                 if (levelCount > 1)
                 {
                     _MIP.Visible = true;
@@ -615,7 +615,7 @@ namespace Pix
                     if (_Thumbnails[i].Uniqueness == uniqueness)
                         break;
                 }
-                if (_Thumbnails[i] == null)
+                if (i == 32 || _Thumbnails[i] == null)
                 {
                     for (i = 0; i < 32; i++)
                     {
