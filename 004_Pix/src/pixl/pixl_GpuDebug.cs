@@ -393,7 +393,7 @@ namespace PixGpu
                 buffer[1] = (uint)((FinalColor >> 32) & 0xffffffff);
 
                 if (Pix.EmulatorInterface.ConvertPixelToFloat(1, 1, (uint)FinalFormat, false, buffer, 0, 0, ref red, ref green, ref blue, ref alpha))
-                    FinalScreenBrush = new SolidBrush(Color.FromArgb((int)(red * 255),(int)(green * 255),(int)(blue * 255)));
+                    FinalScreenBrush = new SolidBrush(Color.FromArgb(Math.Max(0, Math.Min(255, (int)(red * 255))), Math.Max(0, Math.Min(255, (int)(green * 255))), Math.Max(0, Math.Min(255, (int)(blue * 255)))));
                 else
                     FinalScreenBrush = Brushes.Black;
             }
