@@ -390,6 +390,7 @@ namespace Pix
             toolArguments.Clear();
             version = 0;
             pdbHint = null;
+            sourceFiles = null;
         }
 
         public ICollection<string> SourceFiles
