@@ -111,6 +111,17 @@ public class XuifontTests : IDisposable
     }
 
     [Fact]
+    public void DesktopCompatibleAndDefaultKeepMaxpOS2AndPost()
+    {
+        foreach (string opts in new[] { "/opts:DesktopCompatible", "/opts:Default" })
+        {
+            Assert.Equal(0, Run("f.ttf", opts, "/dump:d.txt").rc);
+            string dump = File.ReadAllText("d.txt");
+            Assert.All(new[] { "maxp", "OS/2", "post" }, t => Assert.Contains("\n<" + t + " length=", dump));
+        }
+    }
+
+    [Fact]
     public void ErrorsPrintTheirMessageAndReturnMinusOne()
     {
         foreach (var (args, message) in new[] {
