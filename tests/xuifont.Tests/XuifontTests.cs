@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.TV.Tools.FontParser;
 using Xunit;
@@ -119,6 +120,23 @@ public class XuifontTests : IDisposable
             string dump = File.ReadAllText("d.txt");
             Assert.All(new[] { "maxp", "OS/2", "post" }, t => Assert.Contains("\n<" + t + " length=", dump));
         }
+    }
+
+    // The offset of a table, from the font's directory
+    static int TableAt(byte[] d, string tag) => Enumerable.Range(0, d[4] << 8 | d[5]).Select(k => 12 + 16 * k)
+        .Where(t => Encoding.ASCII.GetString(d, t, 4) == tag).Select(t => d[t + 8] << 24 | d[t + 9] << 16 | d[t + 10] << 8 | d[t + 11]).Single();
+
+    [Fact]
+    public void ACmapSegmentBeyondTheGlyphsIsSkipped()
+    {
+        byte[] d = File.ReadAllBytes("f.ttf");
+        int cmap = TableAt(d, "cmap"), map = cmap + (d[cmap + 24] << 24 | d[cmap + 25] << 16 | d[cmap + 26] << 8 | d[cmap + 27]);  // the third map, (3,1)
+        d[map + 16 + 2 * (d[map + 6] << 8 | d[map + 7]) + 2] = 0x80;   // segment 1 (' '..'~'): idDelta 0x80xx, past the last glyph
+        File.WriteAllBytes("g.ttf", d);
+        var (rc, text) = Run("g.ttf", "/dump:d.txt");
+        Assert.Equal(0, rc);
+        Assert.Contains("WARNING: Skipping segment", text);
+        Assert.DoesNotContain("code=\"0x0041\"", File.ReadAllText("d.txt"));
     }
 
     [Fact]
