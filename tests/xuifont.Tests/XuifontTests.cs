@@ -140,6 +140,17 @@ public class XuifontTests : IDisposable
     }
 
     [Fact]
+    public void AFontWithoutAWindowsCmapGivesBadFormat()
+    {
+        byte[] d = File.ReadAllBytes("f.ttf");
+        d[TableAt(d, "cmap") + 4 + 2 * 8 + 1] = 0;      // the third map, (3,1), becomes (0,1)
+        File.WriteAllBytes("g.ttf", d);
+        var (rc, text) = Strip(Run("g.ttf", "/out:o.ttf"));
+        Assert.Equal((-1, "xuifont: error: Bad format"), (rc, text.Trim()));
+        Assert.False(File.Exists("o.ttf"));
+    }
+
+    [Fact]
     public void ErrorsPrintTheirMessageAndReturnMinusOne()
     {
         foreach (var (args, message) in new[] {
