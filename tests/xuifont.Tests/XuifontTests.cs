@@ -211,6 +211,22 @@ public class XuifontTests : IDisposable
         Assert.Contains("<component", Dump(back.CodeSet.GetCharacter(0xC0).Glyph.Dump));
     }
 
+    [Fact]
+    public void ATwoByTwoComponentKeepsItsTransform()
+    {
+        var font = new FontFile();
+        using (var s = File.OpenRead("f.ttf"))
+            font.Read(s);
+        int aGrave = font.CodeSet.GetCharacter(0xC0).Glyph.Index, a = font.CodeSet.GetCharacter('A').Glyph.Index;
+        byte[] d = File.ReadAllBytes("f.ttf");
+        int loca = TableAt(d, "loca") + 2 * aGrave, at = TableAt(d, "glyf") + 2 * (d[loca] << 8 | d[loca + 1]) + 10;  // short loca
+        // A-grave's two components (14 bytes) become one: A mirrored by a 2x2 transform (xscale -1, scale01 0, scale10 0, yscale 1)
+        new byte[] { 0, 0x82, (byte)(a >> 8), (byte)a, 0, 0, 0xC0, 0, 0, 0, 0, 0, 0x40, 0 }.CopyTo(d, at);
+        File.WriteAllBytes("g.ttf", d);
+        Assert.Equal((0, ""), Strip(Run("g.ttf", "/codeset:set.xml", "/dump:d.txt")));   // no "didn't consume all data"
+        Assert.Contains("<transform>0 0 -16384 0 0 16384</transform>", File.ReadAllText("d.txt"));
+    }
+
     static string Dump(Action<TextWriter> dump)
     {
         var w = new StringWriter();
