@@ -120,4 +120,16 @@ public class TraceReaderTests
         Assert.Equal(0u, i.InstructionAddress);
         Assert.False(reader.ReadInstruction(ref i));
     }
+
+    [Fact]
+    public void PeekingAgainLeavesTheReadInstructionAlone()
+    {
+        var reader = new TraceReader();
+        Assert.True(Open(reader, new uint[] { 0x100, Addi, Nop, Addi }));
+        InstructionExecution current = new InstructionExecution(), next = new InstructionExecution();
+        Assert.True(reader.ReadInstruction(ref current) && reader.GetFollowingInstruction(ref next));
+        Assert.True(reader.ReadInstruction(ref current) && reader.GetFollowingInstruction(ref next));
+        Assert.Equal((0x104u, Nop), (current.InstructionAddress, current.Instruction));
+        Assert.Equal((0x108u, Addi), (next.InstructionAddress, next.Instruction));
+    }
 }
