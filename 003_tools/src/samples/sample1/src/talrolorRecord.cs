@@ -471,7 +471,7 @@ namespace talrolor
                     // one of the functions is at the top leve where the caller header is null
                     uint addr1 = ((FunctionCall)x).Header.Address;
                     uint addr2 = ((FunctionHeaderPair)y).p1.Address;
-                    return unchecked((int)addr1 - (int)addr2);
+                    return addr1.CompareTo(addr2);
                 }
                 else
                 {
@@ -486,11 +486,11 @@ namespace talrolor
 
                     if (call1Addr == headerAddr)
                     {
-                        return unchecked((int)callerAddr - (int)headerCallerAddr);
+                        return callerAddr.CompareTo(headerCallerAddr);
                     }
                     else
                     {
-                        return unchecked((int)call1Addr - (int)headerAddr);
+                        return call1Addr.CompareTo(headerAddr);
                     }
                 }
             }
@@ -507,7 +507,7 @@ namespace talrolor
 
                     uint addr1 = ((FunctionCall)x).Header.Address;
                     uint addr2 = ((FunctionCall)y).Header.Address;
-                    return unchecked((int)addr1 - (int)addr2);
+                    return addr1.CompareTo(addr2);
                 }
                 else
                 {
@@ -522,11 +522,11 @@ namespace talrolor
 
                     if (call1Addr == call2Addr)
                     {
-                        return unchecked((int)callerAddr - (int)callerCallerAddr);
+                        return callerAddr.CompareTo(callerCallerAddr);
                     }
                     else
                     {
-                        return unchecked((int)call1Addr - (int)call2Addr);
+                        return call1Addr.CompareTo(call2Addr);
                     }
                 }
             }
@@ -1596,7 +1596,7 @@ namespace talrolor
             {
                 uint addr1 = ((RecordModule)x).ModuleBase;
                 uint addr2 = ((RecordModule)y).ModuleBase;
-                return unchecked((int)addr1 - (int)addr2);
+                return addr1.CompareTo(addr2);
             }
         }
 
