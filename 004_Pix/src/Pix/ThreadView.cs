@@ -1226,7 +1226,7 @@ namespace Pix
 							row.SetValue( 7, float.NaN );
 							row.SetValue( 8, (float)(_CurrentHWThread) );
 
-							first += Op.NextOpcodeOffset + ( arg.Opcode == PixFileOpcode.UserString ? arg.NextOpcodeOffset : 0 );
+							first += Op.NextOpcodeOffset;
 						}
 						else
 							first += Op.NextOpcodeOffset;
