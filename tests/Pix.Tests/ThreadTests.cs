@@ -124,6 +124,30 @@ public partial class PixTests
     }
 
     [Fact]
+    public void TimingCapture_ASwitchAfterTwoSeconds_ARenamedThread_MarkersWithoutOrAfterTheirName()
+    {
+        // A runs Frame and the sync, named Render then Draw; C runs from 2.5 s on; B's Physics holds a marker without a name before Jump
+        // and Step, whose name follows a page of its hardware thread
+        string hw0 = null, physics = null;
+        Run(new[] { Capture("late.pix2", Be(Op(0x44, 1), Op(0x19, 3), 0, 100000000, Op(0x3C, 2), 1000, Op(0x46, 7), A, B, 0, 0, 0, S, Op(0x3E, 3), 0, 0),
+                Event("Frame", 1100, 2000), Be(Op(0x39, 2, Begin), 2900, Op(0x39, 2, End), 3000, Op(0x45, 3), 250001000, C), Event("Audio", 260001000, 270001000),
+                Cat(Be(Op(0x4A, 2 + 2), A), Encoding.ASCII.GetBytes("Render\0\0")), Cat(Be(Op(0x4A, 2 + 2), A), Encoding.ASCII.GetBytes("Draw\0\0\0\0")),
+                Be(Op(0x3F, 3), 0, 0), Event("Physics", 1500, 2500, Be(Op(0x15, 2), 1600), Event("Jump", 1700, 1800),
+                    Be(Op(0x15, 2), 1900, Op(0x3F, 3), 0, 0), Text(Op(0x16, 1), "Stepping"))) },
+            main => {
+                var view = main.MdiChildren.OfType<ThreadView>().Single();
+                var panel = Field<ThreadsPanel>(view, "_ThreadsPanel");
+                hw0 = string.Join("|", panel.HWGridList[0].Rows.Cast<TreeGridRow>().Select(r => r.GetValue(0) + " " + r.GetValue(1) + " " + r.GetValue(2)));
+                panel.Timelines[1].MoveCursor(6000, true);
+                physics = EventRows(view.TreeGridPanel);
+                return true;
+            });
+        Assert.Equal("Draw 0 2.5E+09|TitleThread3 2.5E+09 2.7E+09", hw0);
+        Assert.Equal("Physics 5000 15000 NaN NaN|>User Event 6000 6000 NaN NaN|>Jump 7000 8000 NaN NaN|>Stepping 9000 9000 NaN NaN", physics);
+        Assert.Empty(shown);
+    }
+
+    [Fact]
     public void FrameCaptureAndCpuTrace_ShowTheirTimesAndCounts()
     {
         string rows = null, trace = null;
