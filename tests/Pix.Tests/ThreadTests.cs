@@ -176,6 +176,17 @@ public partial class PixTests
     }
 
     [Fact]
+    public void FrameCapture_AMarkerWhoseNameFollowsAnotherOpcode()
+    {
+        string rows = null;     // the marker Step at 1200, its name after the begin of DrawPrimitive 1300-1400
+        Run(new[] { Capture("marker.pix2", Be(Op(0x1A, 2), 0, Op(0x19, 3), 0, 100000000), Event("Frame", 1100, 2000,
+                Be(Op(0x15, 2), 1200, Op(1, 2, Begin), 1300), Text(Op(0x16, 1), "Step"), Be(Op(1, 2, End), 1400))) },
+            main => { rows = EventRows(main.MdiChildren.OfType<FrameView>().Single().TreeGridPanel); return true; });
+        Assert.Equal("Frame 0 9000 NaN NaN|>Step 1000 1000 NaN NaN|>DrawPrimitive 2000 3000 NaN NaN", rows);
+        Assert.Empty(shown);
+    }
+
+    [Fact]
     public void TimingCapture_SaveAsOpensTheSameAgain_ClosingAChangedUnnamedCaptureAsksToSave()
     {
         string capture = ThreadCapture(), saved = Path.Combine(dir, "saved.pix2"), kept = Path.Combine(dir, "kept.pix2");
