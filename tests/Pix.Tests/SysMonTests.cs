@@ -87,6 +87,25 @@ public partial class PixTests
     }
 
     [Fact]
+    public void SysMonLive_ClosedWhenTheConsoleFailsToStopTheCounters_ClosesAndPixGoesOn()
+    {
+        string replies = Directory.CreateDirectory(Path.Combine(dir, "consoles", Kit("devkit"), "replies")).FullName;
+        new XboxManagerClass().DefaultConsole = "devkit";
+        File.WriteAllText(Path.Combine(replies, "pixcmd b"), "200- OK\n");     // the counters start; `pixcmd e` gets no answer
+        string left = null;
+        Run(new string[0], main => {
+            var view = main.ActiveMdiChild as SysMonView;
+            if (view == null || Field<bool>(view, "_StartCounters"))
+                return false;
+            view.Close();
+            left = main.MdiChildren.Length + " " + (main.SystemMonitorDoc == null);
+            return true;
+        });
+        Assert.Equal("0 True", left);
+        Assert.Empty(shown);
+    }
+
+    [Fact]
     public void SavedSysMonFile_OpensPausedWithTheGraphOfItsCountersAndValues()
     {
         // As Save writes it: the preamble (counters %Thread0 Idle at scale 2 and Frame Time (ms), graph 0 to 80, colours, no grid),
