@@ -1009,7 +1009,7 @@ namespace Pix
 				rc.right = _DrawPanel.Width;
 				rc.bottom = _DrawPanel.Height;
 				ScrollWindow(_DrawPanel.Handle, 0, -amount, ref rc, ref rc);
-				_DrawPanel.Invalidate(new Rectangle(0, _DrawPanelHeight - amount, _DrawPanel.Width, _DrawPanelHeight));
+				_DrawPanel.Invalidate(new Rectangle(0, _DrawPanel.Height - amount, _DrawPanel.Width, amount));
 			}
 			else if (e.NewValue < _VScroll.Value)
 			{
@@ -1074,6 +1074,8 @@ namespace Pix
 
 		private void _DrawPanel_KeyDown(object sender, KeyEventArgs e)
 		{
+			if (!_VScroll.Visible)
+				return;
 			int newVal = 0;
 			switch (e.KeyData)
 			{
