@@ -344,6 +344,8 @@ namespace PixGpu
                 if (this._MainWindow.Pixie.IsConnected)
                 {
                     _ImagePanel.ImageStatus.Text = Loc.Get("RetrievingImage");
+                    if (this._ImagePanel.Picture.Image == null)
+                        this._ImagePanel.Picture.Image = this._WaitForPixie;
                 }
                 else
                 {
