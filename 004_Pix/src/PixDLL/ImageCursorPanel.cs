@@ -664,24 +664,24 @@ namespace PixGpu
                 phase = 1;
                 if (!this._MainWindow.XDKConnection.Connect())
                     throw new Exception();
-                this._PreviewDialog.ProgressBar.PerformStep();
+                this.Invoke(new MethodInvoker(this._PreviewDialog.ProgressBar.PerformStep));
                 phase = 2;
                 Stream file = File.Open(Environment.GetEnvironmentVariable("TEMP") + "\\frontbuffer.bin", FileMode.Create);
                 BinaryWriter stream = new BinaryWriter(file);
                 foreach (uint i in this._DevkitBuffer)
                     stream.Write(i);
                 file.Close();
-                this._PreviewDialog.ProgressBar.PerformStep();
+                this.Invoke(new MethodInvoker(this._PreviewDialog.ProgressBar.PerformStep));
                 phase = 3;
                 this._MainWindow.XDKConnection.SendFile(Environment.GetEnvironmentVariable("TEMP") + "\\frontbuffer.bin", "e:\\pix\\frontbuffer.bin");
-                this._PreviewDialog.ProgressBar.PerformStep();
+                this.Invoke(new MethodInvoker(this._PreviewDialog.ProgressBar.PerformStep));
                 phase = 4;
                 string s;
                 string t;
                 s =  "pixpreview cmd=begin w=" + this._DevkitWidth + " h=" + this._DevkitHeight + " format=" + this._DevkitFormat + " filename=e:\\pix\\frontbuffer.bin";
                 this._MainWindow.XDKConnection.SendGenericTextCommand(s, out t);
-                this._PreviewDialog.ProgressBar.PerformStep();
-                this._PreviewDialog.ProgressBar.PerformStep();
+                this.Invoke(new MethodInvoker(this._PreviewDialog.ProgressBar.PerformStep));
+                this.Invoke(new MethodInvoker(this._PreviewDialog.ProgressBar.PerformStep));
                 phase = 5;
             }
             catch (ThreadAbortException abortException)
@@ -714,8 +714,7 @@ namespace PixGpu
                         break;
                 }
                 this._MainWindow.XDKConnection.Disconnect();
-                this._PreviewDialog.DialogResult = DialogResult.Cancel;
-                this._PreviewDialog.Close();
+                this.Invoke(new MethodInvoker(this.CancelPreviewDialog));
                 return;
             }
             try
@@ -739,9 +738,8 @@ namespace PixGpu
             {
                 PixMessageBox.Error(Loc.Get("XDKLost"), e.ToString());
                 this._MainWindow.XDKConnection.Disconnect();
-                this._PreviewDialog.DialogResult = DialogResult.Cancel;
                 if (this._PreviewDialog.Visible)
-                    this._PreviewDialog.Close();
+                    this.Invoke(new MethodInvoker(this.CancelPreviewDialog));
             }
         }
 
