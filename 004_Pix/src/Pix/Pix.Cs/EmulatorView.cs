@@ -315,9 +315,16 @@ namespace Pix
             _CurrentBitmap.UnlockBits(bmpData);
 
             // _CurrentBitmap lasts until the Emulator status dialog is closed
-            _EmulatorStatusForm.CurrentRender.Image = _CurrentBitmap;
-            _EmulatorStatusForm.CurrentRender.Width = width;
-            _EmulatorStatusForm.CurrentRender.Height = height;
+            EmulatorStatus statusForm = _EmulatorStatusForm;
+            BeginInvoke((MethodInvoker)delegate
+            {
+                if (!statusForm.IsDisposed)
+                {
+                    statusForm.CurrentRender.Image = _CurrentBitmap;
+                    statusForm.CurrentRender.Width = width;
+                    statusForm.CurrentRender.Height = height;
+                }
+            });
 
             return true; // Always continue to render until told otherwise
         }
