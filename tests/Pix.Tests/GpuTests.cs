@@ -191,4 +191,23 @@ public partial class PixTests
         Assert.Equal(9, File.ReadAllLines(tree).Length - 1);
         Assert.DoesNotContain(shown, s => !s.StartsWith("Save") && !s.StartsWith("Export"));
     }
+
+    [Fact]
+    public void GpuView_TheMeshTabsViewsDraggedShutByTheirSplitter_OpenAgain()
+    {
+        string capture = GpuCapture(), sizes = null;
+        Run(new[] { capture }, main => {
+            GpuView view = main.MdiChildren.OfType<GpuView>().Single();
+            view.Tabs.SelectedTab = view.Tabs.TabPages.Cast<TabPage>().Single(p => p.Text == "Mesh");
+            TabControl views = Field<TabControl>(page(view, "Mesh"), "_ViewTab");
+            Splitter splitter = Field<Splitter>(page(view, "Mesh"), "_Splitter");
+            int height = splitter.SplitPosition;
+            splitter.SplitPosition = splitter.MinSize;     // dragged up as far as it goes
+            sizes = views.TabPages[0].Height + " ";
+            splitter.SplitPosition = height;
+            sizes += views.TabPages[0].Height == Field<PictureBox>(page(view, "Mesh"), "_Object").Image.Height;     // its views fill it again
+            return true;
+        });
+        Assert.Equal("0 True", sizes);
+    }
 }
