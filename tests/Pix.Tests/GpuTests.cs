@@ -14,7 +14,7 @@ public partial class PixTests
     // A GPU capture: the Gpu opcode, one GpuData opcode holding the stand-in's records (stubs/pixcpp/pixcpp.c), the Last opcode.
     // Then two words of render data. Events: 0 Clear, 1 DrawIndexedVertices 1 (in "Frame" > "Shadow pass"), the marker "Shadows done", 2 DrawIndexedVertices 2
     // (with a warning), 3 Resolve, 4 Swap. The vertex shader names its UPDB, written to <dir>/updb, which Options searches.
-    string GpuCapture(string name = "gpu")
+    string GpuCapture(string name = "gpu", string warning = "Draw with no render target bound")
     {
         var gpu = new List<uint>();
         Action<int, object[]> rec = (kind, items) => {
@@ -47,7 +47,7 @@ public partial class PixTests
         rec(6, new object[] { 0, "D3DRS_ZENABLE", "FALSE", "0N" });
         stat(1, 600); stat(15, 200); stat(40, 200); stat(166, 0); stat(13, 3000); stat(12, 3000);
         rec(1, new object[] { "DrawIndexedVertices 2" });
-        rec(8, new object[] { 2, 1, 0, "Draw with no render target bound" });
+        rec(8, new object[] { 2, 1, 0, warning });
         stat(13, 6000); stat(12, 500);
         rec(1, new object[] { "Resolve" });
         rec(3, new object[0]);
@@ -209,5 +209,21 @@ public partial class PixTests
             return true;
         });
         Assert.Equal("0 True", sizes);
+    }
+
+    [Fact]
+    public void GpuView_TheSecondLineOfAWarningSelected_StaysAtItsEvent()
+    {
+        string capture = GpuCapture(warning: "Draw with no render target bound\nBind one before the draw"), seen = null;
+        Run(new[] { capture }, main => {
+            GpuView view = main.MdiChildren.OfType<GpuView>().Single();
+            view.Tabs.SelectedTab = view.Tabs.TabPages.Cast<TabPage>().Single(p => p.Text == "Warnings");
+            ListView warnings = Field<ListView>(page(view, "Warnings"), "_EventWarnings");
+            warnings.Items[0].Selected = true;     // goes to the warning's event
+            warnings.Items[1].Selected = true;     // its second line, which names no event
+            seen = warnings.Items[1].SubItems[2].Text + " -> " + view.TreeGridPanel.SelectedItem.GetValue(0);
+            return true;
+        });
+        Assert.Equal("Bind one before the draw -> DrawIndexedVertices 2", seen);
     }
 }
