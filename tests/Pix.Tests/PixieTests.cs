@@ -69,4 +69,32 @@ public partial class PixTests
         Assert.Equal("False", title);
         Assert.Equal(new[] { "", Loc.Get("UnableConnectAnalysis"), "" }, shown);
     }
+
+    [Fact]
+    public void WhileTheAnalysisIsConnected_ABatchFramesDataOpensAsGpuCapture()
+    {
+        new XboxManagerClass().DefaultConsole = Kit("devkit");
+        RegistryKey options = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\XenonSDK\PIX\Options");
+        options.SetValue("StartSysmon", 0);
+        options.SetValue("DisableAnalysisWarning", 1);
+        options.SetValue("DisableSaveWarning", 1);
+        string capture = AnalysisCapture(), batch = BatchCapture("batch.pix2"), seen = null;
+        Environment.SetEnvironmentVariable("_NT386TREE", Directory.CreateDirectory(Path.Combine(dir, "idw")).Parent.FullName);
+        File.WriteAllText(Path.Combine(dir, "idw", "pixie.xex"), "the analysis title");
+        Run(new[] { "-a", Kit("pc1"), capture }, main => {
+            if (!main.Pixie.IsConnected)
+                Click(main, "_MenuItemPixie");
+            if (Field<bool>(main.MdiChildren.OfType<GpuView>().Single().ViewDocument, "_MoreWarnings"))
+                return false;
+            Click(main, "_MenuItemOpen");     // a batch capture, the analysis still connected
+            var view = main.MdiChildren.OfType<BatchView>().Single();
+            view.Frames.Items[0].Selected = true;
+            Mouse(view, MouseButtons.Right, 1);     // its frame buffer tab waits for the analysis's image
+            seen = string.Join("|", main.MdiChildren.OfType<GpuView>().Select(v => Field<StdImage>(page(v, "Frame Buffer"), "_ImagePanel").ImageStatus.Text));
+            Click(main, "_MenuItemPixie");
+            return true;
+        }, f => { if (f.GetType().Name == "DialogForm") Choose(f, batch); else if (!(f is RecordProgress)) f.DialogResult = DialogResult.Yes; });
+        Environment.SetEnvironmentVariable("_NT386TREE", null);
+        Assert.Equal("|" + Loc.Get("RetrievingImage"), seen);
+    }
 }
