@@ -231,4 +231,21 @@ public partial class PixTests
         Assert.Equal(line, mark);
         Assert.Empty(shown);
     }
+
+    [Fact]
+    public void DebuggerTrace_AClickOnTheMarkOfABreakpointKeptOnALineThatNowHasNoCode_RemovesIt()
+    {
+        string trace = DebugTrace(), hlsl = Path.Combine(dir, "shader.hlsl"), set = null;
+        Microsoft.Win32.Registry.SetValue(@"HKEY_CURRENT_USER\Software\Microsoft\XenonSDK\PIX\ShaderDebugger", "state",    // set on line 9
+            $"<ShaderDebuggerModel><breakpoints><breakpoint path=\"{hlsl}\" line=\"9\" /></breakpoints></ShaderDebuggerModel>");  // in an earlier build
+        Run(new[] { trace }, main => {
+            DebuggerPanel p = Debugger(main);
+            set = string.Join(" ", p.Model.GetBreakpointsFor(hlsl).Select(p.Model.GetEffectiveLineNumber));     // its mark: beside line 8
+            Margin(p, "shader.hlsl", 8, MouseButtons.Left);
+            set += "|" + string.Join(" ", p.Model.GetBreakpointsFor(hlsl).Select(b => b.Specification.SourceLocation.LineNumber));
+            return true;
+        });
+        Assert.Equal("8|", set);
+        Assert.Empty(shown);
+    }
 }
