@@ -163,10 +163,9 @@ namespace Pix
     			if (e.GetType() == typeof(Exception) || e.GetType() == typeof(SystemException))
 	    			throw e;
 			}
-			while (!_RecordProgress.Visible)	// a result set before ShowDialog has the dialog up is lost (Mono)
+			while (!_RecordProgress.Visible || !_RecordProgress.IsHandleCreated)	// a result set before ShowDialog has the dialog up is lost (Mono)
 				System.Threading.Thread.Sleep(10);
-			_RecordProgress.DialogResult = DialogResult.OK;
-			_RecordProgress.Close();
+			_RecordProgress.BeginInvoke(new MethodInvoker(delegate { _RecordProgress.DialogResult = DialogResult.OK; _RecordProgress.Close(); }));
 		}
         public BatchCaptureData ProcessCaptureData(BinaryReader br, bool bInvalidOnly)
 		{
