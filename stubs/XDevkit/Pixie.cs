@@ -1,5 +1,5 @@
 // Stand-in for pixie.xex, the analysis title PIX copies to the analysis console and reboots it into
-// (004_Pix: Source/pix_Final/Source/PixieConnection.cs, GpuDoc.GetGPURequest/SetGpuData in PixMyClass.cs).
+// (004_Pix: Source/pix_Final/Source/PixieConnection.cs, GpuDoc.GetGPURequest/SetGpuData in GpuDoc.cs).
 // A console of the stand-in (XDevkit.cs) runs it after Reboot("...\pixie.xex") when that file is on it; it answers on the
 // connection opened as "pixie". It renders nothing: it replays the capture it was sent and measures that replay.
 //   Text commands: PIXIE!{Connect}, {Ping}, {VerifyBeta} answer "200- OK"; {CommandBuffer} {n} answers "204-" and takes the
