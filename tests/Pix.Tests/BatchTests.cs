@@ -10,7 +10,7 @@ using Pix;
 using XDevkit;
 using Xunit;
 
-// Batch captures, -cert and crash dumps, with SysMon off (issue 8).
+// Batch captures, -cert and crash dumps, with SysMon off.
 public partial class PixTests
 {
     static uint[] Text(string s)   // a pixcpp stand-in string: its bytes, a 0, zeros up to a whole word

@@ -8,7 +8,7 @@ using Microsoft.Win32;
 using Pix;
 using Xunit;
 
-// GPU captures (issue 10): open, the GPU view's tabs, save and export, on a capture in the pixcpp stand-in's record layout.
+// GPU captures: open, the GPU view's tabs, save and export, on a capture in the pixcpp stand-in's record layout.
 public partial class PixTests
 {
     // A GPU capture: the Gpu opcode, one GpuData opcode holding the stand-in's records (stubs/pixcpp/pixcpp.c), the Last opcode.
