@@ -13,9 +13,14 @@ public partial class PixTests
 {
     // A GPU capture, its GpuData in pixcpp's record layout: group "Scene" { Draw 0: stats of every column but the analysis's
     // measured start and duration (12, 13); Draw 1: a warning on Draw 1 (item 2) and a scene overview item of pixie's }: 600
-    // and 37 words.
+    // and 37 words. PIX starts on the console devkit, SysMon off, asking nothing before the analysis or on closing.
     string AnalysisCapture()
     {
+        new XboxManagerClass().DefaultConsole = Kit("devkit");
+        RegistryKey options = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\XenonSDK\PIX\Options");
+        options.SetValue("StartSysmon", 0);
+        options.SetValue("DisableAnalysisWarning", 1);
+        options.SetValue("DisableSaveWarning", 1);
         Func<string, uint[]> text = s => { byte[] b = Encoding.UTF8.GetBytes(s + "\0".PadRight(4 - s.Length % 4, '\0'));
             return Enumerable.Range(0, b.Length / 4).Select(i => BitConverter.ToUInt32(b, 4 * i)).ToArray(); };
         Func<uint, uint[][], uint[]> rec = (kind, parts) => { uint[] w = parts.SelectMany(p => p).ToArray(); return new[] { kind << 24 | (uint)w.Length }.Concat(w).ToArray(); };
@@ -34,11 +39,6 @@ public partial class PixTests
     [Fact]
     public void StartStopAnalysis_PixieOnTheAnalysisConsoleMeasuresTheCapture_WithoutOneTheCodesMessage()
     {
-        new XboxManagerClass().DefaultConsole = Kit("devkit");
-        RegistryKey options = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\XenonSDK\PIX\Options");
-        options.SetValue("StartSysmon", 0);
-        options.SetValue("DisableAnalysisWarning", 1);
-        options.SetValue("DisableSaveWarning", 1);
         string capture = AnalysisCapture();
         Action<Form> answer = f => { if (!(f is RecordProgress)) f.Close(); };     // the progress closes itself
         Run(new[] { "-a", "nokit", capture }, main => { Click(main, "_MenuItemPixie"); return true; }, answer);
@@ -73,11 +73,6 @@ public partial class PixTests
     [Fact]
     public void WhileTheAnalysisIsConnected_ABatchFramesDataOpensAsGpuCapture()
     {
-        new XboxManagerClass().DefaultConsole = Kit("devkit");
-        RegistryKey options = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\XenonSDK\PIX\Options");
-        options.SetValue("StartSysmon", 0);
-        options.SetValue("DisableAnalysisWarning", 1);
-        options.SetValue("DisableSaveWarning", 1);
         string capture = AnalysisCapture(), batch = BatchCapture("batch.pix2"), seen = null;
         Environment.SetEnvironmentVariable("_NT386TREE", Directory.CreateDirectory(Path.Combine(dir, "idw")).Parent.FullName);
         File.WriteAllText(Path.Combine(dir, "idw", "pixie.xex"), "the analysis title");
