@@ -9,7 +9,8 @@ using Xunit;
 // The shader debugger: File > Open (here the command line) of a .trace, on a trace, its UPDB and sources that the tests write.
 public partial class PixTests
 {
-    // A pixel shader of five instructions: main (shader.hlsl) multiplies the colour by the constant tint, calls brighten
+    // A pixel shader of five instructions: main (shader.hlsl) multiplies the colour by the constant tint (the table also holds
+    // two 2x2 matrices m and a struct s, that the code leaves unused), calls brighten
     // (common.hlsli) and writes oC0. Each trace instruction is one source line (pc n is PC 2n); the call sets csp and cs0.
     string DebugTrace(string pdbPathHint = null)
     {
@@ -32,6 +33,13 @@ public partial class PixTests
       <constanttable>
         <constant register=""c0"" count=""1"">
           <type name=""tint"" class=""vector"" type=""float"" rows=""1"" columns=""4""/>
+        </constant>
+        <constant register=""c1"" count=""4"">
+          <type name=""m"" class=""matrix_rows"" type=""float"" rows=""2"" columns=""2"" elements=""2""/>
+        </constant>
+        <constant register=""c5"" count=""2"">
+          <type name=""s"" class=""struct""><type name=""a"" class=""vector"" type=""float"" rows=""1"" columns=""2""/>
+            <type name=""b"" class=""vector"" type=""float"" rows=""1"" columns=""2""/></type>
         </constant>
       </constanttable>
       <sourcemap>
@@ -66,7 +74,9 @@ public partial class PixTests
     <instruction PC=""0""><inputs><register name=""r0"" x=""0.5"" y=""0.25"" z=""1"" w=""1""/><register name=""c0"" x=""2"" y=""2"" z=""0.5"" w=""1""/></inputs>
       <outputs><register name=""r1"" x=""1"" y=""0.5"" z=""0.5"" w=""1""/></outputs></instruction>
     <instruction PC=""1""><outputs><register name=""csp"" x=""0""/><register name=""cs0"" x=""1""/></outputs></instruction>
-    <instruction PC=""3""><inputs><register name=""r1"" x=""1"" y=""0.5"" z=""0.5"" w=""1""/><register name=""c252"" x=""0.25""/></inputs>
+    <instruction PC=""3""><inputs><register name=""r1"" x=""1"" y=""0.5"" z=""0.5"" w=""1""/><register name=""c252"" x=""0.25""/>
+      <register name=""c1"" x=""1"" y=""2""/><register name=""c2"" x=""3"" y=""4""/><register name=""c3"" x=""5"" y=""6""/><register name=""c4"" x=""7"" y=""8""/>
+      <register name=""c5"" x=""9"" y=""12""/><register name=""c6"" x=""10"" y=""11""/></inputs>
       <outputs><register name=""r1"" x=""1.25"" y=""0.75"" z=""0.75""/></outputs></instruction>
     <instruction PC=""4""><outputs><register name=""csp"" x=""-1""/></outputs></instruction>
     <instruction PC=""2""><inputs><register name=""r1"" x=""1.25"" y=""0.75"" z=""0.75"" w=""1""/></inputs>
@@ -116,6 +126,7 @@ public partial class PixTests
             text = Field<RichTextBox>(Source(p), "sourceView").Lines[5];
             registers = Rows(p, "RegistersView");
             autos = Rows(p, "AutosView");
+            Field<TreeGrid>(p, "treeGrid1").ExpandAll();
             constants = Rows(Field<TreeGrid>(p, "treeGrid1"));
             stack = Rows(p, "callStackListView");
             Field<ToolStripItem>(p, "stepInToolStripButton").PerformClick();
@@ -125,9 +136,12 @@ public partial class PixTests
         Assert.Equal(new[] { "common.hlsli", "shader.hlsl" }, tabs);
         Assert.Equal("shader.hlsl:6", at);
         Assert.Equal("    float4 c = color * tint;", text);
-        Assert.Equal(new[] { "r0 (0.5, 0.25, 1, 1)", "lsp0 -1", "c0 (2, 2, 0.5, 1)", "c252 (0.25, _, _, _)" }, registers);
+        Assert.Equal(new[] { "r0 (0.5, 0.25, 1, 1)", "lsp0 -1", "c0 (2, 2, 0.5, 1)", "c1 (1, 2, _, _)", "c2 (3, 4, _, _)", "c3 (5, 6, _, _)", "c4 (7, 8, _, _)",
+            "c5 (9, 12, _, _)", "c6 (10, 11, _, _)", "c252 (0.25, _, _, _)" }, registers);
         Assert.Equal(new[] { "r0 (0.5, 0.25, 1, 1)", "r1 (_, _, _, _)", "c0 (2, 2, 0.5, 1)" }, autos);
-        Assert.Equal(new[] { "tint 2, 2, 0.5, 1 float4 c0" }, constants);
+        Assert.Equal(new[] { "tint 2, 2, 0.5, 1 float4 c0", "m[0..1]   ", "m[0]   ",
+            "[0] 1, 2 float2 c1.xy", "[1] 3, 4 float2 c2.xy", "m[1]   ", "[0] 5, 6 float2 c3.xy", "[1] 7, 8 float2 c4.xy",
+            "s   ", "a 9, 12 float2 c5.xy", "b 10, 11 float2 c6.xy" }, constants);
         Assert.Equal(new[] { Path.Combine(dir, "shader.hlsl") + " line 6" }, stack);
         Assert.Equal(new[] { "c 1, 0.5, 0.5, 1 float4 r1" }, variables);
         Assert.Empty(shown);

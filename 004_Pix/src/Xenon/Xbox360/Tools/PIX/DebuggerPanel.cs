@@ -425,7 +425,7 @@ namespace Pix
                 vsArray.Name = string.Format("{0}[{1}..{2}]", typeInfo.Name, 0, typeInfo.Elements - 1);
                 for (int i = 0; i < typeInfo.Elements; i++)
                 {
-                    VariableState vsArrayEntry = InsertTypeInfoElement(typeInfo, componentMap, componentMapOffset + (i * typeInfo.ComponentSize));
+                    VariableState vsArrayEntry = InsertTypeInfoElement(typeInfo, componentMap, componentMapOffset + (i * typeInfo.ElementSize));
 
                     string tmp = vsArrayEntry.Name;
                     vsArrayEntry.Name = string.Format("{0}[{1}]", tmp, i);
@@ -500,7 +500,7 @@ namespace Pix
                         foreach (PDB.TypeInfo ti in typeInfo.StructMembers)
                         {
                             vs.AddChild(InsertTypeInfo(ti, componentMap, componentMapOffset));
-                            int ms = ti.ComponentSize;
+                            int ms = ti.Size;
                             componentMapOffset += ms;
                         }
                     }

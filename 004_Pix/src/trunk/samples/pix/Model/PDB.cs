@@ -1297,7 +1297,7 @@ namespace Pix
 
         /// <summary>
         /// This is a dictionary from "encodedOffset" to registerName.
-        /// "encodedOffset" is the component's offset within a variable plus its channel (like: offset + channel).
+        /// "encodedOffset" is the component's offset within a variable plus its channel (like: offset * 4 + channel).
         /// </summary>
         public class ComponentMap
         {
@@ -1348,7 +1348,7 @@ namespace Pix
 
             public int Encode(int offset, int channel)
             {
-                return offset + channel;
+                return offset * 4 + channel;
             }
 
             /// <summary>
