@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Pix;
@@ -12,7 +13,7 @@ using Xunit;
 public partial class PixTests
 {
     // A GPU capture: the Gpu opcode, one GpuData opcode holding the stand-in's records (stubs/pixcpp/pixcpp.c), the Last opcode.
-    // Then two words of render data. Events: 0 Clear, 1 DrawIndexedVertices 1 (in "Frame" > "Shadow pass"), the marker "Shadows done", 2 DrawIndexedVertices 2
+    // Then two words of render data. Events: 0 Clear, 1 DrawIndexedVertices 1 (in "Frame" > "Shadow pass"), the marker "Shadows done, 2 left", 2 DrawIndexedVertices 2
     // (with a warning), 3 Resolve, 4 Swap. The vertex shader names its UPDB, written to <dir>/updb, which Options searches.
     string GpuCapture(string name = "gpu", string warning = "Draw with no render target bound")
     {
@@ -43,7 +44,7 @@ public partial class PixTests
         stat(1, 300); stat(15, 100); stat(40, 60); stat(166, 30); stat(164, 200); stat(170, 1000); stat(13, 1000); stat(12, 2000);
         rec(1, new object[] { "DrawIndexedVertices 1" });
         rec(3, new object[0]);
-        rec(4, new object[] { "Shadows done" });
+        rec(4, new object[] { "Shadows done, 2 left" });
         rec(6, new object[] { 0, "D3DRS_ZENABLE", "FALSE", "0N" });
         stat(1, 600); stat(15, 200); stat(40, 200); stat(166, 0); stat(13, 3000); stat(12, 3000);
         rec(1, new object[] { "DrawIndexedVertices 2" });
@@ -98,7 +99,7 @@ public partial class PixTests
             return true;
         });
         Assert.Equal("Frame 0 3 900 10 80 32000|Shadow pass 1 1 300 30 80 32000|Clear 2 0 - - - -|DrawIndexedVertices 1 3 1 300 30 80 32000|"
-            + "Shadows done 4 1 - - - -|DrawIndexedVertices 2 5 2 600 0 - -|Resolve 6 3 - - - -|Swap 7 4 - - - -|Totals 8 4 900 10 80 32000", rows);
+            + "Shadows done, 2 left 4 1 - - - -|DrawIndexedVertices 2 5 2 600 0 - -|Resolve 6 3 - - - -|Swap 7 4 - - - -|Totals 8 4 900 10 80 32000", rows);
         Assert.True(timeline);
         Assert.Equal(new[] { 0, 14, 6, 1 }, order);
         Assert.Equal(new[] { "Select Columns..." }, shown);
@@ -186,8 +187,8 @@ public partial class PixTests
         byte[] words = File.ReadAllBytes(capture);     // the GpuData records and the 5 words the end of a command buffer gets
         Assert.Equal(words.Skip(16).Take(words.Length - 36).Concat(new byte[20]), File.ReadAllBytes(rtl));
         Assert.Contains(string.Join(",", words.Skip(words.Length - 20).Take(16)), string.Join(",", File.ReadAllBytes(saved)));  // render data
-        Assert.Equal(new[] { "/Frame/Shadow pass/Clear", "/Frame/Shadow pass/DrawIndexedVertices 1", "/Frame/Shadows done",
-            "/Frame/DrawIndexedVertices 2", "/Frame/Resolve", "/Swap", "/Totals" }, File.ReadAllLines(leaves).Skip(1).Select(l => l.Split(',')[0]));
+        Assert.Equal(new[] { "/Frame/Shadow pass/Clear", "/Frame/Shadow pass/DrawIndexedVertices 1", "\"/Frame/Shadows done, 2 left\"",
+            "/Frame/DrawIndexedVertices 2", "/Frame/Resolve", "/Swap", "/Totals" }, File.ReadAllLines(leaves).Skip(1).Select(l => Regex.Match(l, "^(\"[^\"]*\"|[^,]*)").Value));
         Assert.Equal(9, File.ReadAllLines(tree).Length - 1);
         Assert.DoesNotContain(shown, s => !s.StartsWith("Save") && !s.StartsWith("Export"));
     }

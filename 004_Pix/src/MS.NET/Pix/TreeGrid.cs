@@ -1692,12 +1692,12 @@ namespace Pix
                     switch (column.Type)
                     {
                         case TreeGridColumnType.Tree:
-                            outStream.Write(name);
+                            outStream.Write(CsvField(name));
                             break;
                         case TreeGridColumnType.String:
                         case TreeGridColumnType.Link:
                         case TreeGridColumnType.RightString:
-                            outStream.Write((string)value); break;
+                            outStream.Write(CsvField((string)value)); break;
                         case TreeGridColumnType.Integer:
                             outStream.Write(((int)value).ToString()); break;
                         case TreeGridColumnType.Float0:
@@ -1718,6 +1718,16 @@ namespace Pix
                 outStream.Write(",");
             }
             outStream.Write("\n");
+        }
+
+        /// <summary>
+        /// Quotes a field that holds a comma, a quote or a line break, doubling its quotes
+        /// </summary>
+        private static string CsvField(string text)
+        {
+            if (text.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) < 0)
+                return text;
+            return "\"" + text.Replace("\"", "\"\"") + "\"";
         }
 
         /// <summary>
