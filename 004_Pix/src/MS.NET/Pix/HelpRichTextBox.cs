@@ -194,7 +194,7 @@ namespace Pix
 					if (Key != null)
 						Help.ShowHelp(this, 
 								  (string)Key.GetValue("InstallPath", "") + "\\doc\\" + Thread.CurrentThread.CurrentUICulture.LCID.ToString() + "\\Xbox360SDK.chm",
-								  HelpNavigator.KeywordIndex,
+								  HelpNavigator.Topic,
 								  (string)Keyword);
 				}
 			}
