@@ -70,7 +70,8 @@ public partial class PixTests
             File.WriteAllBytes(capture, new uint[] { 0x54524143, 0, 0x82000000, 0x38600001, 0x80640000, 0x40001000, 0x60000000 }
                 .Select(w => Swap(w)).SelectMany(BitConverter.GetBytes).ToArray());
             Key(main, Keys.Control | Keys.T);
-            seen.Add(main.ActiveMdiChild.Text + ": " + main.ActiveMdiChild.Controls.OfType<TextBox>().Single().Lines[0].Trim());
+            Form trace = main.MdiChildren.Single(c => c.Controls.OfType<TextBox>().Any());     // Mono may activate it a moment later
+            seen.Add(trace.Text + ": " + trace.Controls.OfType<TextBox>().Single().Lines[0].Trim());
             File.Delete(capture);                                                   // the title wrote nothing
             Click(main, "_MenuItemNew");
             File.Delete(Path.Combine(console, "replies", "PIX!a2 unnamed.pix2.notify"));  // nor tells it is done
